@@ -1,0 +1,17 @@
+using System.Windows;
+using System.Windows.Controls;
+
+namespace IxbeBex
+{
+    /// <summary>
+    /// Interaction logic for OptionDialog.xaml
+    /// </summary>
+    public partial class OptionDialog : Window
+    {
+        public OptionDialog()
+        {
+            // Builds the window from OptionDialog.xaml; OpenOptions shows it modally.
+            InitializeComponent();
+        }
+    }
+}
