@@ -16,7 +16,7 @@ namespace Data
             Description = "";
             Location = "";
             Warning = WarningType.NONE;
-            Repeat = RepeatType.NONE;
+            Repeat = RepeatType.ONCE;
             // This constructor leaves Account unset (null), while the full constructor sets it to
             // "default".
             HashCode = null;

@@ -241,7 +241,7 @@ namespace Data
 
         // Inserting the default tag runs on every start; once the row exists the primary key makes
         // the insert fail, and AddTagType swallows that error, so the tag is added only once.
-        this.AddTagType((int)UtilitySpace.TagType.Default, "default");
+        this.AddTagType(seltaRenInterface.seltaRenConstant.DefaultTagID, "default");
       }
       catch (Exception e)
       {
@@ -275,7 +275,7 @@ namespace Data
 
                 if (reader["priority"] == System.DBNull.Value)
                 {
-                    current_task.Priority = seltaRenInterface.PriorityType.Medium;
+                    current_task.Priority = seltaRenInterface.PriorityType.NORMAL;
                 }
                 else
                 {
@@ -348,7 +348,7 @@ namespace Data
 
                 if (reader["tag"] == System.DBNull.Value)
                 {
-                    current_task.Tag = (int)UtilitySpace.TagType.Default;
+                    current_task.Tag = seltaRenInterface.seltaRenConstant.DefaultTagID;
                 }
                 else
                 {
@@ -515,7 +515,7 @@ namespace Data
 
           if (reader["warning"] == System.DBNull.Value)
           {
-            current_app.Warning = seltaRenInterface.WarningType.None;
+            current_app.Warning = seltaRenInterface.WarningType.NONE;
           }
           else
           {
@@ -524,7 +524,7 @@ namespace Data
 
           if (reader["repeat"] == System.DBNull.Value)
           {
-            current_app.Repeat = seltaRenInterface.RepeatType.None;
+            current_app.Repeat = seltaRenInterface.RepeatType.ONCE;
           }
           else
           {
@@ -533,7 +533,7 @@ namespace Data
 
           if (reader["tag"] == System.DBNull.Value)
           {
-              current_app.Tag = (int)UtilitySpace.TagType.Default;
+              current_app.Tag = seltaRenInterface.seltaRenConstant.DefaultTagID;
           }
           else
           {
@@ -630,7 +630,7 @@ namespace Data
 
           if (reader["tag"] == System.DBNull.Value)
           {
-              current_app.Tag = (int)UtilitySpace.TagType.Default;
+              current_app.Tag = seltaRenInterface.seltaRenConstant.DefaultTagID;
           }
           else
           {
@@ -712,7 +712,7 @@ namespace Data
 
           if (reader["tag"] == System.DBNull.Value)
           {
-              current_app.Tag = (int)UtilitySpace.TagType.Default;
+              current_app.Tag = seltaRenInterface.seltaRenConstant.DefaultTagID;
           }
           else
           {
@@ -1198,12 +1198,12 @@ namespace Data
 
             // Reassigning after the delete means items never point at a tag that no longer exists,
             // unless one of these statements fails and the error is swallowed.
-            query = String.Format("UPDATE {0} SET tag={1} WHERE tag={2}", TaskTable, (int)UtilitySpace.TagType.Default, id);
+            query = String.Format("UPDATE {0} SET tag={1} WHERE tag={2}", TaskTable, seltaRenInterface.seltaRenConstant.DefaultTagID, id);
             cmd = dbcon.CreateCommand();
             cmd.CommandText = query;
             cmd.ExecuteNonQuery();
 
-            query = String.Format("UPDATE {0} SET tag={1} WHERE tag={2}", AppointmentTable, (int)UtilitySpace.TagType.Default, id);
+            query = String.Format("UPDATE {0} SET tag={1} WHERE tag={2}", AppointmentTable, seltaRenInterface.seltaRenConstant.DefaultTagID, id);
             cmd = dbcon.CreateCommand();
             cmd.CommandText = query;
             cmd.ExecuteNonQuery();
@@ -1389,7 +1389,7 @@ namespace Data
 
                 if (reader["priority"] == System.DBNull.Value)
                 {
-                    current_task.Priority = seltaRenInterface.PriorityType.Medium;
+                    current_task.Priority = seltaRenInterface.PriorityType.NORMAL;
                 }
                 else
                 {
@@ -1461,7 +1461,7 @@ namespace Data
 
                 if (reader["tag"] == System.DBNull.Value)
                 {
-                    current_task.Tag = (int)UtilitySpace.TagType.Default;
+                    current_task.Tag = seltaRenInterface.seltaRenConstant.DefaultTagID;
                 }
                 else
                 {
@@ -1641,7 +1641,7 @@ namespace Data
 
                 if (reader["warning"] == System.DBNull.Value)
                 {
-                    current_app.Warning = seltaRenInterface.WarningType.None;
+                    current_app.Warning = seltaRenInterface.WarningType.NONE;
                 }
                 else
                 {
@@ -1650,7 +1650,7 @@ namespace Data
 
                 if (reader["repeat"] == System.DBNull.Value)
                 {
-                    current_app.Repeat = seltaRenInterface.RepeatType.None;
+                    current_app.Repeat = seltaRenInterface.RepeatType.ONCE;
                 }
                 else
                 {
@@ -1659,7 +1659,7 @@ namespace Data
 
                 if (reader["tag"] == System.DBNull.Value)
                 {
-                    current_app.Tag = (int)UtilitySpace.TagType.Default;
+                    current_app.Tag = seltaRenInterface.seltaRenConstant.DefaultTagID;
                 }
                 else
                 {
