@@ -92,7 +92,7 @@ namespace Logic
             nextTaskID++;
 
             int next = 0;
-            DeletedTasks = dataControl.GetAllRestoredTasks(ref next);
+            DeletedTasks = dataControl.GetAllRestoredTasks(out next);
             next++;
             if (next > nextTaskID)
             {
@@ -127,7 +127,7 @@ namespace Logic
            }
 
             int next = 0;
-            DeletedAppointment = dataControl.GetAllRestoredAppointments(ref next);
+            DeletedAppointment = dataControl.GetAllRestoredAppointments(out next);
             next++;
             if (next > nextAppointmentID)
             {
@@ -217,13 +217,13 @@ namespace Logic
             }
 
             if (num_apps > 0 && num_tasks > 0)
-                return DayState.AppAndTask;
+                return DayState.DUEDATE_AND_APPOINTMENT;
             else if (num_apps > 0 && num_tasks == 0)
-                return DayState.App;
+                return DayState.APPOINTMENT;
             else if (num_apps == 0 && num_tasks > 0)
-                return DayState.Task;
+                return DayState.DUEDATE;
             else
-                return DayState.Default;
+                return DayState.NORMAL;
         }
 
         public List<IAppointment> GetAppointmentsByDay(DateTime day)
@@ -244,7 +244,7 @@ namespace Logic
                         else
                         {
                             // to daily
-                            if (appointment.Repeat == RepeatType.Daily)
+                            if (appointment.Repeat == RepeatType.DAILY)
                             {
                                 if (appointment.StartTime.Date <= day.Date)
                                 {
@@ -252,7 +252,7 @@ namespace Logic
                                     continue;
                                 }
                             }
-                            if (appointment.Repeat == RepeatType.Weekly)
+                            if (appointment.Repeat == RepeatType.WEEKLY)
                             {
                                 if (((day.Date - appointment.StartTime.Date).Days % 7 == 0))
                                 {
@@ -263,7 +263,7 @@ namespace Logic
                                     }
                                 }
                             }
-                            if (appointment.Repeat == RepeatType.Monthly)
+                            if (appointment.Repeat == RepeatType.MONTHLY)
                             {
                                 if (appointment.StartTime.Day == day.Day)
                                 {
@@ -591,6 +591,7 @@ namespace Logic
                         GetTaskTree(task, ref subtree);
 
                         task.FinishTime = DateTime.Now;
+                        subtreechan.Add(task);
                         foreach (ITask subtask in subtree)
                         {
                             if (subtask.IsDone == false)
@@ -640,8 +641,8 @@ namespace Logic
         {
             LockManager lk = new LockManager(dataMutex);
             newApp.ID = nextAppointmentID++;
-            newApp.Repeat = RepeatType.None;
-            newApp.Warning = WarningType.AheadAMinute;
+            newApp.Repeat = RepeatType.ONCE;
+            newApp.Warning = WarningType.NONE;
             newApp.Tag = 0;
             newApp.TagLabel = TagMapping[0];
             newApp.Account = "default";
@@ -660,8 +661,8 @@ namespace Logic
         {
             LockManager lk = new LockManager(dataMutex);
             newApp.ID = nextAppointmentID++;
-            newApp.Repeat = RepeatType.None;
-            newApp.Warning = WarningType.AheadAMinute;
+            newApp.Repeat = RepeatType.ONCE;
+            newApp.Warning = WarningType.NONE;
             newApp.Tag = 0;
             newApp.TagLabel = TagMapping[0];
             newApp.Account = "public resource";
@@ -890,7 +891,9 @@ namespace Logic
 
                 for (int i = 0; i < DeletedTasks.Count; i++)
                 {
-                    taskHashCodes.Add(DeletedTasks[i].HashCode); 
+                    List<ITask> deletedTree = new List<ITask>();
+                    GetTaskTree(DeletedTasks[i], ref deletedTree);
+                    taskHashCodes.AddRange(deletedTree.Select(x => x.HashCode));
                 }
                 for (int i = 0; i < DeletedAppointment.Count; i++)
                 {
@@ -925,7 +928,9 @@ namespace Logic
 
                 for (int i = 0; i < DeletedTasks.Count; i++)
                 {
-                    taskHashCodes.Add(DeletedTasks[i].HashCode);
+                    List<ITask> deletedTree = new List<ITask>();
+                    GetTaskTree(DeletedTasks[i], ref deletedTree);
+                    taskHashCodes.AddRange(deletedTree.Select(x => x.HashCode));
                 }
                 for (int i = 0; i < DeletedAppointment.Count; i++)
                 {
@@ -1117,6 +1122,7 @@ namespace Logic
             TaskMapping.Add(RootTask.ID, RootTask);
             foreach (ITask currentTask in TaskList)
             {
+                currentTask.SonList.Clear();
                 TaskMapping.Add(currentTask.ID, currentTask);
             }
 
@@ -1326,9 +1332,27 @@ namespace Logic
                             DateTime endTime, string location, WarningType warning)
         {
             IAppointment newApp = AddAppointment(startTime, endTime, task.Title, task.Description,
-                location, RepeatType.None, warning, task.Tag);
+                location, RepeatType.ONCE, warning, task.Tag);
             RemoveTask(task.ID);
             return newApp;
+        }
+
+        public ITask ChangeAppointmentToTask(IAppointment app)
+        {
+            ITask newTask = AddTask(app.EndTime, PriorityType.NORMAL, app.Title, app.Description,
+                0, -1, app.Tag);
+            RemoveAppointment(app.ID);
+            return newTask;
+        }
+
+        public List<ITask> GetTaskListByTag(List<int> tag)
+        {
+            return TaskList.Where(x => tag.Contains(x.Tag)).ToList();
+        }
+
+        public List<IAppointment> GetAppointmentListByTag(List<int> tag)
+        {
+            return AppointmentList.Where(x => tag.Contains(x.Tag)).ToList();
         }
 
         public void Share(object data)
@@ -1342,8 +1366,8 @@ namespace Logic
 
                 string displayMessage = string.Empty, displayTitle = string.Empty;
 
-                bool op_Result = gsync.Share(p.ShareAccount, ref displayMessage,
-                    ref displayTitle);
+                bool op_Result = gsync.Share(p.ShareAccount, out displayMessage,
+                    out displayTitle);
 
                 p.SyncCallBack(op_Result, displayMessage, displayTitle);
             }
@@ -1361,6 +1385,18 @@ namespace Logic
             IGoogleSync gsync = GoogleSyncFactory.GetGoogleSync("shared.owner@example.com", "<SHARED_ACCOUNT_PASSWORD>");
             List<IAppointment> sharedAppointment = gsync.getAllSharedAppointment(account);
             return sharedAppointment;
+        }
+
+        public List<IAppointment> getSharedAppointmentByAccount(string account)
+        {
+            return AppointmentList.Where(x => x.Account == account).ToList();
+        }
+
+        public void Subscribe(string fromAccount)
+        {
+            Dictionary<string, bool> accountDisplay = new Dictionary<string, bool>(AccountDisplay);
+            accountDisplay[fromAccount] = true;
+            SetAccountDisplay(accountDisplay, IsSourceDisplay);
         }
 
         public void SetAccountDisplay(Dictionary<string, bool> accountDisplay, bool isSourceDisplay)
