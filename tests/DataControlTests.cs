@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using Data;
+using Logic;
 using seltaRenInterface;
 using seltaRenInterface.Data;
 using Xunit;
@@ -9,18 +10,18 @@ using Xunit;
 namespace Tests
 {
     /// <summary>
-    /// DataControl as LogicControl uses it. The database is shared with the other tests, so these
-    /// use IDs far above the others' and remove what they add.
+    /// DataControl as LogicControl uses it: the one connection LogicControl holds. The database is
+    /// shared with the other tests, so these use IDs far above the others' and remove what they add.
     /// </summary>
     public class DataControlTests
     {
         private const int BaseID = 900000;
-        private readonly DataControl data;
+        private readonly IDataControl data;
 
         public DataControlTests()
         {
             TestEnvironment.Init();
-            data = new DataControl();
+            data = LogicControlFactory.GetLogicControl().GetDataControl();
         }
 
         private static Task NewTask(int id, int parent, int position, int tag)

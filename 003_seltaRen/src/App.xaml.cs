@@ -1,13 +1,12 @@
 using System.Windows;
 using System.Windows.Controls;
 using Logic;
-using LiferInterface;
+using seltaRenInterface;
 
-using UI_Notepad;
 using UI_Task;
 using UI_Appointment;
 
-namespace IxbeBex
+namespace seltaRen
 {
     /// <summary>
     /// Interaction logic for App.xaml

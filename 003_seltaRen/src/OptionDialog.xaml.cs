@@ -1,7 +1,7 @@
 using System.Windows;
 using System.Windows.Controls;
 
-namespace IxbeBex
+namespace seltaRen
 {
     /// <summary>
     /// Interaction logic for OptionDialog.xaml

@@ -1,7 +1,7 @@
 using System;
 using Microsoft.VisualBasic.ApplicationServices;
 
-namespace IxbeBex
+namespace seltaRen
 {
     public sealed class SingleInstanceManager : WindowsFormsApplicationBase
     {

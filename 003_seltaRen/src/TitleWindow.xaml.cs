@@ -2,14 +2,14 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;
 
-namespace IxbeBex
+namespace seltaRen
 {
     /// <summary>
-    /// Interaction logic for AboutDialog.xaml
+    /// Interaction logic for TitleWindow.xaml
     /// </summary>
-    public partial class AboutDialog : Window
+    public partial class TitleWindow : Window
     {
-        public AboutDialog()
+        public TitleWindow()
         {
             InitializeComponent();
         }

@@ -1089,7 +1089,7 @@ namespace Logic
                                         
                     if (OnUIUpdate != null)
                     {
-                        OnUIUpdate.BeginInvoke(null, null, null, null);
+                        OnUIUpdate(null, null);
                     }
                     if (OnTaskUpdate != null)
                     {

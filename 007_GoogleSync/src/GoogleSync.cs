@@ -2,20 +2,22 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Security;
+using Google.GData.AccessControl;
 using Google.GData.Client;
 using Google.GData.Calendar;
 using Google.GData.Extensions;
-using LiferInterface.Data;
+using seltaRenInterface.Data;
 using Data;
-using LiferInterface;
+using seltaRenInterface;
+using seltaRenInterface.GoogleSync;
 using System.Xml;
 
 namespace GoogleSync
 {
-    public class GoogleSync
+    public class GoogleSync : IGoogleSync
     {
-        private string userAccount;
-        private string userPassword;
+        internal string userAccount;
+        internal string userPassword;
 
         /// <summary>
         /// constructor
@@ -60,9 +62,9 @@ namespace GoogleSync
         /// </summary>
         /// <param name="entry"></param>
         /// <returns></returns>
-        private LiferInterface.RepeatType parseRecurrence(EventEntry entry)
+        private seltaRenInterface.RepeatType parseRecurrence(EventEntry entry)
         {
-            LiferInterface.RepeatType repeatType = LiferInterface.RepeatType.NONE;
+            seltaRenInterface.RepeatType repeatType = seltaRenInterface.RepeatType.ONCE;
             if (entry.Recurrence!=null)
             {
                 string recurrenceStr = entry.Recurrence.Value;
@@ -72,17 +74,17 @@ namespace GoogleSync
                 string frequency=recurrenceStr.Substring(recurrenceStr.IndexOf("FREQ")+5,recurrenceStr.IndexOf(";",recurrenceStr.IndexOf("FREQ"))-recurrenceStr.IndexOf("FREQ")-5);
                 if (frequency == "MONTHLY")
                 {
-                    repeatType = LiferInterface.RepeatType.MONTHLY;
+                    repeatType = seltaRenInterface.RepeatType.MONTHLY;
                 }
                 else if (frequency == "WEEKLY")
                 {
-                    repeatType = LiferInterface.RepeatType.WEEKLY;
+                    repeatType = seltaRenInterface.RepeatType.WEEKLY;
                 }
                 else
                 {
                     // Any frequency other than MONTHLY or WEEKLY, including DAILY as written by
-                    // recurrenceString, maps back to ALLDAY.
-                    repeatType = LiferInterface.RepeatType.ALLDAY;
+                    // recurrenceString, maps back to DAILY.
+                    repeatType = seltaRenInterface.RepeatType.DAILY;
                 }
             }
             return repeatType;
@@ -102,10 +104,12 @@ namespace GoogleSync
             string description = null;
             string title = null;
             string location = null;
+            string hashCode = null;
+            string tagLabel = seltaRenConstant.DefaultTagLabel;
             DateTime start = DateTime.Now;
             DateTime end = DateTime.Now;
-            LiferInterface.WarningType warning = LiferInterface.WarningType.NONE;
-            LiferInterface.RepeatType repeat = LiferInterface.RepeatType.NONE ;
+            seltaRenInterface.WarningType warning = seltaRenInterface.WarningType.NONE;
+            seltaRenInterface.RepeatType repeat = seltaRenInterface.RepeatType.ONCE ;
 
             //计算 appointment 的 start end time 
             start = entry.Times.First<When>().StartTime;
@@ -125,24 +129,25 @@ namespace GoogleSync
             //计算Warning type
             if (entry.Reminders.Count > 0)
             {
-                // Minutes are bucketed: 0–5 gives BEFORE5, 6–10 gives BEFORE10, anything larger
-                // gives BEFORE30. This matches the 5/10/30 values that uploadAppointment writes.
+                // Minutes are bucketed: 0–5 gives FIVE_MINUTES, 6–10 gives TEN_MINUTES, anything
+                // larger gives HALF_HOUR. This matches the 5/10/30 values that uploadAppointment
+                // writes.
                 if (entry.Reminder.Minutes <= 5)
                 {
-                    warning = LiferInterface.WarningType.BEFORE5;
+                    warning = seltaRenInterface.WarningType.FIVE_MINUTES;
                 }
                 else if (entry.Reminder.Minutes <= 10)
                 {
-                    warning = LiferInterface.WarningType.BEFORE10;
+                    warning = seltaRenInterface.WarningType.TEN_MINUTES;
                 }
                 else
                 {
-                    warning = LiferInterface.WarningType.BEFORE30;
+                    warning = seltaRenInterface.WarningType.HALF_HOUR;
                 }
             }
             else
             {
-                warning = LiferInterface.WarningType.NONE;
+                warning = seltaRenInterface.WarningType.NONE;
             }
 
             //计算RepeatType
@@ -155,6 +160,11 @@ namespace GoogleSync
                 node = document.GetElementsByTagName("description").Item(0);
                 ID = int.Parse(node.Attributes.Item(0).InnerText);
                 description = node.InnerText;
+                if (node.Attributes["hashcode"] != null)
+                {
+                    hashCode = node.Attributes["hashcode"].Value;
+                    tagLabel = node.Attributes["tag"].Value;
+                }
             }
             catch (System.Exception e)
             {
@@ -168,7 +178,7 @@ namespace GoogleSync
             {
                 ID = minusID;
             }
-            return new Appointment(ID, start, end, title, description, location, warning, repeat);
+            return new Appointment(ID, start, end, title, description, location, warning, repeat, seltaRenConstant.DefaultTagID, tagLabel, hashCode);
         }
 
         /// <summary>
@@ -177,7 +187,7 @@ namespace GoogleSync
         /// <param name="entry"></param>
         /// <param name="appointment"></param>
         /// <returns></returns>
-        private bool updateAppointment(EventEntry entry, LiferInterface.Data.IAppointment appointment)
+        private bool updateAppointment(EventEntry entry, seltaRenInterface.Data.IAppointment appointment)
         {
             EventEntry entry2 = uploadAppointment(appointment);
             bool needUpdate = true;
@@ -194,6 +204,11 @@ namespace GoogleSync
             }
             else
             {
+                if (entry.Recurrence != null)
+                {
+                    needUpdate = false;
+                    entry.Recurrence = null;
+                }
                 DateTime start = entry.Times.First<When>().StartTime;
                 if (!start.Equals(entry2.Times.First<When>().StartTime) || !entry.Times.First<When>().EndTime.Equals(entry2.Times.First<When>().EndTime))
                 {
@@ -233,7 +248,7 @@ namespace GoogleSync
         /// </summary>
         /// <param name="appointment"></param>
         /// <returns></returns>
-        private string recurrenceString(LiferInterface.Data.IAppointment appointment)
+        private string recurrenceString(seltaRenInterface.Data.IAppointment appointment)
         {
             string recurrenceString = "DTSTART;TZID=Asia/Shanghai:{0:0000}{1:00}{2:00}T{3:00}{4:00}{5:00}\r\n";
             string recurrence;
@@ -244,21 +259,21 @@ namespace GoogleSync
             recurrenceType=null;
             switch (appointment.Repeat)
             {
-                case LiferInterface.RepeatType.ALLDAY:
+                case seltaRenInterface.RepeatType.DAILY:
                     recurrenceType = "RRULE:FREQ=DAILY;WKST=MO\r\n";
                     break;
-                case LiferInterface.RepeatType.WEEKLY:
+                case seltaRenInterface.RepeatType.WEEKLY:
                     // BYDAY uses the first two letters of the English DayOfWeek name, so Monday
                     // gives "Mo".
                     recurrenceType = string.Format("RRULE:FREQ=WEEKLY;BYDAY={0}\r\n", appointment.StartTime.DayOfWeek.ToString().Substring(0, 2));
                     break;
-                case LiferInterface.RepeatType.MONTHLY:
+                case seltaRenInterface.RepeatType.MONTHLY:
                     // BYMONTHDAY repeats on the start's day of the month; a start on the 31st
                     // gives BYMONTHDAY=31.
                     recurrenceType = string.Format("RRULE:FREQ=MONTHLY;WKST=MO;BYMONTHDAY={0}\r\n", appointment.StartTime.Day);
                     break;
             }
-            // For RepeatType.NONE recurrenceType stays null and nothing is appended; callers only
+            // For RepeatType.ONCE recurrenceType stays null and nothing is appended; callers only
             // use this when Repeat is not NONE.
             recurrence += recurrenceType;
             // The VTIMEZONE block defines the zone named in DTSTART/DTEND with a constant +0800
@@ -272,7 +287,7 @@ namespace GoogleSync
         /// 将appointment 包装成 CalendarService Event
         /// </summary>
         /// <param name="appointment"></param>
-        private EventEntry uploadAppointment(LiferInterface.Data.IAppointment appointment)
+        private EventEntry uploadAppointment(seltaRenInterface.Data.IAppointment appointment)
         {
             EventEntry entry = new EventEntry();
 
@@ -282,7 +297,7 @@ namespace GoogleSync
             int ID = appointment.ID;
 
             //添加ID和description到Event的content的content中
-            entry.Content.Content = "<description id = \"" + ID + "\">" + SecurityElement.Escape(appointment.Description) + "</description>";
+            entry.Content.Content = "<description id = \"" + ID + "\" hashcode = \"" + SecurityElement.Escape(appointment.HashCode) + "\" tag = \"" + SecurityElement.Escape(appointment.TagLabel) + "\">" + SecurityElement.Escape(appointment.Description) + "</description>";
 
             //添加location 到event的locations中
             Where location = new Where();
@@ -290,7 +305,7 @@ namespace GoogleSync
             entry.Locations.Add(location);
 
             //添加Recurrence 到Event的Recurrence中
-            if (appointment.Repeat != LiferInterface.RepeatType.NONE)
+            if (appointment.Repeat != seltaRenInterface.RepeatType.ONCE)
             {
                 Recurrence recurrence = new Recurrence();
                 recurrence.Value = recurrenceString(appointment);
@@ -310,13 +325,13 @@ namespace GoogleSync
             reminder.Method = Reminder.ReminderMethod.popup;
             switch (appointment.Warning)
             {
-                case LiferInterface.WarningType.BEFORE5:
+                case seltaRenInterface.WarningType.FIVE_MINUTES:
                     reminder.Minutes = 5;
                     break;
-                case LiferInterface.WarningType.BEFORE30:
+                case seltaRenInterface.WarningType.HALF_HOUR:
                     reminder.Minutes = 30;
                     break;
-                case LiferInterface.WarningType.BEFORE10:
+                case seltaRenInterface.WarningType.TEN_MINUTES:
                     reminder.Minutes = 10;
                     break;
                 // WarningType.NONE, or any unlisted value, adds no reminder, so
@@ -354,7 +369,7 @@ namespace GoogleSync
                 int month = -1;
                 int day = -1;
                 int ID = -1;
-                PriorityType prio = LiferInterface.PriorityType.LOW;
+                PriorityType prio = seltaRenInterface.PriorityType.LOW;
                 string title = null;
                 string description = null;
                 int parentID = -1;
@@ -362,6 +377,8 @@ namespace GoogleSync
                 DateTime finish = DateTime.Now;
                 int position = -1;
                 bool isDone = false;
+                string tagLabel = null;
+                string hashCode = null;
                 foreach (XmlElement node in tasks)
                 {
                     ID = int.Parse(node.GetAttribute("id"));
@@ -406,7 +423,9 @@ namespace GoogleSync
                     position = int.Parse(node.GetElementsByTagName("position").Item(0).InnerText);
                     // Any non-zero value counts as done; getTaskXml writes 0 or 1.
                     isDone = (int.Parse(node.GetElementsByTagName("done").Item(0).InnerText) == 0) ? false : true;
-                    allTask.Add(new Data.Task(ID, dueDate, finish, isDone, prio, title, description, parentID, position));
+                    tagLabel = node.GetElementsByTagName("tag").Item(0).InnerText;
+                    hashCode = node.GetElementsByTagName("hashcode").Item(0).InnerText;
+                    allTask.Add(new Data.Task(ID, dueDate, finish, isDone, prio, title, description, parentID, position, seltaRenConstant.DefaultTagID, tagLabel, hashCode));
                 }
             }
             catch (Exception e)
@@ -420,8 +439,9 @@ namespace GoogleSync
         /// </summary>
         /// <param name="allTask"></param>
         /// <param name="originalContent"></param>
+        /// <param name="deleteTaskHashCode">已在本地删除的task，不再保留</param>
         /// <returns></returns>
-        private string getTaskXml(List<ITask> allTask, string originalContent)
+        private string getTaskXml(List<ITask> allTask, string originalContent, List<string> deleteTaskHashCode)
         {
             List<ITask> oldTask = new List<ITask>();
             List<ITask> notContainTask = new List<ITask>();
@@ -441,7 +461,7 @@ namespace GoogleSync
             //取出oldTask中部包含的task，加入到notContainTask中
             foreach (ITask task in oldTask)
             {
-                if (!containTask.Contains(task.ID))
+                if (!containTask.Contains(task.ID) && !deleteTaskHashCode.Contains(task.HashCode))
                 {
                     notContainTask.Add(task);
                 }
@@ -459,6 +479,8 @@ namespace GoogleSync
             int parentID;
             int position;
             int done;
+            string tagLabel;
+            string hashCode;
             //读取allTask中的Task并转换为xml格式
             foreach (ITask task in allTask)
             {
@@ -471,6 +493,8 @@ namespace GoogleSync
                 parentID = task.ParentID;
                 position = task.Position;
                 done = task.IsDone ? 1 : 0;
+                tagLabel = task.TagLabel;
+                hashCode = task.HashCode;
 
                 content += "<task id=\"" + ID + "\">";
                 content += "<duedate><year>" + dueDate.Year + "</year><month>" + dueDate.Month + "</month><day>" + dueDate.Day + "</day></duedate>";
@@ -482,6 +506,8 @@ namespace GoogleSync
                 content += "<description>" + SecurityElement.Escape(description) + "</description>";
                 content += "<parentid>" + parentID + "</parentid>";
                 content += "<position>" + position + "</position>";
+                content += "<tag>" + SecurityElement.Escape(tagLabel) + "</tag>";
+                content += "<hashcode>" + SecurityElement.Escape(hashCode) + "</hashcode>";
                 content += "</task>";
             }
 
@@ -497,6 +523,8 @@ namespace GoogleSync
                 parentID = task.ParentID;
                 position = task.Position;
                 done = task.IsDone ? 1 : 0;
+                tagLabel = task.TagLabel;
+                hashCode = task.HashCode;
 
                 content += "<task id=\"" + ID + "\">";
                 content += "<duedate><year>" + dueDate.Year + "</year><month>" + dueDate.Month + "</month><day>" + dueDate.Day + "</day></duedate>";
@@ -507,6 +535,8 @@ namespace GoogleSync
                 content += "<description>" + SecurityElement.Escape(description) + "</description>";
                 content += "<parentid>" + parentID + "</parentid>";
                 content += "<position>" + position + "</position>";
+                content += "<tag>" + SecurityElement.Escape(tagLabel) + "</tag>";
+                content += "<hashcode>" + SecurityElement.Escape(hashCode) + "</hashcode>";
                 content += "</task>";
             }
 
@@ -523,7 +553,7 @@ namespace GoogleSync
         {
             EventEntry entry = new EventEntry();
             entry.Title.Text = "Tasks";
-            entry.Content.Content = getTaskXml(allTask, null);
+            entry.Content.Content = getTaskXml(allTask, null, null);
             // The year must stay 1999, since the sync loops test StartTime.Year == 1999; any real
             // appointment in that year would be taken for the task event.
             DateTime startTime = new DateTime(1999, 1, 1, 1, 0, 0);
@@ -574,12 +604,12 @@ namespace GoogleSync
             allTask1.Add(new Data.Task(1, DateTime.Now, DateTime.Now, false,PriorityType.HIGH, "dota", "睡觉", 0, 0));
             allAppointment1.Add(new Data.Appointment(1, DateTime.Now.AddHours(1), DateTime.Now.AddHours(2), "打酱油", "play", "china", WarningType.NONE, RepeatType.WEEKLY));
             allAppointment1.Add(new Data.Appointment(2, DateTime.Now.AddDays(1).AddHours(3), DateTime.Now.AddDays(1).AddHours(4), "remove", "play", "china", WarningType.NONE, RepeatType.MONTHLY));
-            bool status=test1.SyncToServer(allTask1, allAppointment1,out message,out details);
+            bool status=test1.SyncToServer(allTask1, new List<string>(), allAppointment1, new List<string>(), out message,out details);
             Console.WriteLine("upload stated {0}",status);
             Console.WriteLine("end of program");
         }
 
-        private void output(LiferInterface.Data.IAppointment appointment)
+        private void output(seltaRenInterface.Data.IAppointment appointment)
         {
             Console.WriteLine("ID " + appointment.ID);
             Console.WriteLine("start " + appointment.StartTime.ToString());
@@ -590,7 +620,7 @@ namespace GoogleSync
             Console.WriteLine("repeat " + appointment.Repeat);
         }
 
-        private void output(LiferInterface.Data.ITask task)
+        private void output(seltaRenInterface.Data.ITask task)
         {
             Console.WriteLine("ID "+task.ID);
             Console.WriteLine("DueDate " + task.DueDate.ToString());
@@ -612,20 +642,21 @@ namespace GoogleSync
         /// <param name="message">状态信息</param>
         /// <param name="details">详细信息</param>
         /// <returns>是否成功</returns>
-        public bool SyncToServer(List<LiferInterface.Data.ITask> allTask, List<LiferInterface.Data.IAppointment> allAppointment, out string message,out string details)
+        public bool SyncToServer(List<seltaRenInterface.Data.ITask> allTask, List<string> deleteTaskHashCode, List<seltaRenInterface.Data.IAppointment> allAppointment, List<string> deleteAppointmentHashCode, out string message,out string details)
         {
             message = null;
             // minusID ends as the largest local id, or -1 if there is none, so new ids handed out
             // below start one above every local id.
             int minusID = -1;
-            Dictionary<int, LiferInterface.Data.IAppointment> containAppointment = new Dictionary<int, LiferInterface.Data.IAppointment>();
-            foreach (LiferInterface.Data.IAppointment appointment in allAppointment)
+            Dictionary<string, seltaRenInterface.Data.IAppointment> containAppointment = new Dictionary<string, seltaRenInterface.Data.IAppointment>();
+            foreach (seltaRenInterface.Data.IAppointment appointment in allAppointment)
             {
-                // Negative ids are never matched or uploaded. On duplicate ids the first
+                // Appointments are matched with their server copies by hash code. Negative ids and
+                // empty hash codes are never matched or uploaded. On duplicate hash codes the first
                 // appointment wins.
-                if (appointment.ID >= 0 && !containAppointment.ContainsKey(appointment.ID))
+                if (appointment.ID >= 0 && !string.IsNullOrEmpty(appointment.HashCode) && !containAppointment.ContainsKey(appointment.HashCode))
                 {
-                    containAppointment.Add(appointment.ID, appointment);
+                    containAppointment.Add(appointment.HashCode, appointment);
                 }
                 if (appointment.ID > minusID)
                 {
@@ -633,7 +664,7 @@ namespace GoogleSync
                 }
             }
             //以下操作需要捕获网络相关异常
-            HashSet<int> visited = new HashSet<int>();
+            HashSet<string> visited = new HashSet<string>();
             try
             {
                 //以下2条语句用于生成service
@@ -670,7 +701,7 @@ namespace GoogleSync
                         if (entry.Times.First<When>().StartTime.Year == 1999)
                         {
                             containTask = true;
-                            entry.Content.Content = getTaskXml(allTask, entry.Content.Content);
+                            entry.Content.Content = getTaskXml(allTask, entry.Content.Content, deleteTaskHashCode);
                             entry.Update();
                         }
                         else
@@ -678,6 +709,7 @@ namespace GoogleSync
                             XmlDocument document = new XmlDocument();
                             XmlNode node = null;
                             int ID = -1;
+                            string hashCode = "";
 
                             //获取ID 和 description
                             try
@@ -685,32 +717,39 @@ namespace GoogleSync
                                 document.LoadXml(entry.Content.Content);
                                 node = document.GetElementsByTagName("description").Item(0);
                                 ID = int.Parse(node.Attributes.Item(0).InnerText);
+                                hashCode = ((XmlElement)node).GetAttribute("hashcode");
                             }
                             catch (Exception e)
                             {
                                 ID = -1;
                             }
 
-                            // An id found on the server but absent locally is left untouched.
-                            if (ID != -1 && containAppointment.ContainsKey(ID))
+                            // A hash code found on the server but absent locally is left untouched,
+                            // unless it was deleted locally.
+                            if (ID != -1 && containAppointment.ContainsKey(hashCode))
                             {
                                 //如果content内有正常id，而且当前已有对应的appointment
                                 //则继续更新该appointment
                                 #region Debug info
                                 Console.WriteLine("contains " + ID);
                                 #endregion
-                                updateAppointment(entry, containAppointment[ID]);
+                                updateAppointment(entry, containAppointment[hashCode]);
                                 entry.Update();
-                                // Marks the id as present on the server so the insert loop below
-                                // skips it.
-                                visited.Add(ID);
+                                // Marks the hash code as present on the server so the insert loop
+                                // below skips it.
+                                visited.Add(hashCode);
+                            }
+                            else if (hashCode != "" && deleteAppointmentHashCode.Contains(hashCode))
+                            {
+                                //本地已删除的appointment，从服务端删除
+                                entry.Delete();
                             }
                             else if (ID == -1 && entry.OriginalEvent == null)
                             {
                                 minusID++;
-                                //给新添加的appointment分配一个新的ID
+                                //给新添加的appointment分配一个新的ID和hash code
                                 //然后将Event 更新到服务器中
-                                entry.Content.Content = "<description id = \"" + minusID + "\">" + SecurityElement.Escape(entry.Content.Content) + "</description>";
+                                entry.Content.Content = "<description id = \"" + minusID + "\" hashcode = \"" + UtilitySpace.Utility.GenerateHashCode() + "\" tag = \"" + seltaRenConstant.DefaultTagLabel + "\">" + SecurityElement.Escape(entry.Content.Content) + "</description>";
                                 entry.Update();
                             }
                         }
@@ -727,11 +766,11 @@ namespace GoogleSync
                 }
 
                 //将服务端未记录的日程安排插入到服务端
-                foreach (int ID in containAppointment.Keys)
+                foreach (string hashCode in containAppointment.Keys)
                 {
-                    if (!visited.Contains(ID))
+                    if (!visited.Contains(hashCode))
                     {
-                        EventEntry entry = uploadAppointment(containAppointment[ID]);
+                        EventEntry entry = uploadAppointment(containAppointment[hashCode]);
                         service.Insert(postUrl, entry);
                     }
                 }
@@ -768,21 +807,17 @@ namespace GoogleSync
         /// <param name="message">更新后的状态信息，一切正常返回"Correct"</param>
         /// <param name="details">详细信息</param>
         /// <returns>是否成功更新</returns>
-        public bool SyncFromServer(List<LiferInterface.Data.ITask> currentAllTask, List<LiferInterface.Data.IAppointment> currentAllAppointment, out List<LiferInterface.Data.ITask> allTask, out List<LiferInterface.Data.IAppointment> allAppointment, out string message, out string details)
+        public bool SyncFromServer(List<seltaRenInterface.Data.ITask> currentAllTask, List<string> deleteTaskHashCode, List<seltaRenInterface.Data.IAppointment> currentAllAppointment, List<string> deleteAppointmentHashCode, out List<seltaRenInterface.Data.ITask> allTask, out List<seltaRenInterface.Data.IAppointment> allAppointment, out string message, out string details)
         {
             message = null;
-            allTask = new List<LiferInterface.Data.ITask>();
-            allAppointment = new List<LiferInterface.Data.IAppointment>();
+            allTask = new List<seltaRenInterface.Data.ITask>();
+            allAppointment = new List<seltaRenInterface.Data.IAppointment>();
             // Starts at the largest local id, or -1, so ids given to id-less server events do not
             // collide with local ones.
             int minusID = -1;
             HashSet<int> containAppointment = new HashSet<int>();
-            foreach (LiferInterface.Data.IAppointment appointment in currentAllAppointment)
+            foreach (seltaRenInterface.Data.IAppointment appointment in currentAllAppointment)
             {
-                if (appointment.ID >= 0 && !containAppointment.Contains(appointment.ID))
-                {
-                    containAppointment.Add(appointment.ID);
-                }
                 if (appointment.ID > minusID)
                 {
                     minusID = appointment.ID;
@@ -825,10 +860,22 @@ namespace GoogleSync
                     {
                         //This event only contains task information
                         downloadTask(entry.Content.Content, allTask);
+                        //本地已删除的task，从服务端删除
+                        if (allTask.RemoveAll(task => deleteTaskHashCode.Contains(task.HashCode)) > 0)
+                        {
+                            entry.Content.Content = getTaskXml(allTask, null, deleteTaskHashCode);
+                            entry.Update();
+                        }
                     }
                     else
                     {
                         Appointment appointment = downloadAppointment(entry, rootID);
+                        if (!string.IsNullOrEmpty(appointment.HashCode) && deleteAppointmentHashCode.Contains(appointment.HashCode))
+                        {
+                            //本地已删除的appointment，从服务端删除
+                            entry.Delete();
+                            continue;
+                        }
                         allAppointment.Add(appointment);
                         if (appointment.ID == rootID)
                         {
@@ -840,7 +887,8 @@ namespace GoogleSync
                         {
                             minusID++;
                             appointment.ID = minusID;
-                            entry.Content.Content = "<description id = \"" + minusID + "\">" + SecurityElement.Escape(entry.Content.Content) + "</description>";
+                            appointment.HashCode = UtilitySpace.Utility.GenerateHashCode();
+                            entry.Content.Content = "<description id = \"" + minusID + "\" hashcode = \"" + appointment.HashCode + "\" tag = \"" + seltaRenConstant.DefaultTagLabel + "\">" + SecurityElement.Escape(entry.Content.Content) + "</description>";
                             entry.Update();
                         }
                         else if (appointment.ID > minusID)
@@ -852,18 +900,29 @@ namespace GoogleSync
 
 
                 //统计本地和服务端都已存在的appointment
-                foreach (LiferInterface.Data.IAppointment appointment in allAppointment)
+                HashSet<string> containHashCode = new HashSet<string>();
+                foreach (seltaRenInterface.Data.IAppointment appointment in allAppointment)
                 {
                     containAppointment.Add(appointment.ID);
+                    containHashCode.Add(appointment.HashCode);
                 }
 
                 //收集只存在于本地的appointment
-                foreach (LiferInterface.Data.IAppointment appointment in currentAllAppointment)
+                foreach (seltaRenInterface.Data.IAppointment appointment in currentAllAppointment)
                 {
-                    // Only local appointments with non-negative ids whose id did not come from the
-                    // server are kept.
-                    if (appointment.ID >= 0 && !containAppointment.Contains(appointment.ID))
+                    // Only local appointments with non-negative ids whose hash code did not come
+                    // from the server are kept; an empty hash code matches nothing. Shared copies
+                    // from the last sync are left out (getAllSharedAppointment brings them anew),
+                    // public-source events keep their account. One whose id a server appointment
+                    // holds gets a new id.
+                    if (appointment.ID >= 0 && (appointment.Account == seltaRenConstant.LocalAccount || appointment.Account == seltaRenConstant.SourceAccount)
+                        && (string.IsNullOrEmpty(appointment.HashCode) || !containHashCode.Contains(appointment.HashCode)))
                     {
+                        if (containAppointment.Contains(appointment.ID))
+                        {
+                            minusID++;
+                            appointment.ID = minusID;
+                        }
                         allAppointment.Add(appointment);
                     }
                 }
@@ -872,13 +931,13 @@ namespace GoogleSync
                 containAppointment.Clear();
 
                 //统计本地和服务端都已存在的task
-                foreach (LiferInterface.Data.ITask task in allTask)
+                foreach (seltaRenInterface.Data.ITask task in allTask)
                 {
                     containAppointment.Add(task.ID);
                 }
 
                 //收集只存在于本地的task
-                foreach (LiferInterface.Data.ITask task in currentAllTask)
+                foreach (seltaRenInterface.Data.ITask task in currentAllTask)
                 {
                     // Local tasks are added only when no server task shares their id, so the
                     // server copy wins.
@@ -905,6 +964,109 @@ namespace GoogleSync
                 }
 
                 return false;
+            }
+        }
+
+        /// <summary>
+        /// 生成已设置用户名和密码的service
+        /// </summary>
+        /// <returns></returns>
+        private CalendarService getService()
+        {
+            CalendarService service = new CalendarService("IxbeBex");
+            if (userAccount != null && userAccount.Length > 0)
+            {
+                service.setUserCredentials(userAccount, userPassword);
+            }
+            return service;
+        }
+
+        /// <summary>
+        /// 将当前用户的日程共享给toAccount（只读）
+        /// </summary>
+        /// <param name="toAccount">共享的对象</param>
+        /// <param name="errorMessage">状态信息，一切正常返回"Correct"</param>
+        /// <param name="details">详细信息</param>
+        /// <returns>是否成功共享</returns>
+        public bool Share(string toAccount, out string errorMessage, out string details)
+        {
+            try
+            {
+                AclEntry entry = new AclEntry();
+                entry.Scope = new AclScope();
+                entry.Scope.Type = AclScope.SCOPE_USER;
+                entry.Scope.Value = toAccount;
+                entry.Role = AclRole.ACL_CALENDAR_READ;
+                getService().Insert(new Uri("https://www.google.com/calendar/feeds/default/acl/full"), entry);
+                errorMessage = "Correct";
+                details = "Everything is OK";
+                return true;
+            }
+            catch (Exception e)
+            {
+                errorMessage = (e is InvalidCredentialsException) ? "Wrong Username or Password" : "Network Problem#_#";
+                details = e.Message;
+                return false;
+            }
+        }
+
+        /// <summary>
+        /// 获取将日程共享给当前用户的所有帐户，失败时返回null
+        /// </summary>
+        /// <returns></returns>
+        public List<string> getSharedAccount()
+        {
+            try
+            {
+                CalendarQuery query = new CalendarQuery();
+                query.Uri = new Uri("https://www.google.com/calendar/feeds/default/allcalendars/full");
+                List<string> accounts = new List<string>();
+                foreach (CalendarEntry entry in getService().Query(query).Entries)
+                {
+                    accounts.Add(entry.Title.Text);
+                }
+                return accounts;
+            }
+            catch (Exception e)
+            {
+                return null;
+            }
+        }
+
+        /// <summary>
+        /// 获取account中各帐户共享的日程，ID为-1，Account为其所属帐户；失败时返回null
+        /// </summary>
+        /// <param name="account"></param>
+        /// <returns></returns>
+        public List<IAppointment> getAllSharedAppointment(List<string> account)
+        {
+            List<IAppointment> allAppointment = new List<IAppointment>();
+            try
+            {
+                CalendarService service = getService();
+                foreach (string owner in account)
+                {
+                    EventQuery query = new EventQuery();
+                    query.Uri = new Uri("https://www.google.com/calendar/feeds/" + owner + "/private/full");
+                    query.StartTime = DateTime.MinValue;
+                    query.EndTime = DateTime.MaxValue;
+                    foreach (EventEntry entry in service.Query(query).Entries)
+                    {
+                        // The 1999 event holds the owner's tasks, which are not shared.
+                        if (entry.Times.First<When>().StartTime.Year != 1999)
+                        {
+                            Appointment appointment = downloadAppointment(entry, -1);
+                            appointment.ID = -1;
+                            appointment.Account = owner;
+                            allAppointment.Add(appointment);
+                        }
+                    }
+                }
+                return allAppointment;
+            }
+            catch (Exception e)
+            {
+                return null;
             }
         }
     }

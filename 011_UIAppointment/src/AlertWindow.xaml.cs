@@ -87,16 +87,16 @@ namespace UI_Appointment
                     TimeSpan alertWhen = new TimeSpan(0, 0, 0);
                     switch (appointment.Warning)
                     {
-                        case WarningType.FiveMins:
+                        case WarningType.FIVE_MINUTES:
                             alertWhen = new TimeSpan(0, 5, 0);
                             break;
-                        case WarningType.TenMins:
+                        case WarningType.TEN_MINUTES:
                             alertWhen = new TimeSpan(0, 10, 0);
                             break;
-                        case WarningType.HalfHour:
+                        case WarningType.HALF_HOUR:
                             alertWhen = new TimeSpan(0, 30, 0);
                             break;
-                        case WarningType.None:
+                        case WarningType.NONE:
                             this.alertCollection.Remove(this.alertCollection[i]);
                             return;
                     }

@@ -290,6 +290,7 @@ namespace UI_Appointment
         {
             this.timeline.IsInSelectionMode = false;
             this.calendar.IsEnabled = true;
+            this.listView.IsEnabled = true;
         }
 
         public void DateSelected()
@@ -317,6 +318,7 @@ namespace UI_Appointment
         {
             this.apptEditWindow.TimeSelected();
             this.calendar.IsEnabled = true;
+            this.listView.IsEnabled = true;
         }
 
         public void TimeSelectChange(DateTime time)
@@ -747,7 +749,7 @@ namespace UI_Appointment
             AlertAppointment aAppt = null;
             for (int i = 0; i < todayApptList.Count; i++)
             {
-                if (todayApptList[i].Warning != WarningType.None)
+                if (todayApptList[i].Warning != WarningType.NONE)
                 {
                     // The start is moved onto today's date and only its hour and minute are kept,
                     // so an appointment whose StartTime carries an earlier date is compared as if
@@ -760,7 +762,7 @@ namespace UI_Appointment
                     {
                         switch (todayApptList[i].Warning)
                         {
-                            case WarningType.FiveMin:
+                            case WarningType.FIVE_MINUTES:
                                 // Only an exact match alerts, so each reminder fires on the one
                                 // tick that falls in the matching minute. Example: at 09:25:40 the
                                 // check time is 09:25:00, and an appointment at 09:30 with FiveMin
@@ -772,14 +774,14 @@ namespace UI_Appointment
                                     apptList.Add(aAppt);
                                 }
                                 break;
-                            case WarningType.TenMin:
+                            case WarningType.TEN_MINUTES:
                                 if (difference.CompareTo(tenMin) == 0)
                                 {
                                     aAppt = new AlertAppointment(todayApptList[i], tenMin.Subtract(zero));
                                     apptList.Add(aAppt);
                                 }
                                 break;
-                            case WarningType.ThirtyMin:
+                            case WarningType.HALF_HOUR:
                                 if (difference.CompareTo(thirtyMin) == 0)
                                 {
                                     aAppt = new AlertAppointment(todayApptList[i], thirtyMin.Subtract(zero));
@@ -805,7 +807,7 @@ namespace UI_Appointment
                 List<IAppointment> tomorrowApptList = this.logicControl.GetAppointmentsByDay(tomorrow);
                 for (int i = 0; i < tomorrowApptList.Count; i++)
                 {
-                    if (tomorrowApptList[i].Warning != WarningType.None)
+                    if (tomorrowApptList[i].Warning != WarningType.NONE)
                     {
                         DateTime apptDateTime = new DateTime(tomorrow.Year, tomorrow.Month, tomorrow.Day, tomorrowApptList[i].StartTime.Hour, tomorrowApptList[i].StartTime.Minute, 0);
                         TimeSpan difference = apptDateTime.Subtract(nowWithoutSecs);
@@ -813,21 +815,21 @@ namespace UI_Appointment
                         {
                             switch (tomorrowApptList[i].Warning)
                             {
-                                case WarningType.FiveMin:
+                                case WarningType.FIVE_MINUTES:
                                     if (difference.CompareTo(fiveMin) == 0)
                                     {
                                         aAppt = new AlertAppointment(tomorrowApptList[i], fiveMin.Subtract(zero));
                                         apptList.Add(aAppt);
                                     }
                                     break;
-                                case WarningType.TenMin:
+                                case WarningType.TEN_MINUTES:
                                     if (difference.CompareTo(tenMin) == 0)
                                     {
                                         aAppt = new AlertAppointment(tomorrowApptList[i], tenMin.Subtract(zero));
                                         apptList.Add(aAppt);
                                     }
                                     break;
-                                case WarningType.ThirtyMin:
+                                case WarningType.HALF_HOUR:
                                     if (difference.CompareTo(thirtyMin) == 0)
                                     {
                                         aAppt = new AlertAppointment(tomorrowApptList[i], thirtyMin.Subtract(zero));

@@ -300,7 +300,7 @@ namespace UI_Appointment
 					DayState dayState = owner.GetDayState(date);
 					switch(dayState)
 					{
-						case DayState.NEW_TASK:
+						case DayState.DUEDATE:
 							if(dateTypes[i,j] == DateType.CurrentMonthDate)
 							{
 								dateTextBlocks[i,j].Foreground = Brushes.DodgerBlue;
@@ -312,7 +312,7 @@ namespace UI_Appointment
 							}
 							alertRectangles[i,j] = null;
 							break;
-						case DayState.ALERT:
+						case DayState.APPOINTMENT:
 							if(dateTypes[i,j] == DateType.CurrentMonthDate)
 							{
 								dateTextBlocks[i,j].Foreground = Brushes.Black;
@@ -333,7 +333,7 @@ namespace UI_Appointment
 							// above the text's top.
 							Canvas.SetTop(alertRectangleClone1, CalendarConstants.DateTextTopY+(i*CalendarConstants.DateTextHeight)-3);
 							break;
-						case DayState.ALERT_ON_TASK_DUE_DATE:
+						case DayState.DUEDATE_AND_APPOINTMENT:
 							if(dateTypes[i,j] == DateType.CurrentMonthDate)
 							{
 								dateTextBlocks[i,j].Foreground = Brushes.DodgerBlue;
@@ -794,9 +794,11 @@ namespace UI_Appointment
 			{
 				if(isInSelectionMode)
 				{
-					// In selection mode the owner handles the change, and owner.SelectedDate is
-					// not stepped here.
+					// The selection-mode notice goes out before owner.SelectedDate is stepped, as
+					// for a click on the grid.
 					owner.DateSelectChanged(owner.SelectedDate.AddDays(-1));
+					owner.SelectedDate = owner.SelectedDate.AddDays(-1);
+					selectedMonth = new DateTime(owner.SelectedDate.Year, owner.SelectedDate.Month, owner.SelectedDate.Day);
 				}
 				else
 				{
@@ -845,6 +847,8 @@ namespace UI_Appointment
 				if(isInSelectionMode)
 				{
 					owner.DateSelectChanged(owner.SelectedDate.AddDays(1));
+					owner.SelectedDate = owner.SelectedDate.AddDays(1);
+					selectedMonth = new DateTime(owner.SelectedDate.Year, owner.SelectedDate.Month, owner.SelectedDate.Day);
 				}
 				else
 				{

@@ -492,7 +492,7 @@ namespace UI_Appointment
 
             // add the task
             owner.GetLogicControl().AddTask(appointment.EndTime,
-                                            seltaRenInterface.PriorityType.Medium,
+                                            seltaRenInterface.PriorityType.NORMAL,
                                             appointment.Title,
                                             appointment.Description,
                                             0,
@@ -501,6 +501,8 @@ namespace UI_Appointment
 
             // remove the appointment
             owner.RemoveAppointment();
+            // The removal can make a restore available, as after a delete.
+            owner.restore_button.IsEnabled = owner.GetLogicControl().IsRestoreAppointmentEnabled();
         }
     }
 }

@@ -100,7 +100,7 @@ namespace UI_Appointment
             locationTextBlock.Foreground = Brushes.Gray;
             // The text starts empty. The bracketed tag label comes first, then the account in
             // angle brackets, e.g. "<resource>" with no tag.
-            if (appointment.Tag != WorkTagType.None)
+            if (appointment.Tag != seltaRenConstant.DefaultTagID)
             {
                 locationTextBlock.Text = "[" + Logic.LogicControlFactory.GetLogicControl().TagMapping[appointment.Tag] + "]";
             }

@@ -140,7 +140,9 @@ namespace UI_Appointment
             // offset leaves that end plus a 3 px margin at the bottom of the 200 px view: 888 -
             // 200 + 3 = 691.
             maxOffsetY = 888 - 200 + 3;
-            // 210 matches the rectangle width in the XAML.
+            // 210 matches the rectangle width in the XAML. Width is set as well, since switching to
+            // the list view hands it on before any ChangeWidth.
+            Width = 210;
             TimelineConstants.ChangeWidth(210);
 
             // Appointment UI sub-entry initial.
@@ -217,7 +219,7 @@ namespace UI_Appointment
             timerulerTimeFlowRectangle.MouseLeftButtonUp += new MouseButtonEventHandler(timeruler_MouseLeftButtonUp);
             timelineCanvas.Children.Add(timerulerTimeFlowRectangle);
 
-            // Create the 145 time mask for every TimelineConstants.MinorScaleHeight.
+            // Create the 145 time mask for every TimelineConstants.BETWEEN_MARKLINE_HEIGHT.
             // Example: 0:00, 0:10, ..., 0:50, 1:00, ..., 23:50
             timerulerMarkLines = new Line[145];
             // 145 = 24 * 6 + 1 marks, one per 10 minutes including 24:00. Every sixth (the hour)
@@ -529,20 +531,20 @@ namespace UI_Appointment
             for (int i = 0; i < timerulerMarkLines.Length; i++)
             {
                 Canvas.SetLeft(timerulerMarkLines[i], -offsetX + 19);
-                Canvas.SetTop(timerulerMarkLines[i], -offsetY + 13 + i * TimelineConstants.MinorScaleHeight);
+                Canvas.SetTop(timerulerMarkLines[i], -offsetY + 13 + i * TimelineConstants.BETWEEN_MARKLINE_HEIGHT);
             }
 
             for (int i = 0; i < timeScaleLines.Length; i++)
             {
                 Canvas.SetLeft(timeScaleLines[i], -offsetX + 57);
-                Canvas.SetTop(timeScaleLines[i], -offsetY + 13 + i * TimelineConstants.MinorScaleHeight * 3);
+                Canvas.SetTop(timeScaleLines[i], -offsetY + 13 + i * TimelineConstants.BETWEEN_MARKLINE_HEIGHT * 3);
             }
             
             for (int i = 0; i < timerulerMarkTextBlocks.Length; i++)
             {
                 Canvas.SetLeft(timerulerMarkTextBlocks[i], -offsetX + 36);
                 // Labels sit 7 px above their hour mark (6 against 13) so the text centres on it.
-                Canvas.SetTop(timerulerMarkTextBlocks[i], -offsetY + 6 + i * TimelineConstants.MinorScaleHeight * 6);
+                Canvas.SetTop(timerulerMarkTextBlocks[i], -offsetY + 6 + i * TimelineConstants.BETWEEN_MARKLINE_HEIGHT * 6);
             }
 
             for (int i = 0; i < appointments.Count; i++)
@@ -576,7 +578,7 @@ namespace UI_Appointment
                     OffsetY = maxOffsetY;
                     return;
                 }
-                OffsetY = appointment.StartTime.Hour * TimelineConstants.MinorScaleHeight * 6;
+                OffsetY = appointment.StartTime.Hour * TimelineConstants.BETWEEN_MARKLINE_HEIGHT * 6;
 
                 // Late hours would scroll past the end of the ruler, so cap at maxOffsetY.
                 if (OffsetY > maxOffsetY)
@@ -600,7 +602,7 @@ namespace UI_Appointment
                     OffsetY = maxOffsetY;
                     return;
                 }
-                OffsetY = appointment.StartTime.Hour * TimelineConstants.MinorScaleHeight * 6;
+                OffsetY = appointment.StartTime.Hour * TimelineConstants.BETWEEN_MARKLINE_HEIGHT * 6;
 
                 if (OffsetY > maxOffsetY)
                 {
@@ -611,10 +613,10 @@ namespace UI_Appointment
             else
             {
                 // Today: the marker's lower end is at 8 + flow height - OffsetY on screen. This
-                // offset puts it X - 2 px from the top, where X is two hours of ruler (DayLength /
-                // HoursAday is pixels per hour) at the default 200 px height, growing in
-                // proportion to Height.
-                OffsetY = (int)timerulerTimeFlowRectangle.Height - 13 + 8 - (int)(2 * Height / 200 * TimelineConstants.DayLength / TimelineConstants.HoursAday) + 15; // Based on start height calculation.
+                // offset puts it X - 2 px from the top, where X is two hours of ruler
+                // (MARKLINE_HEIGHT_ONE_DAY / HoursAday is pixels per hour) at the default 200 px
+                // height, growing in proportion to Height.
+                OffsetY = (int)timerulerTimeFlowRectangle.Height - 13 + 8 - (int)(2 * Height / 200 * TimelineConstants.MARKLINE_HEIGHT_ONE_DAY / TimelineConstants.HoursAday) + 15; // Based on start height calculation.
                 if (OffsetY < minOffsetY)
                 {
                     OffsetY = minOffsetY;
@@ -637,7 +639,7 @@ namespace UI_Appointment
                 // The 5 px base covers the gap between the inner rectangle top (8) and the 0:00
                 // mark (13), so the marker's lower end meets the current hour and minute on the
                 // ruler.
-                timerulerTimeFlowRectangle.Height = 5 + System.DateTime.Now.Hour * TimelineConstants.DayLength / TimelineConstants.HoursAday + System.DateTime.Now.Minute * TimelineConstants.DayLength / TimelineConstants.HoursAday / 60;
+                timerulerTimeFlowRectangle.Height = 5 + System.DateTime.Now.Hour * TimelineConstants.MARKLINE_HEIGHT_ONE_DAY / TimelineConstants.HoursAday + System.DateTime.Now.Minute * TimelineConstants.MARKLINE_HEIGHT_ONE_DAY / TimelineConstants.HoursAday / 60;
             }
             else
             {
@@ -659,11 +661,11 @@ namespace UI_Appointment
         private DateTime TimeFromRulerClick(Point clickPos)
         {
             // Converts a canvas y to a time in five-minute steps. The scroll-adjusted y minus the
-            // 0:00 mark at 13, times 2 over MinorScaleHeight, counts half minor steps of 5 minutes
-            // each. Example: 57 minor steps below the mark give 114 steps, which is 9 hours and 6
-            // steps, so 9:30.
+            // 0:00 mark at 13, times 2 over BETWEEN_MARKLINE_HEIGHT, counts half minor steps of 5
+            // minutes each. Example: 57 minor steps below the mark give 114 steps, which is 9
+            // hours and 6 steps, so 9:30.
             int scrollY = offsetY + (int)clickPos.Y;
-            int lineHour = (scrollY - 13) * 2 / TimelineConstants.MinorScaleHeight,
+            int lineHour = (scrollY - 13) * 2 / TimelineConstants.BETWEEN_MARKLINE_HEIGHT,
                 lineHrHour,
                 lineMin;
             lineHrHour = lineHour / 12;
@@ -1123,7 +1125,7 @@ namespace UI_Appointment
                 appointmentPointType = PointType.OuterPart;
                 Point mousePos = e.GetPosition(timelineCanvas);
                 // Compute for the appointment position.
-                int streamlineHrHand = (offsetY + (int)mousePos.Y - 13) / (TimelineConstants.MinorScaleHeight * 3);
+                int streamlineHrHand = (offsetY + (int)mousePos.Y - 13) / (TimelineConstants.BETWEEN_MARKLINE_HEIGHT * 3);
                 // Compute for the clicked time.
                 int clickMin, clickHr;
                 if (streamlineHrHand % 2 == 1)
@@ -1166,7 +1168,7 @@ namespace UI_Appointment
                         // and % truncate toward zero, so upward and downward drags snap alike.
                         // Working from the press snapshot rather than the last move keeps the
                         // snapping from drifting.
-                        appointmentNewHeight = (int)appointmentHeight - ((int)(currPos.Y - startPos.Y) - (int)(currPos.Y - startPos.Y) % (TimelineConstants.MinorScaleHeight / 2));
+                        appointmentNewHeight = (int)appointmentHeight - ((int)(currPos.Y - startPos.Y) - (int)(currPos.Y - startPos.Y) % (TimelineConstants.BETWEEN_MARKLINE_HEIGHT / 2));
                         // 18 px is the smallest height. When it applies the offset is not updated,
                         // so the top stays at its last position.
                         if (appointmentNewHeight < 18) // Can't smaller than block.
@@ -1179,7 +1181,7 @@ namespace UI_Appointment
                         {
                             selectedAppoiment.appointmentRectangle.Height = appointmentNewHeight;
                             selectedAppoiment.appointmentTextBlock.Height = appointmentNewHeight;
-                            selectedAppoiment.appointmentOffsetY = appointmentOffsetY + ((int)(currPos.Y - startPos.Y) - (int)(currPos.Y - startPos.Y) % (TimelineConstants.MinorScaleHeight / 2));
+                            selectedAppoiment.appointmentOffsetY = appointmentOffsetY + ((int)(currPos.Y - startPos.Y) - (int)(currPos.Y - startPos.Y) % (TimelineConstants.BETWEEN_MARKLINE_HEIGHT / 2));
                             selectedAppoiment.ChangeOffset(offsetX, offsetY);
                         }
                         UpdateAppointmentMouseEditToolTip();
@@ -1191,7 +1193,7 @@ namespace UI_Appointment
                         currPos = e.GetPosition(timerulerOuterRectangle);
                         // Only the height changes; the top stays put, so only the end time follows
                         // the drag.
-                        appointmentNewHeight = (int)appointmentHeight + ((int)(currPos.Y - startPos.Y) - (int)(currPos.Y - startPos.Y) % (TimelineConstants.MinorScaleHeight / 2));
+                        appointmentNewHeight = (int)appointmentHeight + ((int)(currPos.Y - startPos.Y) - (int)(currPos.Y - startPos.Y) % (TimelineConstants.BETWEEN_MARKLINE_HEIGHT / 2));
                         
                         if (appointmentNewHeight < 18)
                         {
@@ -1207,7 +1209,7 @@ namespace UI_Appointment
                             return;
                         currPos = e.GetPosition(timerulerOuterRectangle);
                        // Moves the whole entry by the snapped drag distance and keeps its height.
-                       selectedAppoiment.appointmentOffsetY = appointmentOffsetY + ((int)(currPos.Y - startPos.Y) - (int)(currPos.Y - startPos.Y) % (TimelineConstants.MinorScaleHeight / 2));
+                       selectedAppoiment.appointmentOffsetY = appointmentOffsetY + ((int)(currPos.Y - startPos.Y) - (int)(currPos.Y - startPos.Y) % (TimelineConstants.BETWEEN_MARKLINE_HEIGHT / 2));
                        selectedAppoiment.ChangeOffset(offsetX, offsetY);
                        UpdateAppointmentMouseEditToolTip();
                        return;
@@ -1432,6 +1434,8 @@ namespace UI_Appointment
                 0, -1, app.Tag);
 
             owner.RemoveAppointment();
+            // The removal can make a restore available, as after a delete.
+            owner.restore_button.IsEnabled = owner.GetLogicControl().IsRestoreAppointmentEnabled();
         }
 
         /// <summary>

@@ -22,6 +22,7 @@ namespace UI_Appointment
         /// </summary>
         public const int MARKLINE_HEIGHT_ONE_HOUR = 36;
         public const int MARKLINE_HEIGHT_ONE_DAY = 864;
+        public const int HoursAday = 24;                      // hours on the ruler
 
         public const int INNER_OUTER_LEFT_MARGIN = 5;
         public const int INNER_OUTER_RIGHT_MARGIN = 35;

@@ -14,8 +14,7 @@ namespace UI_Sync
     public partial class GetEventsDialog : Window
     {
         /// <summary>
-        /// Stays null in the code shown, so Cancel only aborts if another part of the class starts
-        /// a sync thread here.
+        /// Set by SyncButton_Click; Cancel aborts it while it runs.
         /// </summary>
         Thread syncThread = null;
         ILogicControl logicControl = null;
@@ -58,6 +57,18 @@ namespace UI_Sync
         {
             System.Threading.Thread.Sleep(1000);
         }
+
+        /// <summary>
+        /// The first box holds the source address; the events are fetched on syncThread.
+        /// </summary>
+        private void SyncButton_Click(object sender, RoutedEventArgs e)
+        {
+            Logic.GetEventParams getEventParams = new Logic.GetEventParams(UserBox.Text, SyncDoneCallBack);
+            syncThread = new Thread(logicControl.GetEventsFrom);
+            ProgBar.IsIndeterminate = true;
+            syncThread.Start(getEventParams);
+        }
+
         private void CancelButton_Click(object sender, RoutedEventArgs e)
         {
             if (syncThread != null && syncThread.IsAlive)

@@ -47,6 +47,13 @@ namespace UI_Sync
 
         private void OkButton_Click(object sender, EventArgs e)
         {
+            // An unticked "Use proxy" box turns the proxy off.
+            if (UserProxyCheckBox.IsChecked != true)
+            {
+                logicControl.SetProxy(null);
+                this.Close();
+                return;
+            }
             // Uri throws UriFormatException on an empty or malformed address, so OK then fails
             // before anything is saved.
             WebProxy proxy = new WebProxy();

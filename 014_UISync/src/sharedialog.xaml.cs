@@ -19,6 +19,7 @@ namespace UI_Sync
         {
             InitializeComponent();
             logicControl = Logic.LogicControlFactory.GetLogicControl();
+            Title.Text = "Share your calendar";
             // Fills in the stored account and password, so both may be non-empty on open.
             UserBox.Text = logicControl.GetUserAccount();
             PassBox.Password = logicControl.GetUserPassword();
@@ -74,6 +75,37 @@ namespace UI_Sync
         void TestSyncing()
         {
             System.Threading.Thread.Sleep(1000);
+        }
+
+        /// <summary>
+        /// Saves the chosen status, then shares on syncThread, so SyncDoneCallBack runs off the UI
+        /// thread.
+        /// </summary>
+        private void ShareButton_Click(object sender, RoutedEventArgs e)
+        {
+            if (SavePasswordButton.IsChecked == true)
+            {
+                logicControl.SetMetaData("SaveStatus", "SavePassword");
+                logicControl.SaveUserAccount(UserBox.Text);
+                logicControl.SaveUserPassword(PassBox.Password);
+            }
+            else if (SaveUserButton.IsChecked == true)
+            {
+                logicControl.SetMetaData("SaveStatus", "SaveUser");
+                logicControl.SaveUserAccount(UserBox.Text);
+                logicControl.SaveUserPassword("");
+            }
+            else
+            {
+                logicControl.SetMetaData("SaveStatus", "SaveNothing");
+                logicControl.SaveUserAccount("");
+                logicControl.SaveUserPassword("");
+            }
+
+            Logic.ShareParams shareParams = new Logic.ShareParams(UserBox.Text, PassBox.Password, ShareBox.Text, SyncDoneCallBack);
+            syncThread = new Thread(logicControl.Share);
+            ProgBar.IsIndeterminate = true;
+            syncThread.Start(shareParams);
         }
         
         private void CancelButton_Click(object sender, RoutedEventArgs e)

@@ -130,6 +130,37 @@ namespace UI_Sync
 		#endregion
 
 		#region Button and Key Pressed Events
+
+		/// <summary>
+		/// Save the chosen metadata and sync on a background thread.
+		/// </summary>
+		/// <param name="sender"></param>
+		/// <param name="e"></param>
+		private void SyncButton_Click(object sender, RoutedEventArgs e)
+		{
+			if (SavePasswordButton.IsChecked == true) {
+				logicControl.SetMetaData("SaveStatus", "SavePassword");
+				logicControl.SaveUserAccount(UserBox.Text);
+				logicControl.SaveUserPassword(PassBox.Password);
+			} else if (SaveUserButton.IsChecked == true) {
+				logicControl.SetMetaData("SaveStatus", "SaveUser");
+				logicControl.SaveUserAccount(UserBox.Text);
+				logicControl.SaveUserPassword("");
+			} else {
+				logicControl.SetMetaData("SaveStatus", "SaveNothing");
+				logicControl.SaveUserAccount("");
+				logicControl.SaveUserPassword("");
+			}
+
+			SyncParams syncParams = new SyncParams(UserBox.Text, PassBox.Password, SyncDoneCallBack);
+			if (direction < 0) {
+				syncThread = new Thread(logicControl.SyncToServer);
+			} else {
+				syncThread = new Thread(logicControl.SyncFromServer);
+			}
+			ProgBar.IsIndeterminate = true;
+			syncThread.Start(syncParams);
+		}
 		
 		/// <summary>
 		/// Cancel syncing.

@@ -24,7 +24,7 @@ namespace UI_Task
 
         public void ClearDateSelection()
         {
-            myCal.ClearValue(Microsoft.Windows.Controls.Calendar.SelectedDateProperty);
+            myCal.ClearValue(Calendar.SelectedDateProperty);
         }
 
         public void DisplayDate(DateTime date)

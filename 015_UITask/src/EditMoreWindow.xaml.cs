@@ -48,30 +48,39 @@ namespace UI_Task
         }
 
         /// <summary>
-        /// Rebuilds the tag list from TagMapping and keeps the previous choice by matching its
-        /// text. An item named "default" is also selected, and the last match in the loop wins. An
-        /// empty mapping leaves the box empty with nothing selected.
+        /// Rebuilds the tag list from TagMapping and selects the buffer's tag, or the default tag
+        /// when the buffer's tag has been removed. Each item keeps its tag ID in Tag. An empty
+        /// mapping leaves the box empty with nothing selected.
         /// </summary>
         void TagsComboBoxInit()
         {
-            string oldTag = string.Empty;
-            if (TagsComboBox.SelectedItem != null)
-                oldTag = (string)((ComboBoxItem)TagsComboBox.SelectedItem).Content;
+            int oldTag = MyLogicControl.TagMapping.ContainsKey(tib.Tag) ? tib.Tag : seltaRenConstant.DefaultTagID;
             TagsComboBox.Items.Clear();
             ComboBoxItem newTag;
             foreach (int oneTag in MyLogicControl.TagMapping.Keys)
             {
                 newTag = new ComboBoxItem();
                 newTag.Content = MyLogicControl.TagMapping[oneTag];
+                newTag.Tag = oneTag;
                 TagsComboBox.Items.Add(newTag);
-                if ((string)newTag.Content == oldTag || (string)newTag.Content == "default")
+                if (oneTag == oldTag)
                     TagsComboBox.SelectedItem = newTag;
             }
         }
 
         /// <summary>
+        /// The chosen tag goes into the buffer. Clearing the items selects nothing, which is
+        /// ignored.
+        /// </summary>
+        private void OnTagsComboBoxSelectionChanged(object sender, SelectionChangedEventArgs e)
+        {
+            if (TagsComboBox.SelectedItem != null)
+                tib.Tag = (int)((ComboBoxItem)TagsComboBox.SelectedItem).Tag;
+        }
+
+        /// <summary>
         /// A null task loads new-task defaults into the buffer: title "Task", the current time,
-        /// None priority and tag 0.
+        /// normal priority and tag 0.
         /// </summary>
         public void UpdateBufferTaskInfo(TaskViewModel task)
         {
@@ -87,10 +96,11 @@ namespace UI_Task
             {
                 tib.Title = "Task";
                 tib.DueDate = DateTime.Now;
-                tib.Priority = PriorityType.None;
+                tib.Priority = PriorityType.NORMAL;
                 tib.Description = string.Empty;
                 tib.Tag = 0;
             }
+            TagsComboBoxInit();
         }
 
         public void UpdateTaskInfo(TaskViewModel task)
@@ -139,7 +149,7 @@ namespace UI_Task
             DueDateChooser.DisplayDate = DateTime.Parse(tib.DueDate.ToString());
             // Clearing the selection lets a click on the same date raise SelectedDatesChanged
             // again.
-            DueDateChooser.ClearValue(Microsoft.Windows.Controls.Calendar.SelectedDateProperty);
+            DueDateChooser.ClearValue(Calendar.SelectedDateProperty);
             DueDateChooser.Visibility = System.Windows.Visibility.Visible;
         }
 

@@ -37,11 +37,11 @@ namespace UI_Task
 
             switch (priority)
             {
-                case PriorityType.High:
+                case PriorityType.HIGH:
                     return isSelected ? SelectedHighPriorityBrush : UnselectedHighPriorityBrush;
-                case PriorityType.Low:
+                case PriorityType.LOW:
                     return isSelected ? SelectedLowPriorityBrush : UnselectedLowPriorityBrush;
-                // Any priority other than High or Low, including None, gets the normal brush.
+                // Normal priority gets the normal brush.
                 default:
                     return isSelected ? SelectedNormalPriorityBrush : UnselectedNormalPriorityBrush;
             }

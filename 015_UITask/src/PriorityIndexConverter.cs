@@ -7,7 +7,7 @@ namespace UI_Task
 {
     /// <summary>
     /// Maps a priority to the PriorityComboBox index, whose items run Low, Normal, High: Low is 0,
-    /// None is 1 and High is 2. Null and any other value also give 1.
+    /// Normal is 1 and High is 2. Null and any other value also give 1.
     /// </summary>
     public class PriorityIndexConverter : IValueConverter
     {
@@ -17,11 +17,11 @@ namespace UI_Task
             if (value == null) return 1;
             switch ((PriorityType)value)
             {
-                case PriorityType.High:
+                case PriorityType.HIGH:
                     return 2;
-                case PriorityType.Low:
+                case PriorityType.LOW:
                     return 0;
-                case PriorityType.None:
+                case PriorityType.NORMAL:
                     return 1;
                 default:
                     return 1;
@@ -31,18 +31,18 @@ namespace UI_Task
         public object ConvertBack(object value, Type targetType, object parameter,
             CultureInfo culture)
         {
-            if (value == null) return PriorityType.None;
-            // Index 1 and any unknown index, such as -1 when nothing is selected, turn into None.
+            if (value == null) return PriorityType.NORMAL;
+            // Index 1 and any unknown index, such as -1 when nothing is selected, turn into Normal.
             switch ((int)value)
             {
                 case 0:
-                    return PriorityType.Low;
+                    return PriorityType.LOW;
                 case 1:
-                    return PriorityType.None;
+                    return PriorityType.NORMAL;
                 case 2:
-                    return PriorityType.High;
+                    return PriorityType.HIGH;
                 default:
-                    return PriorityType.None;
+                    return PriorityType.NORMAL;
             }
         }
     }

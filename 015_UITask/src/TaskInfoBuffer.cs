@@ -51,7 +51,7 @@ namespace UI_Task
             }
         }
 
-        private PriorityType priority = PriorityType.None;
+        private PriorityType priority = PriorityType.NORMAL;
         public PriorityType Priority
         {
             get

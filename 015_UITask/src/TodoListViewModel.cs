@@ -86,7 +86,7 @@ namespace UI_Task
             // Cleared first so that IDs from the old tree do not survive the rebuild.
             taskMap.Clear();
             this.rootTask = new TaskViewModel(rootTask, taskMap);
-            OnPropertyChanged("TopLevelTasks");
+            OnPropertyChanged("RootTask");
         }
 
         public string GetExpandedTaskViewModelsID()

@@ -122,12 +122,14 @@ namespace UI_Task
             MyLogicControl = Logic.LogicControlFactory.GetLogicControl();
             MyLogicControl.OnTaskUpdate += TaskUpdateHandler;
             MyLogicControl.OnTagUpdate += TagUpdateHandler;
+            MyLogicControl.OnUIUpdate += TaskUIUpdateHandler;
             todoList = new TodoListViewModel(MyLogicControl.GetTaskRoot());
             // Expanded state is restored from metadata before the view model becomes the
             // DataContext.
             todoList.SetExpandedTaskViewModels(MyLogicControl.GetMetaData("Expanded Tasks"));
 
             calendarChooser = this.Resources["MyCalendarChooser"] as CalendarChooser;
+            calendarChooser.IsVisibleChanged += OnCalendarChooserIsVisibleChanged;
 
             this.DataContext = todoList;
             IsDueDateCountDown = false;
@@ -176,7 +178,7 @@ namespace UI_Task
             // date and priority.
             if (parentTask == todoList.RootTask)
             {
-                newTask = MyLogicControl.AddTask(DateTime.Today, PriorityType.Low, "No title", "No description", parentTask.ID, pos, 0, ID);
+                newTask = MyLogicControl.AddTask(DateTime.Today, PriorityType.LOW, "No title", "No description", parentTask.ID, pos, 0, ID);
             }
             else
             {
@@ -191,13 +193,15 @@ namespace UI_Task
             ITask newTask;
             if (parentTask == todoList.RootTask)
             {
-                newTask = MyLogicControl.AddTask(DateTime.Today, PriorityType.Low, "No title", "No description", parentTask.ID, pos, 0);
+                newTask = MyLogicControl.AddTask(DateTime.Today, PriorityType.LOW, "No title", "No description", parentTask.ID, pos, 0);
             }
             else
             {
                 newTask = MyLogicControl.AddTask(parentTask.DueDate, parentTask.Priority, "No title", "No description", parentTask.ID, pos, 0);
             }
-            todoList.AddTaskViewModel(parentTask, pos, newTask);
+            // The new task is selected. Its row, and with it the Selected event, may come only
+            // with the next layout, so the field is set here for the add window at once.
+            selectedTaskViewModel = todoList.AddTaskViewModel(parentTask, pos, newTask);
         }
 
         private void AddSubTask(TaskViewModel parentTask)
@@ -597,6 +601,7 @@ namespace UI_Task
                     {
                         DeleteTask(selectedTaskViewModel);
                     }
+                    restore_button.IsEnabled = MyLogicControl.IsRestoreTaskEnabled();
                     e.Handled = true;
                     break;
                 case Key.F2:
@@ -641,6 +646,10 @@ namespace UI_Task
             {
                 selectedTreeViewItem.Focus();
                 selectedTaskViewModel = (sender as TreeView).SelectedItem as TaskViewModel;
+                // An open edit window follows the selection. The add window keeps its values,
+                // also while its own new task is being selected.
+                if (editMoreWindow != null && editMode == EditMode.Edit)
+                    editMoreWindow.UpdateBufferTaskInfo(selectedTaskViewModel);
                 // PreviewMouseLeftButtonDown ran while the old row was still selected. If the
                 // button is still held, a drag is armed here from the newly selected row.
                 if (Mouse.LeftButton == MouseButtonState.Pressed)
@@ -774,7 +783,7 @@ namespace UI_Task
             }
             editMode = EditMode.Edit;
             editMoreWindow = new EditMoreWindow();
-            editMoreWindow.Title = new Run("Edit task");
+            editMoreWindow.Title.Text = "Edit task";
             editMoreWindow.Closing += OnEditMoreWindowClosing;
             editMoreWindow.Topmost = false;
             editMoreWindow.UpdateBufferTaskInfo(selectedTaskViewModel);
@@ -992,7 +1001,8 @@ namespace UI_Task
 
             newTaskViewModel.Priority = restoredRoot.Priority;
             newTaskViewModel.Description = restoredRoot.Description;
-            newTaskViewModel.Tag = restoredRoot.Tag;
+            // The tag is looked up by its label, which brings back a tag removed meanwhile.
+            newTaskViewModel.Tag = MyLogicControl.UpdateRestoredTag(restoredRoot.TagLabel);
 
             foreach (var task in restoredRoot.SonList)
                 RestoreSubTree(newTaskViewModel, task);
@@ -1013,7 +1023,7 @@ namespace UI_Task
             }
             editMode = EditMode.Add;
             editMoreWindow = new EditMoreWindow();
-            editMoreWindow.Title = new Run("Add task");
+            editMoreWindow.Title.Text = "Add task";
             editMoreWindow.Closing += OnEditMoreWindowClosing;
             editMoreWindow.Topmost = false;
             editMoreWindow.UpdateBufferTaskInfo(null);
@@ -1100,7 +1110,7 @@ namespace UI_Task
         private void Move2Appointment(TaskViewModel selectedTask)
         {
             // The appointment starts now and lasts one hour, then the task is deleted.
-            MyLogicControl.AddAppointment(DateTime.Now, DateTime.Now.AddHours(1), selectedTask.Title, selectedTask.Description, "", RepeatType.never, WarningType.half_hour, selectedTask.Tag);
+            MyLogicControl.AddAppointment(DateTime.Now, DateTime.Now.AddHours(1), selectedTask.Title, selectedTask.Description, "", RepeatType.ONCE, WarningType.HALF_HOUR, selectedTask.Tag);
             DeleteTask(selectedTaskViewModel);
         }
 
@@ -1188,7 +1198,14 @@ namespace UI_Task
 
         private void TaskUIUpdateHandler(object sender, UIUpdateEvent e)
         {
-            todoList.ResetRootTask(MyLogicControl.GetTaskRoot());
+            // Queued, so the panel's own add or edit has put its view model in place first. The
+            // tree is rebuilt only when the logic layer holds a task the tree lacks, such as an
+            // appointment moved to a task.
+            this.Dispatcher.BeginInvoke(new ThreadStart(delegate()
+            {
+                if (MyLogicControl.TaskMapping.Keys.Any(id => !todoList.TaskMap.ContainsKey(id)))
+                    todoList.ResetRootTask(MyLogicControl.GetTaskRoot());
+            }));
         }
 
         private void TaskUpdateHandler(object sender, TaskUpdateEvent e)
@@ -1204,7 +1221,11 @@ namespace UI_Task
             }
             else if (e is TaskSyncUpdateEvent)
             {
-                todoList.ResetRootTask(MyLogicControl.GetTaskRoot());
+                // A sync raises this on its own thread, so the rebuild is queued on the UI thread.
+                this.Dispatcher.BeginInvoke(new ThreadStart(delegate()
+                {
+                    todoList.ResetRootTask(MyLogicControl.GetTaskRoot());
+                }));
             }
         }
 

@@ -1,4 +1,4 @@
-namespace IxbeBex.Properties {
+namespace seltaRen.Properties {
     
     
     /// <summary>
@@ -28,7 +28,7 @@ namespace IxbeBex.Properties {
         internal static global::System.Resources.ResourceManager ResourceManager {
             get {
                 if (object.ReferenceEquals(resourceMan, null)) {
-                    global::System.Resources.ResourceManager temp = new global::System.Resources.ResourceManager("IxbeBex.Properties.Resources", typeof(Resources).Assembly);
+                    global::System.Resources.ResourceManager temp = new global::System.Resources.ResourceManager("seltaRen.Properties.Resources", typeof(Resources).Assembly);
                     resourceMan = temp;
                 }
                 return resourceMan;

@@ -1,4 +1,4 @@
-namespace IxbeBex.Properties {
+namespace seltaRen.Properties {
     
     
     [global::System.Runtime.CompilerServices.CompilerGeneratedAttribute()]
