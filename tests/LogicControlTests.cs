@@ -209,5 +209,135 @@ namespace Tests
             Assert.Equal(seltaRenConstant.DefaultTagID, app.Tag);
             Assert.Equal(seltaRenConstant.DefaultTagID, Reloaded(reloaded => reloaded.GetTaskByID(task.ID)).Tag);
         }
+    
+        private class CallBackResult
+        {
+            public bool IsSuccess;
+            public string Message;
+
+            public void Done(bool isSuccess, string message, string details)
+            {
+                IsSuccess = isSuccess;
+                Message = message;
+            }
+        }
+
+        private CallBackResult Run(Action<object> job, Func<SyncCallBack, object> makeParams)
+        {
+            CallBackResult result = new CallBackResult();
+            job(makeParams(result.Done));
+            return result;
+        }
+
+        [Fact]
+        public void SyncSendsDeletionsBringsSharedAppointmentsAndFiltersThem()
+        {
+            const string user = "logic.user@example.com";
+            const string friend = "logic.friend@example.com";
+            ITask kept = AddTask("sync kept", 0);
+            ITask keptSon = AddTask("sync kept son", kept.ID);
+            ITask deleted = AddTask("sync deleted", 0);
+            ITask deletedSon = AddTask("sync deleted son", deleted.ID);
+            DateTime day = new DateTime(2045, 6, 6, 9, 0, 0);
+            AddAppointment(day, "sync own", RepeatType.ONCE);
+            Assert.True(Run(logic.SyncToServer, cb => new SyncParams(user, "secret", cb)).IsSuccess);
+
+            logic.RemoveTask(deleted.ID);
+            Assert.True(Run(logic.SyncToServer, cb => new SyncParams(user, "secret", cb)).IsSuccess);
+            ITask local = AddTask("sync local", 0);
+            ITask localSon = AddTask("sync local son", local.ID);
+            Assert.True(Run(logic.SyncFromServer, cb => new SyncParams(user, "secret", cb)).IsSuccess);
+            Assert.Equal(new[] { keptSon.ID }, logic.GetTaskByID(kept.ID).SonList.Select(t => t.ID));
+            Assert.Equal(new[] { localSon.ID }, logic.GetTaskByID(local.ID).SonList.Select(t => t.ID));
+
+            // The friend puts an appointment on the server and shares the calendar with the user.
+            string message, details;
+            GoogleSync.GoogleSyncFactory.GetGoogleSync(friend, "other").SyncToServer(new List<ITask>(), new List<string>(),
+                new List<IAppointment> { new Data.Appointment(1, day.AddHours(2), day.AddHours(3), "sync shared", "", "", WarningType.NONE,
+                    RepeatType.ONCE, 0, "default", Guid.NewGuid().ToString("N")) }, new List<string>(), out message, out details);
+            Assert.True(Run(logic.Share, cb => new ShareParams(friend, "other", user, cb)).IsSuccess);
+
+            // A fresh start on the same database, as on another machine: everything comes back but the deleted tree.
+            logic.DeleteAllRestoredTasks();
+            logic.ClearAll();
+            Assert.True(Run(logic.SyncFromServer, cb => new SyncParams(user, "secret", cb)).IsSuccess);
+            Assert.Equal("sync kept", logic.GetTaskByID(kept.ID).Title);
+            Assert.Null(logic.GetTaskByID(deleted.ID));
+            Assert.Null(logic.GetTaskByID(deletedSon.ID));
+            Func<IEnumerable<string>> titles = () => logic.GetAppointmentsByDay(day).Select(a => a.Title).Where(t => t.StartsWith("sync")).OrderBy(t => t);
+            Assert.Equal(new[] { "sync own", "sync shared" }, titles());
+            Assert.Equal(friend, logic.getSharedAppointmentByAccount(friend).Single().Account);
+
+            logic.SetAccountDisplay(new Dictionary<string, bool> { { friend, false }, { seltaRenConstant.LocalAccount, true } }, true);
+            Assert.Equal(new[] { "sync own" }, titles());
+            logic.SetAccountDisplay(new Dictionary<string, bool> { { friend, true }, { seltaRenConstant.LocalAccount, true } }, true);
+
+            CallBackResult wrong = Run(logic.SyncToServer, cb => new SyncParams(user, "not the password", cb));
+            Assert.False(wrong.IsSuccess);
+            Assert.Equal("Wrong Username or Password", wrong.Message);
+        }
+
+        [Fact]
+        public void EventsFromAPublicSourceAreAddedOnceThroughTheProxySetting()
+        {
+            // A small HTTP server on this machine; it answers direct and proxied requests alike.
+            TcpListener listener = new TcpListener(IPAddress.Loopback, 0);
+            listener.Start();
+            string local = "http://127.0.0.1:" + ((IPEndPoint)listener.LocalEndpoint).Port + "/";
+            Thread server = new Thread(() =>
+            {
+                try
+                {
+                    while (true)
+                    {
+                        using (TcpClient client = listener.AcceptTcpClient())
+                        {
+                            NetworkStream stream = client.GetStream();
+                            StreamReader reader = new StreamReader(stream);
+                            while (!string.IsNullOrEmpty(reader.ReadLine()))
+                            {
+                            }
+                            string body = "<events><instance><begin>2046-07-07T09:00:00</begin>"
+                                + "<end>2046-07-07T10:00:00</end><name>talk</name><location>hall</location>"
+                                + "<extra-info>public talk</extra-info></instance></events>";
+                            byte[] response = Encoding.UTF8.GetBytes("HTTP/1.1 200 OK\r\nContent-Type: text/xml\r\nContent-Length: "
+                                + Encoding.UTF8.GetByteCount(body) + "\r\nConnection: close\r\n\r\n" + body);
+                            stream.Write(response, 0, response.Length);
+                        }
+                    }
+                }
+                catch (Exception)
+                {
+                }
+            });
+            server.IsBackground = true;
+            server.Start();
+            try
+            {
+                DateTime day = new DateTime(2046, 7, 7);
+                Assert.True(Run(logic.GetEventsFrom, cb => new GetEventParams(local + "events", cb)).IsSuccess);
+                Assert.True(Run(logic.GetEventsFrom, cb => new GetEventParams(local + "events", cb)).IsSuccess);
+                IAppointment talk = logic.GetAppointmentsByDay(day).Single(a => a.Title == "talk");
+                Assert.Equal("hall", talk.Location);
+                Assert.Equal(seltaRenConstant.SourceAccount, talk.Account);
+
+                logic.SetAccountDisplay(logic.AccountDisplay, false);
+                Assert.DoesNotContain(logic.GetAppointmentsByDay(day), a => a.Title == "talk");
+                logic.SetAccountDisplay(logic.AccountDisplay, true);
+
+                // A name that resolves nowhere is reached only through the proxy.
+                logic.SetProxy(new WebProxy(local));
+                Assert.True(Run(logic.GetEventsFrom, cb => new GetEventParams("http://events.invalid/events", cb)).IsSuccess);
+                logic.SetProxy(null);
+                CallBackResult direct = Run(logic.GetEventsFrom, cb => new GetEventParams("http://events.invalid/events", cb));
+                Assert.False(direct.IsSuccess);
+                Assert.Equal("Get event failed", direct.Message);
+                Assert.Single(logic.GetAppointmentsByDay(day), a => a.Title == "talk");
+            }
+            finally
+            {
+                listener.Stop();
+            }
+        }
     }
 }
