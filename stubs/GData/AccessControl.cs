@@ -12,7 +12,7 @@ namespace Google.GData.AccessControl
 
     public class AclRole
     {
-        public static readonly AclRole ACL_CALENDAR_READ = new AclRole("http://schemas.google.com/gCal/2005#read");
+        public static readonly AclRole ACL_CALENDAR_READ = new AclRole("read");
 
         public AclRole(string value)
         {

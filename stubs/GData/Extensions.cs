@@ -37,13 +37,7 @@ namespace Google.GData.Extensions
     {
         public enum ReminderMethod
         {
-            unspecified,
-            alert,
-            all,
-            email,
-            none,
-            popup,
-            sms
+            popup
         }
 
         public ReminderMethod Method { get; set; }
