@@ -126,6 +126,27 @@ namespace Tests
         }
 
         [Fact]
+        public void TreeReadFromDiskKeepsItsTagOnEveryRemovedNode()
+        {
+            int tag = logic.AddTagType("Winter");
+            ITask root = logic.AddTask(new DateTime(2045, 1, 1), PriorityType.LOW, "winter root", "", 0, -1, tag);
+            logic.AddTask(new DateTime(2045, 1, 1), PriorityType.LOW, "winter first", "", root.ID, -1, tag);
+            logic.AddTask(new DateTime(2045, 1, 1), PriorityType.LOW, "winter second", "", root.ID, -1, tag);
+
+            // After a restart, as the task panel restores each node of the deleted tree.
+            List<string> labels = Reloaded(reloaded =>
+            {
+                reloaded.RemoveTask(root.ID);
+                ITask restored = reloaded.GetLastRestoredTask();
+                List<string> found = new[] { restored }.Concat(restored.SonList)
+                    .Select(node => reloaded.TagMapping[reloaded.UpdateRestoredTag(node.TagLabel)]).ToList();
+                reloaded.DeleteTaskFromRestoreList(restored);
+                return found;
+            });
+            Assert.Equal(new[] { "Winter", "Winter", "Winter" }, labels);
+        }
+
+        [Fact]
         public void AppointmentValidityRules()
         {
             DateTime day = new DateTime(2041, 3, 3, 10, 0, 0);

@@ -1449,12 +1449,12 @@ namespace Logic
 		}
 		
 		private void AddRestoreTask(ITask task){
-			task.TagLabel = TagMapping[task.Tag];
 			this.DeletedTasks.Add(task);
 			AddRestoredSubtree(task, DeletedTasks.Count - 1);
 		}
 		
 		private void AddRestoredSubtree(ITask root, int index){
+			root.TagLabel = TagMapping[root.Tag];
 			dataControl.AddRestoredTask(root, index);
 			foreach(ITask item in root.SonList){
 				AddRestoredSubtree(item, index);

@@ -1234,7 +1234,7 @@ namespace UI_Appointment
                 if (selectedAppoiment != null && (selectedAppoiment.appointment.StartTime.Year == owner.SelectedDate.Year && selectedAppoiment.appointment.StartTime.Month == owner.SelectedDate.Month && selectedAppoiment.appointment.StartTime.Day == owner.SelectedDate.Day) == true)
                 {
                     Point currPos = e.GetPosition(selectedAppoiment.appointmentRectangle);
-                    if (currPos.X < 0 || currPos.Y > selectedAppoiment.appointmentRectangle.Width)
+                    if (currPos.X < 0 || currPos.X > selectedAppoiment.appointmentRectangle.Width)
                     {
                          this.Cursor = Cursors.Arrow;
                          appointmentPointType = PointType.OuterPart;

@@ -22,6 +22,8 @@ namespace UI_CustomTag
             tagListViewModel = new TagListViewModel();
             this.DataContext = tagListViewModel;
             MyLogicControl.OnTagUpdate += TagUpdateHandler;
+            // The counts are read when the list is built, so it is rebuilt each time the pool is shown.
+            IsVisibleChanged += (sender, e) => { if (IsVisible) tagListViewModel.RedrawTagList(); };
         }
 
         /// <summary>

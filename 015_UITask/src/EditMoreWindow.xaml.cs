@@ -107,10 +107,11 @@ namespace UI_Task
         {
             // An empty or null title is stored as "No title".
             task.Title = string.IsNullOrEmpty(tib.Title) ? "No title" : tib.Title;
-            task.DueDate = tib.DueDate;
             task.Priority = tib.Priority;
             task.Description = tib.Description;
             task.Tag = tib.Tag;
+            // The due date goes last: its text change reloads this window's buffer from the task.
+            task.DueDate = tib.DueDate;
         }
 
         public void UpdateBufferTaskTitle(string title)

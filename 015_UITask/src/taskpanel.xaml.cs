@@ -375,8 +375,9 @@ namespace UI_Task
         private void TaskPanel_Loaded(object sender, RoutedEventArgs e)
         {
             calendarChooser.Owner = Application.Current.MainWindow;
-            // The TreeView's ScrollViewer exists only after its template is applied, hence the
-            // lookup in Loaded.
+            // The TreeView's ScrollViewer exists only after its template is applied; a collapsed
+            // TreeView gets none from layout, so it is applied here.
+            TodoList.ApplyTemplate();
             treeViewScrollViewer = GetFirstChildInVisualTreeOfType<ScrollViewer>(TodoList, true);
             treeViewScrollViewer.ScrollChanged += (obj, scea) =>
             {

@@ -1070,9 +1070,16 @@ namespace Data
     /// </summary>
     ~DataControl()
     {
-      if (dbcon.State != ConnectionState.Closed)
+      try
       {
-        dbcon.Close();
+        if (dbcon.State != ConnectionState.Closed)
+        {
+          dbcon.Close();
+        }
+      }
+      catch (ObjectDisposedException)
+      {
+        // At process exit the connection may be finalized first; it is then closed already.
       }
     }
 
