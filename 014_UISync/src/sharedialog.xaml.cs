@@ -83,24 +83,7 @@ namespace UI_Sync
         /// </summary>
         private void ShareButton_Click(object sender, RoutedEventArgs e)
         {
-            if (SavePasswordButton.IsChecked == true)
-            {
-                logicControl.SetMetaData("SaveStatus", "SavePassword");
-                logicControl.SaveUserAccount(UserBox.Text);
-                logicControl.SaveUserPassword(PassBox.Password);
-            }
-            else if (SaveUserButton.IsChecked == true)
-            {
-                logicControl.SetMetaData("SaveStatus", "SaveUser");
-                logicControl.SaveUserAccount(UserBox.Text);
-                logicControl.SaveUserPassword("");
-            }
-            else
-            {
-                logicControl.SetMetaData("SaveStatus", "SaveNothing");
-                logicControl.SaveUserAccount("");
-                logicControl.SaveUserPassword("");
-            }
+            SyncDialog.SaveChoice(logicControl, SavePasswordButton.IsChecked == true, SaveUserButton.IsChecked == true, UserBox.Text, PassBox.Password);
 
             Logic.ShareParams shareParams = new Logic.ShareParams(UserBox.Text, PassBox.Password, ShareBox.Text, SyncDoneCallBack);
             syncThread = new Thread(logicControl.Share);

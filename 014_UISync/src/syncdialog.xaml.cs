@@ -132,25 +132,33 @@ namespace UI_Sync
 		#region Button and Key Pressed Events
 
 		/// <summary>
-		/// Save the chosen metadata and sync on a background thread.
+		/// Stores the save choice of the sync or share dialog, with the account and password it keeps.
 		/// </summary>
-		/// <param name="sender"></param>
-		/// <param name="e"></param>
-		private void SyncButton_Click(object sender, RoutedEventArgs e)
+		internal static void SaveChoice(ILogicControl logicControl, bool savePassword, bool saveUser, string user, string password)
 		{
-			if (SavePasswordButton.IsChecked == true) {
+			if (savePassword) {
 				logicControl.SetMetaData("SaveStatus", "SavePassword");
-				logicControl.SaveUserAccount(UserBox.Text);
-				logicControl.SaveUserPassword(PassBox.Password);
-			} else if (SaveUserButton.IsChecked == true) {
+				logicControl.SaveUserAccount(user);
+				logicControl.SaveUserPassword(password);
+			} else if (saveUser) {
 				logicControl.SetMetaData("SaveStatus", "SaveUser");
-				logicControl.SaveUserAccount(UserBox.Text);
+				logicControl.SaveUserAccount(user);
 				logicControl.SaveUserPassword("");
 			} else {
 				logicControl.SetMetaData("SaveStatus", "SaveNothing");
 				logicControl.SaveUserAccount("");
 				logicControl.SaveUserPassword("");
 			}
+		}
+
+		/// <summary>
+		/// Save the chosen metadata and sync on a background thread.
+		/// </summary>
+		/// <param name="sender"></param>
+		/// <param name="e"></param>
+		private void SyncButton_Click(object sender, RoutedEventArgs e)
+		{
+			SaveChoice(logicControl, SavePasswordButton.IsChecked == true, SaveUserButton.IsChecked == true, UserBox.Text, PassBox.Password);
 
 			SyncParams syncParams = new SyncParams(UserBox.Text, PassBox.Password, SyncDoneCallBack);
 			if (direction < 0) {
