@@ -296,6 +296,18 @@ namespace Tests
             CallBackResult wrong = Run(logic.SyncToServer, cb => new SyncParams(user, "not the password", cb));
             Assert.False(wrong.IsSuccess);
             Assert.Equal("Wrong Username or Password", wrong.Message);
+
+            // While a sync runs on its own thread, an edit from another thread waits for it.
+            ManualResetEvent inSync = new ManualResetEvent(false), finish = new ManualResetEvent(false);
+            Thread sync = new Thread(logic.SyncToServer);
+            sync.Start(new SyncParams(user, "secret", (ok, m, d) => { inSync.Set(); finish.WaitOne(5000); }));
+            Assert.True(inSync.WaitOne(5000));
+            Thread edit = new Thread(() => AddTask("sync waits", 0));
+            edit.Start();
+            Assert.False(edit.Join(300));
+            finish.Set();
+            Assert.True(edit.Join(5000));
+            sync.Join();
         }
 
         [Fact]

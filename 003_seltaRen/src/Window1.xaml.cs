@@ -157,8 +157,8 @@ namespace seltaRen
 			Hide();
 			if (mNotifyIcon != null)
 			{
-				mNotifyIcon.ShowBalloonTip(30);
 				mNotifyIcon.Visible = true;
+				mNotifyIcon.ShowBalloonTip(30);
 			}
 		}
 
@@ -283,7 +283,7 @@ namespace seltaRen
 					if (taskPanel.IsExpand) {
 						taskPanel.Height = taskPanel.Height - availableGrowHeight;
 					} else if (appPanel.IsExpand) {
-						appPanel.ChangeHeight((int)(appPanel.Height - e.VerticalChange));
+						appPanel.ChangeHeight((int)(appPanel.Height - availableGrowHeight));
 					}
 					Top += availableGrowHeight;
 				}
@@ -502,8 +502,8 @@ namespace seltaRen
 			Window sumWindow = new UI_Summary.Summary();
 			sumWindow.Owner = this;
 			sumWindow.Margin = new Thickness(1, 2, 3, 4);
-			sumWindow.ShowDialog();
 			sumWindow.Topmost = Topmost;
+			sumWindow.ShowDialog();
 		}
 		private void TagButton_Click(object sender, RoutedEventArgs e)
 		{

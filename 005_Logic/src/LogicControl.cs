@@ -8,6 +8,7 @@ using seltaRenInterface.GoogleSync;
 using Data;
 using seltaRenInterface;
 using System.Net;
+using System.Configuration;
 
 using System.IO;
 using System.Xml;
@@ -53,7 +54,7 @@ namespace Logic
         private void InitTagMapping()
         {
 
-            LockManager lk = new LockManager(dataMutex);
+            using LockManager lk = new LockManager(dataMutex);
             TagMapping = new Dictionary<int, string>();
             TagMapping = dataControl.GetTagDict();
             if (TagMapping == null)
@@ -65,7 +66,7 @@ namespace Logic
 
         private void InitTaskLogic()
         {
-            LockManager lk = new LockManager(dataMutex);
+            using LockManager lk = new LockManager(dataMutex);
             RootTask = new Task();
             RootTask.ID = 0;
             TaskList = dataControl.GetAllTasks();
@@ -102,7 +103,7 @@ namespace Logic
 
         private void InitAppointmentLogic()
         {
-            LockManager lk = new LockManager(dataMutex);
+            using LockManager lk = new LockManager(dataMutex);
             AppointmentList = dataControl.GetAllAppointments();
             nextAppointmentID = 0;
             foreach (IAppointment appointment in AppointmentList)
@@ -179,6 +180,7 @@ namespace Logic
         public LogicControl()
         {
             dataControl = new DataControl();
+            dataMutex = new Mutex();
             myProxy = null;
             // init map
             InitShareAccountLogic();
@@ -435,7 +437,7 @@ namespace Logic
 
         public bool SetProxy(WebProxy nProxy)
         {
-            LockManager lk = new LockManager(dataMutex);
+            using LockManager lk = new LockManager(dataMutex);
             myProxy = nProxy;
             return true;
         }
@@ -454,7 +456,7 @@ namespace Logic
             {
                 throw new Exception("LogicControl.AddTask: Invalid parentID.");
             }
-            LockManager lk = new LockManager(dataMutex);
+            using LockManager lk = new LockManager(dataMutex);
      
 
    
@@ -507,7 +509,7 @@ namespace Logic
 			if (!TaskMapping.ContainsKey(taskID)) {
 				throw new Exception("LogicControl.RemoveTask: Invalid taskID");
 			}
-            LockManager lk = new LockManager(dataMutex);
+            using LockManager lk = new LockManager(dataMutex);
 
             
                 ITask toRemoveTask = TaskMapping[taskID];
@@ -538,7 +540,7 @@ namespace Logic
 			if (!TaskMapping.ContainsKey(taskID)) {
 				throw new Exception("LogicControl.EditTask: Invalid taskID");
 			}
-            LockManager lk = new LockManager(dataMutex);
+            using LockManager lk = new LockManager(dataMutex);
 
          
                 ITask editedTask = TaskMapping[taskID];
@@ -562,7 +564,7 @@ namespace Logic
 			if (!TaskMapping.ContainsKey(taskID)) {
 				throw new Exception("LogicControl.SetDoneTask: Invalid taskID");
 			}
-            LockManager lk = new LockManager(dataMutex);
+            using LockManager lk = new LockManager(dataMutex);
             {
                 ITask task = TaskMapping[taskID];
                 if (task.IsDone != isDone)
@@ -624,7 +626,7 @@ namespace Logic
 			if (!TaskMapping.ContainsKey(taskID)) {
 				throw new Exception("LogicControl.MovePosition: Invalid taskID");
 			}
-            LockManager lk = new LockManager(dataMutex);
+            using LockManager lk = new LockManager(dataMutex);
             ITask task = TaskMapping[taskID];
             ITask parent = TaskMapping[task.ParentID];
 
@@ -639,7 +641,7 @@ namespace Logic
 
         public void AddAppointment(IAppointment newApp)
         {
-            LockManager lk = new LockManager(dataMutex);
+            using LockManager lk = new LockManager(dataMutex);
             newApp.ID = nextAppointmentID++;
             newApp.Repeat = RepeatType.ONCE;
             newApp.Warning = WarningType.NONE;
@@ -659,7 +661,7 @@ namespace Logic
 
         public void AddAppointment_ForSource(IAppointment newApp)
         {
-            LockManager lk = new LockManager(dataMutex);
+            using LockManager lk = new LockManager(dataMutex);
             newApp.ID = nextAppointmentID++;
             newApp.Repeat = RepeatType.ONCE;
             newApp.Warning = WarningType.NONE;
@@ -686,7 +688,7 @@ namespace Logic
 		public IAppointment AddAppointment(DateTime startTime, DateTime endTime, string title, 
             string description, string location, RepeatType repeat, WarningType warning, int tag, int ID)
         {
-            LockManager lk = new LockManager(dataMutex);
+            using LockManager lk = new LockManager(dataMutex);
             IAppointment newApp = new Appointment();
             newApp.ID = ID;
             newApp.StartTime = startTime;
@@ -714,7 +716,7 @@ namespace Logic
 
         public void RemoveAppointment(int appID)
         {
-            LockManager lk = new LockManager(dataMutex);
+            using LockManager lk = new LockManager(dataMutex);
 
             IAppointment rm = AppointmentMapping[appID];
             AddRestoreAppointment(rm);
@@ -733,7 +735,7 @@ namespace Logic
         public void EditAppointment(int appID, DateTime startTime, DateTime endTime, string title,
             string description, string location, RepeatType repeat, WarningType warning, int tag)
         {
-            LockManager lk = new LockManager(dataMutex);
+            using LockManager lk = new LockManager(dataMutex);
       
                 IAppointment app = AppointmentMapping[appID];
                 app.StartTime = startTime;
@@ -756,7 +758,7 @@ namespace Logic
 
         public bool IsAppointmentValid(DateTime startTime, DateTime endTime, out string message)
         {
-            LockManager lk = new LockManager(dataMutex);
+            using LockManager lk = new LockManager(dataMutex);
             if (startTime.Date != endTime.Date)
             {
                 message = "The date of StartTime/EndTime not match";
@@ -786,7 +788,7 @@ namespace Logic
 
         public bool IsEditAppointmentValid(int appID, DateTime startTime, DateTime endTime, out string message)
         {
-            LockManager lk = new LockManager(dataMutex);
+            using LockManager lk = new LockManager(dataMutex);
             if (startTime.Date != endTime.Date)
             {
                 message = "The date of StartTime/EndTime not match";
@@ -858,7 +860,7 @@ namespace Logic
 
         public void SyncToServer(object data)
         {
-            LockManager lk = new LockManager(dataMutex);
+            using LockManager lk = new LockManager(dataMutex);
             if (data is SyncParams)
             {
                 SyncParams p = (SyncParams)data;
@@ -908,7 +910,7 @@ namespace Logic
 
         public void SyncFromServer(object data)
         {
-            LockManager lk = new LockManager(dataMutex);          
+            using LockManager lk = new LockManager(dataMutex);          
        
             if (data is SyncParams)
             {           
@@ -1108,13 +1110,13 @@ namespace Logic
         private void RebuildTagMapping(Dictionary<int, string> gTagMapping)
         {
 
-            LockManager lk = new LockManager(dataMutex);
+            using LockManager lk = new LockManager(dataMutex);
             TagMapping = gTagMapping;
         }
 
         private void RebuildTask(List<ITask> gTaskList)
         {
-            LockManager lk = new LockManager(dataMutex);
+            using LockManager lk = new LockManager(dataMutex);
             RootTask = new Task();
             RootTask.ID = 0;
             TaskList = gTaskList;
@@ -1147,7 +1149,7 @@ namespace Logic
 
         private void RebuildAppointment(List<IAppointment> gAppointmentList)
         {
-            LockManager lk = new LockManager(dataMutex);
+            using LockManager lk = new LockManager(dataMutex);
             AppointmentList = gAppointmentList;
             nextAppointmentID = 0;
             foreach (IAppointment appointment in AppointmentList)
@@ -1194,7 +1196,7 @@ namespace Logic
 
         public int AddTagType(string label)
         {
-            LockManager lk = new LockManager(dataMutex);
+            using LockManager lk = new LockManager(dataMutex);
             int maxID = 0;
             foreach (KeyValuePair<int, string> pair in TagMapping)
             {
@@ -1221,7 +1223,7 @@ namespace Logic
 
         public void RemoveTagType(int id)
         {
-            LockManager lk = new LockManager(dataMutex);
+            using LockManager lk = new LockManager(dataMutex);
             if (TagMapping.ContainsKey(id))
             {
                 TagMapping.Remove(id);
@@ -1254,7 +1256,7 @@ namespace Logic
 
         public void UpdateTagType(int id, string new_label)
         {
-            LockManager lk = new LockManager(dataMutex);
+            using LockManager lk = new LockManager(dataMutex);
             TagMapping[id] = new_label;
             dataControl.UpdateTagType(id, new_label);
 
@@ -1357,7 +1359,7 @@ namespace Logic
 
         public void Share(object data)
         {
-            LockManager lk = new LockManager(dataMutex);
+            using LockManager lk = new LockManager(dataMutex);
             if (data is ShareParams)
             {
                 ShareParams p = (ShareParams)data;
@@ -1382,7 +1384,7 @@ namespace Logic
 
         public List<IAppointment> getAllSharedAppointment(List<string> account)
         {
-            IGoogleSync gsync = GoogleSyncFactory.GetGoogleSync("shared.owner@example.com", "<SHARED_ACCOUNT_PASSWORD>");
+            IGoogleSync gsync = GoogleSyncFactory.GetGoogleSync(ConfigurationManager.AppSettings["SharedAccountUser"], ConfigurationManager.AppSettings["SharedAccountPassword"]);
             List<IAppointment> sharedAppointment = gsync.getAllSharedAppointment(account);
             return sharedAppointment;
         }
@@ -1401,7 +1403,7 @@ namespace Logic
 
         public void SetAccountDisplay(Dictionary<string, bool> accountDisplay, bool isSourceDisplay)
         {
-            LockManager lk = new LockManager(dataMutex);
+            using LockManager lk = new LockManager(dataMutex);
             AccountDisplay = accountDisplay;
             IsSourceDisplay = isSourceDisplay;
             dataControl.SetAccountDisplay(accountDisplay);
@@ -1533,7 +1535,7 @@ namespace Logic
 
         
         
-        class LockManager
+        class LockManager : IDisposable
         {
             Mutex m_mutex = null;
             public LockManager(Mutex m)
@@ -1545,7 +1547,7 @@ namespace Logic
                 }
             }
 
-            ~LockManager()
+            public void Dispose()
             {
                 if (m_mutex != null)
                 {

@@ -116,9 +116,8 @@ namespace IxbeBex
             mNotifyIcon.BalloonTipText = "FOCUS.Lifer has been minimized.\nClick the tray icon to show.";
             mNotifyIcon.BalloonTipTitle = "IxbeBex";
             mNotifyIcon.Text = "IxbeBex";
-            // A relative path resolves against the current working directory, and a missing file
-            // throws here.
-            mNotifyIcon.Icon = new System.Drawing.Icon("blue.ico");
+            // The icon file is looked up beside the program, whatever the working directory.
+            mNotifyIcon.Icon = new System.Drawing.Icon(System.IO.Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "blue.ico"));
             mNotifyIcon.MouseClick += new System.Windows.Forms.MouseEventHandler(this.mNotifyIcon_MouseClick);
             System.Windows.Forms.MenuItem[] childen = new System.Windows.Forms.MenuItem[2];
             childen[0] = new System.Windows.Forms.MenuItem();
@@ -155,8 +154,8 @@ namespace IxbeBex
             this.Hide();
             if (mNotifyIcon != null)
             {
-                mNotifyIcon.ShowBalloonTip(30);
                 mNotifyIcon.Visible = true;
+                mNotifyIcon.ShowBalloonTip(30);
             }
         }
 

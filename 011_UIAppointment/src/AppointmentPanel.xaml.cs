@@ -200,8 +200,8 @@ namespace UI_Appointment
             this.recoveryTimer.Interval = new TimeSpan(0, 1, 0);
             this.recoveryTimer.Start();
 
-            // Alerts depend on one tick per clock minute; a minute with no tick loses any reminder
-            // that would match in that minute.
+            // Alerts depend on one tick per clock minute, so each tick sets the next one to the
+            // start of the following minute and late ticks do not add up.
             this.alertCheckTimer = new DispatcherTimer();
             this.alertCheckTimer.Tick += new EventHandler(alertCheckTimer_Tick);
             this.alertCheckTimer.Interval = new TimeSpan(0, 1, 0);
@@ -584,7 +584,7 @@ namespace UI_Appointment
                 return;
             }
 
-            this.apptEditWindow.AddModeUpdate(this.selectedDate);
+            this.apptEditWindow.AddModeUpdate(apptDateTime);
         }
 
         public void UpdateApptEditWindow(seltaRenInterface.Data.IAppointment appt)
@@ -735,10 +735,11 @@ namespace UI_Appointment
         private void alertCheckTimer_Tick(object sender, EventArgs e)
         {
             DateTime now = DateTime.Now;
+            this.alertCheckTimer.Interval = new TimeSpan(0, 0, 60 - now.Second);
 
             // Seconds are dropped because appointment starts are rebuilt below with zero seconds,
             // so each difference is a whole number of minutes and can equal a lead time exactly.
-            DateTime nowWithoutSecs = new DateTime(now.Year, DateTime.Now.Month, DateTime.Now.Day, DateTime.Now.Hour, DateTime.Now.Minute, 0);
+            DateTime nowWithoutSecs = new DateTime(now.Year, now.Month, now.Day, now.Hour, now.Minute, 0);
             List<AlertAppointment> apptList = new List<AlertAppointment>();
             List<IAppointment> todayApptList = this.logicControl.GetAppointmentsByDay(nowWithoutSecs);
 

@@ -492,6 +492,7 @@ namespace UI_Appointment
 			// same as the expanded value used by the title click.
 			mainStackPanel.Height = titleCanvas.Height+calendarCanvas.Height;
 			this.Height = titleCanvas.Height+calendarCanvas.Height;
+			owner.calendarStackPanel.Height += AppointmentConstants.FULL_CALENDAR_HEIGHT;
 			owner.Height += calendarCanvas.Height;
 
 			this.Paint();
@@ -645,8 +646,8 @@ namespace UI_Appointment
 			e.Handled = true;
 
 			Point mousePosition = e.GetPosition(calendarCanvas);
-			if((int)mousePosition.X-CalendarConstants.DateTextLeftX/3 < 0
-				|| (int)mousePosition.X-CalendarConstants.DateTextLeftX/3 >= CalendarConstants.DateTextWidth*NUMBER_OF_DAYS_IN_WEEK
+			if((int)mousePosition.X-CalendarConstants.DateTextLeftX < 0
+				|| (int)mousePosition.X-CalendarConstants.DateTextLeftX >= CalendarConstants.DateTextWidth*NUMBER_OF_DAYS_IN_WEEK
 				|| (int)mousePosition.Y-CalendarConstants.DateTextTopY < 0)
 			{
 				preSelectionRectangle.Visibility = Visibility.Hidden;
@@ -655,9 +656,9 @@ namespace UI_Appointment
 				return;
 			}
 			
-			// Division binds first, so the hover origin is DateTextLeftX/3, not DateTextLeftX as
-			// in the click handler. The width check above limits the column to 0-6.
-			int indexX = ((int)mousePosition.X-CalendarConstants.DateTextLeftX/3)/CalendarConstants.DateTextWidth;
+			// The same cell as the click handler picks. The width check above limits the column to
+			// 0-6.
+			int indexX = ((int)mousePosition.X-CalendarConstants.DateTextLeftX)/CalendarConstants.DateTextWidth;
 			int indexY = ((int)mousePosition.Y-CalendarConstants.DateTextTopY)/CalendarConstants.DateTextHeight;
 			Console.WriteLine(""+ indexX+" " + indexY);
 			// Skip everything while the mouse stays in the same cell, so the tooltip is not

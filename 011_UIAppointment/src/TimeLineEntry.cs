@@ -112,7 +112,7 @@ namespace UI_Appointment
             else
             {
                 string accountName = appointment.Account;
-                if (accountName.EndsWith("@gmail.com"))
+                if (accountName != null && accountName.EndsWith("@gmail.com"))
                 {
                     accountName = accountName.Substring(0, accountName.Length - "@gmail.com".Length);
                 }

@@ -1133,6 +1133,12 @@ namespace UI_Appointment
                 else
                     clickMin = 0;
                 clickHr = streamlineHrHand / 2;
+                // A click below the 24:00 mark takes the last half hour, since DateTime rejects hour 24.
+                if (clickHr >= TimelineConstants.HoursAday)
+                {
+                    clickHr = TimelineConstants.HoursAday - 1;
+                    clickMin = 30;
+                }
 
                 DateTime clTime = new DateTime(owner.SelectedDate.Year, owner.SelectedDate.Month, owner.SelectedDate.Day, clickHr, clickMin, 0);
 

@@ -22,16 +22,17 @@ namespace UI_Sync
             InitializeComponent();
             logicControl = Logic.LogicControlFactory.GetLogicControl();
             
-            // A non-null proxy turns the proxy fields on and fills in its address; user and
-            // password start empty.
+            // A non-null proxy turns the proxy fields on and fills in its address, user and
+            // password.
             if (logicControl.GetProxy() != null)
             {
                 WebProxy proxy = logicControl.GetProxy();
+                NetworkCredential credential = proxy.Credentials as NetworkCredential;
 
                 this.UserProxyCheckBox.IsChecked = true;
                 this.UriBox.Text = proxy.Address.ToString();
-                this.UserBox.Text = "";
-                this.PassBox.Password = "";
+                this.UserBox.Text = credential != null ? credential.UserName : "";
+                this.PassBox.Password = credential != null ? credential.Password : "";
                 this.UriBox.IsEnabled = true;
                 this.UserBox.IsEnabled = true;
                 this.PassBox.IsEnabled = true;
@@ -54,10 +55,17 @@ namespace UI_Sync
                 this.Close();
                 return;
             }
-            // Uri throws UriFormatException on an empty or malformed address, so OK then fails
-            // before anything is saved.
+            // An empty or malformed address is reported and nothing is saved; the dialog stays open.
             WebProxy proxy = new WebProxy();
-            proxy.Address = new Uri(UriBox.Text);
+            try
+            {
+                proxy.Address = new Uri(UriBox.Text);
+            }
+            catch (UriFormatException)
+            {
+                MessageBox.Show("The proxy address is not valid.", "Lifer");
+                return;
+            }
             // Credentials are always attached, empty strings included, even when no user name is
             // given.
             proxy.Credentials = new NetworkCredential(UserBox.Text, PassBox.Password);

@@ -32,6 +32,7 @@ namespace UI_Task
             // TagMapping.
             MyLogicControl = LogicControlFactory.GetLogicControl();
             MyLogicControl.OnTagUpdate += EditMoreWindow_TagUpdate;
+            Closed += delegate { MyLogicControl.OnTagUpdate -= EditMoreWindow_TagUpdate; };
             TagsComboBoxInit();
             tagPool = UI_EditTagFactory.GetTagPool();
         }
@@ -208,7 +209,8 @@ namespace UI_Task
             DateTime result;
             bool valid = true;
 
-            if (!DateTime.TryParse(date, out result))
+            // Only the month/day and month/day/year forms that DateTimeStringConverter reads back.
+            if (!DateTime.TryParseExact(date, new string[] { "M/d", "M/d/yyyy" }, System.Globalization.CultureInfo.InvariantCulture, System.Globalization.DateTimeStyles.None, out result))
             {
                 valid = false;
             }

@@ -77,7 +77,7 @@ namespace UI_Task
             }
             set
             {
-                if (!description.Equals(value))
+                if (string.Compare(description, value) != 0)
                 {
                     description = value;
                     OnPropertyChanged("Description");

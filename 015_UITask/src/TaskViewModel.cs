@@ -83,7 +83,7 @@ namespace UI_Task
             get { return task.Description; }
             set
             {
-                if (task.Description.Equals(value)) return;
+                if (task.Description == value) return;
                 TaskPanel.MyLogicControl.EditTask(task.ID, task.DueDate, task.Priority, task.Title, value, task.Tag);
                 OnPropertyChanged("Description");
             }

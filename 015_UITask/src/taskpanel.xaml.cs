@@ -817,6 +817,9 @@ namespace UI_Task
             moveWindow.Completed += delegate
             {
                 mw.Topmost = mainWindowTopmost;
+                // The window may have been closed while it slid out.
+                if (editMoreWindow == null)
+                    return;
                 editMoreWindow.Owner = mw;
                 Binding myBindingLeft = new Binding("Left")
                 {
@@ -1049,6 +1052,9 @@ namespace UI_Task
             moveWindow.Completed += delegate
             {
                 mw.Topmost = mainWindowTopmost;
+                // The window may have been closed while it slid out.
+                if (editMoreWindow == null)
+                    return;
                 editMoreWindow.Owner = mw;
             };
 

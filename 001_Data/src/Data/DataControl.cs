@@ -1023,7 +1023,6 @@ namespace Data
       {
         // A failed lookup leaves IfFind false, so an insert is tried next; if the key really
         // exists the primary key makes that insert fail, and the error is swallowed.
-        value = String.Empty;
       }
       
       if (!IfFind)
@@ -1066,13 +1065,13 @@ namespace Data
 
     /// <summary>
     /// Closes the connection when the object is collected. If the constructor threw before dbcon
-    /// was set, dbcon is null here and the finalizer throws.
+    /// was set, there is nothing to close.
     /// </summary>
     ~DataControl()
     {
       try
       {
-        if (dbcon.State != ConnectionState.Closed)
+        if (dbcon != null && dbcon.State != ConnectionState.Closed)
         {
           dbcon.Close();
         }
