@@ -262,7 +262,7 @@ namespace seltaRenInterface.Logic
 
         #region For CUI control: ChangeToTask
 
-        ITask ChangeAppointmentToTask(IAppointment task);
+        ITask ChangeAppointmentToTask(IAppointment app);
 
         #endregion
 
