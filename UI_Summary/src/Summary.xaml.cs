@@ -40,8 +40,7 @@ namespace UI_Summary
 
             tagList = new List<string>();
             tagID = new Dictionary<int, int>();
-            Dictionary<int, String> tagMapping = MyLogicControl.TagMapping;
-            foreach (KeyValuePair<int, String> pair in tagMapping)
+            foreach (KeyValuePair<int, String> pair in MyLogicControl.TagMapping)
             {
                 // The key is the position the name is about to take, so tagID and tagList stay
                 // aligned.
