@@ -41,8 +41,7 @@ namespace UI_ShowSummary
             string path = "";
             SaveFileDialog dialog = new SaveFileDialog();
             dialog.Filter = "文本文件(*.txt)|*.txt|所有文件(*.*)|*.*";
-            DialogResult result = dialog.ShowDialog();
-            if (result == System.Windows.Forms.DialogResult.OK)
+            if (dialog.ShowDialog() == System.Windows.Forms.DialogResult.OK)
             {
                 path = dialog.FileName;   
                 if(string.IsNullOrEmpty(path))
