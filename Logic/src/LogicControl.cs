@@ -1467,7 +1467,7 @@ namespace Logic
 			return DeletedTasks[DeletedTasks.Count - 1];
 		}
 		
-		public IAppointment GetLastRestoredAppointmet(){
+		public IAppointment GetLastRestoredAppointment(){
 			return DeletedAppointment[DeletedAppointment.Count - 1];
 		}
 		

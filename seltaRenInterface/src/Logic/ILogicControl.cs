@@ -186,7 +186,7 @@ namespace seltaRenInterface.Logic
         void RestoreLastAppointment();
         void RestoreAppointments(List<IAppointment> appRestores);
         ITask GetLastRestoredTask();
-        IAppointment GetLastRestoredAppointmet();
+        IAppointment GetLastRestoredAppointment();
         bool DeleteTaskFromRestoreList(ITask task);
         bool DeleteAppointmentFromRestoreList(IAppointment app);
         /// <summary>
