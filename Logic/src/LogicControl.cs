@@ -1378,8 +1378,7 @@ namespace Logic
         public List<string> getSharedAccount(string user, string pwd)
         {
             IGoogleSync gsync = GoogleSyncFactory.GetGoogleSync(user, pwd);
-            List<String> sharedAccount = gsync.getSharedAccount();
-            return sharedAccount;
+            return gsync.getSharedAccount();
         }
 
         public List<IAppointment> getAllSharedAppointment(List<string> account)
