@@ -60,7 +60,7 @@ namespace Logic
             if (TagMapping == null)
             {
                 TagMapping = new Dictionary<int, string>();
-                TagMapping[0] = "default";
+                TagMapping[seltaRenConstant.DefaultTagID] = "default";
             }
         }
 
@@ -645,8 +645,8 @@ namespace Logic
             newApp.ID = nextAppointmentID++;
             newApp.Repeat = RepeatType.ONCE;
             newApp.Warning = WarningType.NONE;
-            newApp.Tag = 0;
-            newApp.TagLabel = TagMapping[0];
+            newApp.Tag = seltaRenConstant.DefaultTagID;
+            newApp.TagLabel = TagMapping[seltaRenConstant.DefaultTagID];
             newApp.Account = "default";
        
             AppointmentList.Add(newApp);
@@ -665,8 +665,8 @@ namespace Logic
             newApp.ID = nextAppointmentID++;
             newApp.Repeat = RepeatType.ONCE;
             newApp.Warning = WarningType.NONE;
-            newApp.Tag = 0;
-            newApp.TagLabel = TagMapping[0];
+            newApp.Tag = seltaRenConstant.DefaultTagID;
+            newApp.TagLabel = TagMapping[seltaRenConstant.DefaultTagID];
             newApp.Account = "public resource";
 
             AppointmentList.Add(newApp);
@@ -983,21 +983,21 @@ namespace Logic
                     outAppointments.AddRange(shared_Appointment);
 
 
-                    if(!TagMapping.ContainsKey(0))
+                    if(!TagMapping.ContainsKey(seltaRenConstant.DefaultTagID))
                     {
-                        TagMapping.Add(0, "default");
-                    }else if (string.Compare(TagMapping[0], "default", true) != 0)
+                        TagMapping.Add(seltaRenConstant.DefaultTagID, "default");
+                    }else if (string.Compare(TagMapping[seltaRenConstant.DefaultTagID], "default", true) != 0)
                     {
-                        TagMapping[0] = "default";
+                        TagMapping[seltaRenConstant.DefaultTagID] = "default";
                     }
 
                     int maxTagIndex = 0;
-                    gTagMapping.Add(0, "default");
-                    gTagMapping_rv.Add("default", 0);
+                    gTagMapping.Add(seltaRenConstant.DefaultTagID, "default");
+                    gTagMapping_rv.Add("default", seltaRenConstant.DefaultTagID);
                     foreach(ITask task in outTasks){
                         if(task.Tag < 0)
                         {
-                            task.Tag = 0;
+                            task.Tag = seltaRenConstant.DefaultTagID;
                         }
                         if (task.TagLabel == null)
                         {
@@ -1007,7 +1007,7 @@ namespace Logic
                         {
                             foreach (KeyValuePair<int, string> keyValue in TagMapping)
                             {
-                                if (keyValue.Key != 0)
+                                if (keyValue.Key != seltaRenConstant.DefaultTagID)
                                 {
                                     if (string.Compare(keyValue.Value, task.TagLabel, true) == 0)
                                     {
@@ -1034,7 +1034,7 @@ namespace Logic
                     {
                         if (app.Tag < 0)
                         {
-                            app.Tag = 0;
+                            app.Tag = seltaRenConstant.DefaultTagID;
                         }
                         if (app.TagLabel == null)
                         {
@@ -1044,7 +1044,7 @@ namespace Logic
                         {
                             foreach (KeyValuePair<int, string> keyValue in TagMapping)
                             {
-                                if (keyValue.Key != 0)
+                                if (keyValue.Key != seltaRenConstant.DefaultTagID)
                                 {
                                     if (string.Compare(keyValue.Value, app.TagLabel, true) == 0)
                                     {
@@ -1235,7 +1235,7 @@ namespace Logic
             {
                 if (task.Tag == id)
                 {
-                    task.Tag = 0;
+                    task.Tag = seltaRenConstant.DefaultTagID;
                     task.TagLabel = "default";
                 }
             }
@@ -1243,7 +1243,7 @@ namespace Logic
             {
                 if (app.Tag == id)
                 {
-                    app.Tag = 0;
+                    app.Tag = seltaRenConstant.DefaultTagID;
                     app.TagLabel = "default";
                 }
             }
@@ -1422,7 +1422,7 @@ namespace Logic
         public void ClearAll()
         {
             TagMapping = new Dictionary<int, string>();
-            TagMapping[0] = "default";
+            TagMapping[seltaRenConstant.DefaultTagID] = "default";
             RootTask = new Task();
             RootTask.ID = 0;
 
