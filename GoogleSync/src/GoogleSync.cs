@@ -190,7 +190,7 @@ namespace GoogleSync
         private bool updateAppointment(EventEntry entry, seltaRenInterface.Data.IAppointment appointment)
         {
             EventEntry entry2 = uploadAppointment(appointment);
-            bool needUpdate = true;
+            bool unchanged = true;
             XmlDocument node = new XmlDocument();
             // A recurring event keeps its times inside the recurrence text, so only that text is
             // compared; a one-off event compares its first start and end.
@@ -198,7 +198,7 @@ namespace GoogleSync
             {
                 if (entry.Recurrence == null || entry.Recurrence.Value!= entry2.Recurrence.Value)
                 {
-                    needUpdate = false;
+                    unchanged = false;
                     entry.Recurrence = entry2.Recurrence;
                 }
             }
@@ -206,7 +206,7 @@ namespace GoogleSync
             {
                 if (entry.Recurrence != null)
                 {
-                    needUpdate = false;
+                    unchanged = false;
                     entry.Recurrence = null;
                 }
                 DateTime start = entry.Times.First<When>().StartTime;
@@ -214,33 +214,33 @@ namespace GoogleSync
                 {
                     entry.Times.First<When>().StartTime = entry2.Times.First<When>().StartTime;
                     entry.Times.First<When>().EndTime = entry2.Times.First<When>().EndTime;
-                    needUpdate = false;
+                    unchanged = false;
                 }
             }
             if (entry.Title.Text != entry2.Title.Text)
             {
                 entry.Title.Text = entry2.Title.Text;
-                needUpdate = false;
+                unchanged = false;
             }
             if (entry.Content.Content != entry2.Content.Content)
             {
-                needUpdate = false;
+                unchanged = false;
                 entry.Content.Content = entry2.Content.Content;
             }
             // An entry with no location always gets the local one. uploadAppointment always adds
             // exactly one Where, so entry2 has one to copy.
             if (entry.Locations.Count == 0)
             {
-                needUpdate = false;
+                unchanged = false;
                 entry.Locations.Add(entry2.Locations.First<Where>());
             }
             else if (!(entry.Locations.First<Where>()).Equals(entry2.Locations.First<Where>()))
             {
-                needUpdate = false;
+                unchanged = false;
                 entry.Locations.First<Where>().ValueString = entry2.Locations.First<Where>().ValueString;
             }
             entry.Reminder = entry2.Reminder;
-            return needUpdate;
+            return unchanged;
         }
 
         /// <summary>
