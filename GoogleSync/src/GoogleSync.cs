@@ -191,7 +191,6 @@ namespace GoogleSync
         {
             EventEntry entry2 = uploadAppointment(appointment);
             bool unchanged = true;
-            XmlDocument node = new XmlDocument();
             // A recurring event keeps its times inside the recurrence text, so only that text is
             // compared; a one-off event compares its first start and end.
             if (entry2.Recurrence != null)
@@ -209,8 +208,7 @@ namespace GoogleSync
                     unchanged = false;
                     entry.Recurrence = null;
                 }
-                DateTime start = entry.Times.First<When>().StartTime;
-                if (!start.Equals(entry2.Times.First<When>().StartTime) || !entry.Times.First<When>().EndTime.Equals(entry2.Times.First<When>().EndTime))
+                if (!entry.Times.First<When>().StartTime.Equals(entry2.Times.First<When>().StartTime) || !entry.Times.First<When>().EndTime.Equals(entry2.Times.First<When>().EndTime))
                 {
                     entry.Times.First<When>().StartTime = entry2.Times.First<When>().StartTime;
                     entry.Times.First<When>().EndTime = entry2.Times.First<When>().EndTime;
@@ -558,8 +556,7 @@ namespace GoogleSync
             // appointment in that year would be taken for the task event.
             DateTime startTime = new DateTime(1999, 1, 1, 1, 0, 0);
             DateTime endTime = startTime.AddHours(2);
-            When eventWhen = new When(startTime, endTime);
-            entry.Times.Add(eventWhen);
+            entry.Times.Add(new When(startTime, endTime));
             return entry;
         }
 
@@ -761,8 +758,7 @@ namespace GoogleSync
                 //为有新的Task描述Event上传
                 if (!containTask)
                 {
-                    EventEntry entryTask = uploadTask(allTask);
-                    service.Insert(postUrl, entryTask);
+                    service.Insert(postUrl, uploadTask(allTask));
                 }
 
                 //将服务端未记录的日程安排插入到服务端
@@ -770,8 +766,7 @@ namespace GoogleSync
                 {
                     if (!visited.Contains(hashCode))
                     {
-                        EventEntry entry = uploadAppointment(containAppointment[hashCode]);
-                        service.Insert(postUrl, entry);
+                        service.Insert(postUrl, uploadAppointment(containAppointment[hashCode]));
                     }
                 }
                 message = "Correct";
