@@ -642,9 +642,9 @@ namespace GoogleSync
         public bool SyncToServer(List<seltaRenInterface.Data.ITask> allTask, List<string> deleteTaskHashCode, List<seltaRenInterface.Data.IAppointment> allAppointment, List<string> deleteAppointmentHashCode, out string message,out string details)
         {
             message = null;
-            // minusID ends as the largest local id, or -1 if there is none, so new ids handed out
+            // maxID ends as the largest local id, or -1 if there is none, so new ids handed out
             // below start one above every local id.
-            int minusID = -1;
+            int maxID = -1;
             Dictionary<string, seltaRenInterface.Data.IAppointment> containAppointment = new Dictionary<string, seltaRenInterface.Data.IAppointment>();
             foreach (seltaRenInterface.Data.IAppointment appointment in allAppointment)
             {
@@ -655,9 +655,9 @@ namespace GoogleSync
                 {
                     containAppointment.Add(appointment.HashCode, appointment);
                 }
-                if (appointment.ID > minusID)
+                if (appointment.ID > maxID)
                 {
-                    minusID = appointment.ID;
+                    maxID = appointment.ID;
                 }
             }
             //以下操作需要捕获网络相关异常
@@ -743,10 +743,10 @@ namespace GoogleSync
                             }
                             else if (ID == -1 && entry.OriginalEvent == null)
                             {
-                                minusID++;
+                                maxID++;
                                 //给新添加的appointment分配一个新的ID和hash code
                                 //然后将Event 更新到服务器中
-                                entry.Content.Content = "<description id = \"" + minusID + "\" hashcode = \"" + UtilitySpace.Utility.GenerateHashCode() + "\" tag = \"" + seltaRenConstant.DefaultTagLabel + "\">" + SecurityElement.Escape(entry.Content.Content) + "</description>";
+                                entry.Content.Content = "<description id = \"" + maxID + "\" hashcode = \"" + UtilitySpace.Utility.GenerateHashCode() + "\" tag = \"" + seltaRenConstant.DefaultTagLabel + "\">" + SecurityElement.Escape(entry.Content.Content) + "</description>";
                                 entry.Update();
                             }
                         }
@@ -809,13 +809,13 @@ namespace GoogleSync
             allAppointment = new List<seltaRenInterface.Data.IAppointment>();
             // Starts at the largest local id, or -1, so ids given to id-less server events do not
             // collide with local ones.
-            int minusID = -1;
+            int maxID = -1;
             HashSet<int> containAppointment = new HashSet<int>();
             foreach (seltaRenInterface.Data.IAppointment appointment in currentAllAppointment)
             {
-                if (appointment.ID > minusID)
+                if (appointment.ID > maxID)
                 {
-                    minusID = appointment.ID;
+                    maxID = appointment.ID;
                 }
             }
             //以下操作需要捕获网络相关异常
@@ -880,15 +880,15 @@ namespace GoogleSync
                         }
                         else if (appointment.ID == -1)
                         {
-                            minusID++;
-                            appointment.ID = minusID;
+                            maxID++;
+                            appointment.ID = maxID;
                             appointment.HashCode = UtilitySpace.Utility.GenerateHashCode();
-                            entry.Content.Content = "<description id = \"" + minusID + "\" hashcode = \"" + appointment.HashCode + "\" tag = \"" + seltaRenConstant.DefaultTagLabel + "\">" + SecurityElement.Escape(entry.Content.Content) + "</description>";
+                            entry.Content.Content = "<description id = \"" + maxID + "\" hashcode = \"" + appointment.HashCode + "\" tag = \"" + seltaRenConstant.DefaultTagLabel + "\">" + SecurityElement.Escape(entry.Content.Content) + "</description>";
                             entry.Update();
                         }
-                        else if (appointment.ID > minusID)
+                        else if (appointment.ID > maxID)
                         {
-                            minusID = appointment.ID;
+                            maxID = appointment.ID;
                         }
                     }
                 }
@@ -915,8 +915,8 @@ namespace GoogleSync
                     {
                         if (containAppointment.Contains(appointment.ID))
                         {
-                            minusID++;
-                            appointment.ID = minusID;
+                            maxID++;
+                            appointment.ID = maxID;
                         }
                         allAppointment.Add(appointment);
                     }
