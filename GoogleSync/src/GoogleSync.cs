@@ -190,15 +190,14 @@ namespace GoogleSync
         private bool updateAppointment(EventEntry entry, seltaRenInterface.Data.IAppointment appointment)
         {
             EventEntry entry2 = uploadAppointment(appointment);
-            bool needUpdate = true;
-            XmlDocument node = new XmlDocument();
+            bool unchanged = true;
             // A recurring event keeps its times inside the recurrence text, so only that text is
             // compared; a one-off event compares its first start and end.
             if (entry2.Recurrence != null)
             {
                 if (entry.Recurrence == null || entry.Recurrence.Value!= entry2.Recurrence.Value)
                 {
-                    needUpdate = false;
+                    unchanged = false;
                     entry.Recurrence = entry2.Recurrence;
                 }
             }
@@ -206,41 +205,40 @@ namespace GoogleSync
             {
                 if (entry.Recurrence != null)
                 {
-                    needUpdate = false;
+                    unchanged = false;
                     entry.Recurrence = null;
                 }
-                DateTime start = entry.Times.First<When>().StartTime;
-                if (!start.Equals(entry2.Times.First<When>().StartTime) || !entry.Times.First<When>().EndTime.Equals(entry2.Times.First<When>().EndTime))
+                if (!entry.Times.First<When>().StartTime.Equals(entry2.Times.First<When>().StartTime) || !entry.Times.First<When>().EndTime.Equals(entry2.Times.First<When>().EndTime))
                 {
                     entry.Times.First<When>().StartTime = entry2.Times.First<When>().StartTime;
                     entry.Times.First<When>().EndTime = entry2.Times.First<When>().EndTime;
-                    needUpdate = false;
+                    unchanged = false;
                 }
             }
             if (entry.Title.Text != entry2.Title.Text)
             {
                 entry.Title.Text = entry2.Title.Text;
-                needUpdate = false;
+                unchanged = false;
             }
             if (entry.Content.Content != entry2.Content.Content)
             {
-                needUpdate = false;
+                unchanged = false;
                 entry.Content.Content = entry2.Content.Content;
             }
             // An entry with no location always gets the local one. uploadAppointment always adds
             // exactly one Where, so entry2 has one to copy.
             if (entry.Locations.Count == 0)
             {
-                needUpdate = false;
+                unchanged = false;
                 entry.Locations.Add(entry2.Locations.First<Where>());
             }
             else if (!(entry.Locations.First<Where>()).Equals(entry2.Locations.First<Where>()))
             {
-                needUpdate = false;
+                unchanged = false;
                 entry.Locations.First<Where>().ValueString = entry2.Locations.First<Where>().ValueString;
             }
             entry.Reminder = entry2.Reminder;
-            return needUpdate;
+            return unchanged;
         }
 
         /// <summary>
@@ -558,8 +556,7 @@ namespace GoogleSync
             // appointment in that year would be taken for the task event.
             DateTime startTime = new DateTime(1999, 1, 1, 1, 0, 0);
             DateTime endTime = startTime.AddHours(2);
-            When eventWhen = new When(startTime, endTime);
-            entry.Times.Add(eventWhen);
+            entry.Times.Add(new When(startTime, endTime));
             return entry;
         }
 
@@ -645,9 +642,9 @@ namespace GoogleSync
         public bool SyncToServer(List<seltaRenInterface.Data.ITask> allTask, List<string> deleteTaskHashCode, List<seltaRenInterface.Data.IAppointment> allAppointment, List<string> deleteAppointmentHashCode, out string message,out string details)
         {
             message = null;
-            // minusID ends as the largest local id, or -1 if there is none, so new ids handed out
+            // maxID ends as the largest local id, or -1 if there is none, so new ids handed out
             // below start one above every local id.
-            int minusID = -1;
+            int maxID = -1;
             Dictionary<string, seltaRenInterface.Data.IAppointment> containAppointment = new Dictionary<string, seltaRenInterface.Data.IAppointment>();
             foreach (seltaRenInterface.Data.IAppointment appointment in allAppointment)
             {
@@ -658,9 +655,9 @@ namespace GoogleSync
                 {
                     containAppointment.Add(appointment.HashCode, appointment);
                 }
-                if (appointment.ID > minusID)
+                if (appointment.ID > maxID)
                 {
-                    minusID = appointment.ID;
+                    maxID = appointment.ID;
                 }
             }
             //以下操作需要捕获网络相关异常
@@ -746,10 +743,10 @@ namespace GoogleSync
                             }
                             else if (ID == -1 && entry.OriginalEvent == null)
                             {
-                                minusID++;
+                                maxID++;
                                 //给新添加的appointment分配一个新的ID和hash code
                                 //然后将Event 更新到服务器中
-                                entry.Content.Content = "<description id = \"" + minusID + "\" hashcode = \"" + UtilitySpace.Utility.GenerateHashCode() + "\" tag = \"" + seltaRenConstant.DefaultTagLabel + "\">" + SecurityElement.Escape(entry.Content.Content) + "</description>";
+                                entry.Content.Content = "<description id = \"" + maxID + "\" hashcode = \"" + UtilitySpace.Utility.GenerateHashCode() + "\" tag = \"" + seltaRenConstant.DefaultTagLabel + "\">" + SecurityElement.Escape(entry.Content.Content) + "</description>";
                                 entry.Update();
                             }
                         }
@@ -761,8 +758,7 @@ namespace GoogleSync
                 //为有新的Task描述Event上传
                 if (!containTask)
                 {
-                    EventEntry entryTask = uploadTask(allTask);
-                    service.Insert(postUrl, entryTask);
+                    service.Insert(postUrl, uploadTask(allTask));
                 }
 
                 //将服务端未记录的日程安排插入到服务端
@@ -770,8 +766,7 @@ namespace GoogleSync
                 {
                     if (!visited.Contains(hashCode))
                     {
-                        EventEntry entry = uploadAppointment(containAppointment[hashCode]);
-                        service.Insert(postUrl, entry);
+                        service.Insert(postUrl, uploadAppointment(containAppointment[hashCode]));
                     }
                 }
                 message = "Correct";
@@ -814,13 +809,13 @@ namespace GoogleSync
             allAppointment = new List<seltaRenInterface.Data.IAppointment>();
             // Starts at the largest local id, or -1, so ids given to id-less server events do not
             // collide with local ones.
-            int minusID = -1;
+            int maxID = -1;
             HashSet<int> containAppointment = new HashSet<int>();
             foreach (seltaRenInterface.Data.IAppointment appointment in currentAllAppointment)
             {
-                if (appointment.ID > minusID)
+                if (appointment.ID > maxID)
                 {
-                    minusID = appointment.ID;
+                    maxID = appointment.ID;
                 }
             }
             //以下操作需要捕获网络相关异常
@@ -885,15 +880,15 @@ namespace GoogleSync
                         }
                         else if (appointment.ID == -1)
                         {
-                            minusID++;
-                            appointment.ID = minusID;
+                            maxID++;
+                            appointment.ID = maxID;
                             appointment.HashCode = UtilitySpace.Utility.GenerateHashCode();
-                            entry.Content.Content = "<description id = \"" + minusID + "\" hashcode = \"" + appointment.HashCode + "\" tag = \"" + seltaRenConstant.DefaultTagLabel + "\">" + SecurityElement.Escape(entry.Content.Content) + "</description>";
+                            entry.Content.Content = "<description id = \"" + maxID + "\" hashcode = \"" + appointment.HashCode + "\" tag = \"" + seltaRenConstant.DefaultTagLabel + "\">" + SecurityElement.Escape(entry.Content.Content) + "</description>";
                             entry.Update();
                         }
-                        else if (appointment.ID > minusID)
+                        else if (appointment.ID > maxID)
                         {
-                            minusID = appointment.ID;
+                            maxID = appointment.ID;
                         }
                     }
                 }
@@ -920,8 +915,8 @@ namespace GoogleSync
                     {
                         if (containAppointment.Contains(appointment.ID))
                         {
-                            minusID++;
-                            appointment.ID = minusID;
+                            maxID++;
+                            appointment.ID = maxID;
                         }
                         allAppointment.Add(appointment);
                     }
