@@ -272,7 +272,7 @@ namespace GoogleSync
                     break;
             }
             // For RepeatType.ONCE recurrenceType stays null and nothing is appended; callers only
-            // use this when Repeat is not NONE.
+            // use this when Repeat is not ONCE.
             recurrence += recurrenceType;
             // The VTIMEZONE block defines the zone named in DTSTART/DTEND with a constant +0800
             // offset and no daylight saving.
