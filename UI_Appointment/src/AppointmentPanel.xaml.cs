@@ -361,9 +361,9 @@ namespace UI_Appointment
                 case ApptDispMode.TimeLine:
                     // The current view must have a selected appointment; its ID is read without a
                     // null check.
-                    return this.logicControl.IsEditAppointmentValid(this.timeline.SelectedIAppoiment.ID, startTime, endTime, out message);
+                    return this.logicControl.IsEditAppointmentValid(this.timeline.SelectedIAppointment.ID, startTime, endTime, out message);
                 case ApptDispMode.ListView:
-                    return this.logicControl.IsEditAppointmentValid(this.listView.SelectedIAppoiment.ID, startTime, endTime, out message);
+                    return this.logicControl.IsEditAppointmentValid(this.listView.SelectedIAppointment.ID, startTime, endTime, out message);
                 default:
                     message = null;
                     return false;
@@ -380,10 +380,10 @@ namespace UI_Appointment
             switch (this.apptDispMode)
             {
                 case ApptDispMode.TimeLine:
-                    this.logicControl.EditAppointment(this.timeline.SelectedIAppoiment.ID, startTime, endTime, title, description, location, repeatType, alertType, tag);
+                    this.logicControl.EditAppointment(this.timeline.SelectedIAppointment.ID, startTime, endTime, title, description, location, repeatType, alertType, tag);
                     break;
                 case ApptDispMode.ListView:
-                    this.logicControl.EditAppointment(this.listView.SelectedIAppoiment.ID, startTime, endTime, title, description, location, repeatType, alertType, tag);
+                    this.logicControl.EditAppointment(this.listView.SelectedIAppointment.ID, startTime, endTime, title, description, location, repeatType, alertType, tag);
                     break;
                 default:
                     break;
@@ -397,17 +397,17 @@ namespace UI_Appointment
                 case ApptDispMode.TimeLine:
                     // Only a selected appointment of the "default" account is removed; the
                     // selection is cleared because it no longer exists.
-                    if (this.timeline.SelectedIAppoiment != null && timeline.SelectedAppoiment.appointment.Account == "default")
+                    if (this.timeline.SelectedIAppointment != null && timeline.SelectedAppointment.appointment.Account == "default")
                     {
-                        this.logicControl.RemoveAppointment(this.timeline.SelectedIAppoiment.ID);
-                        this.timeline.SelectedAppoiment = null;
+                        this.logicControl.RemoveAppointment(this.timeline.SelectedIAppointment.ID);
+                        this.timeline.SelectedAppointment = null;
                     }
                     break;
                 case ApptDispMode.ListView:
-                    if (this.listView.SelectedIAppoiment != null && listView.SelectedAppoiment.appointment.Account == "default")
+                    if (this.listView.SelectedIAppointment != null && listView.SelectedAppointment.appointment.Account == "default")
                     {
-                        this.logicControl.RemoveAppointment(this.listView.SelectedIAppoiment.ID);
-                        this.listView.SelectedAppoiment = null;
+                        this.logicControl.RemoveAppointment(this.listView.SelectedIAppointment.ID);
+                        this.listView.SelectedAppointment = null;
                     }
                     break;
                 default:
@@ -890,7 +890,7 @@ namespace UI_Appointment
             this.SelectedDateChanged();
             this.listView.ChangeHeight((int)this.timeline.Height);
             this.listView.ChangeWidth((int)this.timeline.Width);
-            this.listView.ChangeSelectedAppointment(this.timeline.SelectedIAppoiment);
+            this.listView.ChangeSelectedAppointment(this.timeline.SelectedIAppointment);
 
             if (this.apptEditWindow != null)
             {
@@ -916,7 +916,7 @@ namespace UI_Appointment
             this.SelectedDateChanged();
             this.timeline.ChangeHeight((int)this.listView.Height);
             this.timeline.ChangeWidth((int)this.listView.Width);
-            this.timeline.ChangeSelectedAppointment(this.listView.SelectedIAppoiment);
+            this.timeline.ChangeSelectedAppointment(this.listView.SelectedIAppointment);
 
             if (this.apptEditWindow != null)
             {
@@ -1006,14 +1006,14 @@ namespace UI_Appointment
                     this.timeline.SetAppointments(this.logicControl.GetAppointmentsByDay(this.selectedDate));
                     if (isAlertWindowOpen == true)
                     {
-                        this.alertWindow.AppointmentChanged(this.timeline.SelectedIAppoiment);
+                        this.alertWindow.AppointmentChanged(this.timeline.SelectedIAppointment);
                     }
                     break;
                 case ApptDispMode.ListView:
                     this.listView.SetAppointments(this.logicControl.GetAppointmentsByDay(this.selectedDate));
                     if (isAlertWindowOpen == true)
                     {
-                        this.alertWindow.AppointmentChanged(this.listView.SelectedIAppoiment);
+                        this.alertWindow.AppointmentChanged(this.listView.SelectedIAppointment);
                     }
                     break;
                 default:

@@ -47,29 +47,29 @@ namespace UI_Appointment
             }
         }
 
-        private ListViewEntry selectedAppoiment;
-        public ListViewEntry SelectedAppoiment
+        private ListViewEntry selectedAppointment;
+        public ListViewEntry SelectedAppointment
         {
-            get { return this.selectedAppoiment; }
+            get { return this.selectedAppointment; }
             // Selecting ends any press in progress, so a mouse move after selecting is not taken
             // as a drag.
             set
             {
-                selectedAppoiment = value;
+                selectedAppointment = value;
                 SelectedAppointmentChanged();
                 isLeftButtonDown = false;
             }
         }
 
-        public IAppointment SelectedIAppoiment 
+        public IAppointment SelectedIAppointment 
         {
             get
             {
-                if (selectedAppoiment == null)
+                if (selectedAppointment == null)
                 {
                     return null;
                 }
-                return selectedAppoiment.appointment;
+                return selectedAppointment.appointment;
             }
         }
 
@@ -232,7 +232,7 @@ namespace UI_Appointment
             for (int i = 0; i < appointments.Count; i++)
             {
                 // Compared by reference, not by content.
-                if (appointments[i].appointment == SelectedIAppoiment)
+                if (appointments[i].appointment == SelectedIAppointment)
                 {
                     appointments[i].backgroundRectangle.Fill = Brushes.LightSkyBlue;
                     appointments[i].backgroundRectangle.Stroke = Brushes.LightSkyBlue;
@@ -249,13 +249,13 @@ namespace UI_Appointment
         {
             PaintSelection();
 
-            if (selectedAppoiment == null)
+            if (selectedAppointment == null)
             {
                 owner.UpdateApptEditWindow(null);
             }
             else
             {
-                owner.UpdateApptEditWindow(selectedAppoiment.appointment);
+                owner.UpdateApptEditWindow(selectedAppointment.appointment);
             }
         }
 
@@ -338,7 +338,7 @@ namespace UI_Appointment
             {
                 if (appointments[i].appointment == appointment)
                 {
-                    SelectedAppoiment = appointments[i];
+                    SelectedAppointment = appointments[i];
                     return;
                 }
             }
@@ -398,7 +398,7 @@ namespace UI_Appointment
             else
             {
                 // A click on the canvas without a drag clears the selection.
-                SelectedAppoiment = null;
+                SelectedAppointment = null;
             }
         }
 
@@ -464,7 +464,7 @@ namespace UI_Appointment
         private void appointmentMenuEditItem_Click(object sender, RoutedEventArgs e)
         {
             owner.ResetRecoveryTimer();
-            owner.OpenApptEditWindow(selectedAppoiment.appointment);
+            owner.OpenApptEditWindow(selectedAppointment.appointment);
              
         }
 
@@ -481,14 +481,14 @@ namespace UI_Appointment
         
         private void appointmentMove2TaskItem_Click(object sender, RoutedEventArgs e)
         {
-            if (selectedAppoiment == null || (selectedAppoiment.appointment == null))
+            if (selectedAppointment == null || (selectedAppointment.appointment == null))
             {
                 return;
             }
             owner.ResetRecoveryTimer();
             // The task takes this appointment's end time, title, description and tag. The task is
             // added first, and only then is the appointment removed.
-            IAppointment appointment = selectedAppoiment.appointment;
+            IAppointment appointment = selectedAppointment.appointment;
 
             // add the task
             owner.GetLogicControl().AddTask(appointment.EndTime,

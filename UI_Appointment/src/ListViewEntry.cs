@@ -241,7 +241,7 @@ namespace UI_Appointment
             owner.Owner.ResetRecoveryTimer();
             e.Handled = true;
 
-            this.owner.SelectedAppoiment = this;
+            this.owner.SelectedAppointment = this;
         }
 
         private void entry_MouseMove(object sender, System.Windows.Input.MouseEventArgs e)
@@ -255,7 +255,7 @@ namespace UI_Appointment
         private void appointment_ContextMenuOpening(object sender, System.Windows.Controls.ContextMenuEventArgs e)
         {
             owner.Owner.ResetRecoveryTimer();
-            this.owner.SelectedAppoiment = this;
+            this.owner.SelectedAppointment = this;
         }
     }
 }

@@ -203,7 +203,7 @@ namespace UI_Appointment
             owner.Owner.ResetRecoveryTimer();
             e.Handled = true;
 
-            owner.SelectedAppoiment = this;
+            owner.SelectedAppointment = this;
         }
 
         private void appointment_MouseMove(object sender, MouseEventArgs e)
@@ -217,7 +217,7 @@ namespace UI_Appointment
         private void appointment_ContextMenuOpening(object sender, ContextMenuEventArgs e)
         {
             owner.Owner.ResetRecoveryTimer();
-            owner.SelectedAppoiment = this;
+            owner.SelectedAppointment = this;
         }
     }
 }

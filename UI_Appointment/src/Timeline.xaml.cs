@@ -76,18 +76,18 @@ namespace UI_Appointment
         }
 
         // Corresponds to the appointment selected by the user.
-        private TimeLineEntry selectedAppoiment;
+        private TimeLineEntry selectedAppointment;
 
         /// <summary>
         /// Get or set the selected appointment.
         /// </summary>
         /// <value> The selected appointment to show in the interface.</value>
-        public TimeLineEntry SelectedAppoiment
+        public TimeLineEntry SelectedAppointment
         {
-            get { return selectedAppoiment; }
+            get { return selectedAppointment; }
             set 
             {
-                selectedAppoiment = value;
+                selectedAppointment = value;
                 SelectedAppointmentChanged();
                 // A selection change cancels any press in progress and assumes the pointer is on
                 // the entry body until the next MouseMove finds the real part. Callers clearing
@@ -99,9 +99,9 @@ namespace UI_Appointment
 
         /// <summary> Returns the selected user appointment. Read-only property </summary>
         /// <value> The appointment which selected to show in the interface. Read-only property </value>
-        public IAppointment SelectedIAppoiment
+        public IAppointment SelectedIAppointment
         {
-            get { return selectedAppoiment != null ? selectedAppoiment.appointment : null; }
+            get { return selectedAppointment != null ? selectedAppointment.appointment : null; }
         }
         private DispatcherTimer timeFlowTimer;  // Timer of the time-flow.
 
@@ -460,7 +460,7 @@ namespace UI_Appointment
             for (int i = 0; i < appointments.Count; i++)
             {
                 // If the appointment is not selected.
-                if (appointments[i].appointment != SelectedIAppoiment)
+                if (appointments[i].appointment != SelectedIAppointment)
                 {
                     SolidColorBrush blueTone = new SolidColorBrush();
                     blueTone.Color = Brushes.LightBlue.Color;
@@ -476,11 +476,11 @@ namespace UI_Appointment
             for (int i = 0; i < appointments.Count; i++)
             {
                 // If the appointment is selected.
-                if (appointments[i].appointment == SelectedIAppoiment)
+                if (appointments[i].appointment == SelectedIAppointment)
                 {
                     // Entries are rebuilt on every SetAppointments, so the selection is matched by
                     // its IAppointment reference and re-pointed at the new entry.
-                    selectedAppoiment = appointments[i];
+                    selectedAppointment = appointments[i];
                     SolidColorBrush purpleTone = new SolidColorBrush();
                     purpleTone.Color = Brushes.MediumPurple.Color;
                     purpleTone.Opacity = 1.0;
@@ -503,12 +503,12 @@ namespace UI_Appointment
         private void SelectedAppointmentChanged()
         {
             PaintSelection();
-            if (selectedAppoiment == null)
+            if (selectedAppointment == null)
             {
                 owner.UpdateApptEditWindow(null);
                 return;
             }
-            owner.UpdateApptEditWindow(selectedAppoiment.appointment);
+            owner.UpdateApptEditWindow(selectedAppointment.appointment);
         }
 
         /// <summary>
@@ -707,8 +707,8 @@ namespace UI_Appointment
             {
                 case PointType.UpperEdge:
                     // Resize the appointment and update the UI.
-                    selectedAppoiment.GetStartTime(out startHr, out startMin);
-                    selectedAppoiment.GetEndTime(out endHr, out endMin);
+                    selectedAppointment.GetStartTime(out startHr, out startMin);
+                    selectedAppointment.GetEndTime(out endHr, out endMin);
                     // Only the start moves here. The end is read back unchanged but still clamped
                     // so the DateTime below stays valid.
                     if (startMin < 0)
@@ -727,21 +727,21 @@ namespace UI_Appointment
 
                     // Both times use the entry's original date, so a drag never moves an entry to
                     // another day.
-                    DateTime newStartTime = new DateTime(selectedAppoiment.appointment.StartTime.Year, selectedAppoiment.appointment.StartTime.Month, selectedAppoiment.appointment.StartTime.Day, startHr, startMin, 0);
-                    DateTime newEndTime = new DateTime(selectedAppoiment.appointment.StartTime.Year, selectedAppoiment.appointment.StartTime.Month, selectedAppoiment.appointment.StartTime.Day, endHr, endMin, 0);
+                    DateTime newStartTime = new DateTime(selectedAppointment.appointment.StartTime.Year, selectedAppointment.appointment.StartTime.Month, selectedAppointment.appointment.StartTime.Day, startHr, startMin, 0);
+                    DateTime newEndTime = new DateTime(selectedAppointment.appointment.StartTime.Year, selectedAppointment.appointment.StartTime.Month, selectedAppointment.appointment.StartTime.Day, endHr, endMin, 0);
                    
                     // Set before the edit so that a SetAppointments caused by it keeps the current
                     // scroll position instead of re-centring. SetAppointments clears the flag
                     // after one refresh.
                     keepOffset = true;
-                    owner.EditAppointment(selectedAppoiment.appointment.Title, newStartTime, newEndTime, selectedAppoiment.appointment.Location, selectedAppoiment.appointment.Repeat,
-                        selectedAppoiment.appointment.Warning, selectedAppoiment.appointment.Description, selectedAppoiment.appointment.Tag);
-                    owner.UpdateApptEditWindow(selectedAppoiment.appointment);
+                    owner.EditAppointment(selectedAppointment.appointment.Title, newStartTime, newEndTime, selectedAppointment.appointment.Location, selectedAppointment.appointment.Repeat,
+                        selectedAppointment.appointment.Warning, selectedAppointment.appointment.Description, selectedAppointment.appointment.Tag);
+                    owner.UpdateApptEditWindow(selectedAppointment.appointment);
                     break;
                 case PointType.LowerEdge:
                     // Resize the appointment and update the UI.
-                    selectedAppoiment.GetStartTime(out startHr, out startMin);
-                    selectedAppoiment.GetEndTime(out endHr, out endMin);
+                    selectedAppointment.GetStartTime(out startHr, out startMin);
+                    selectedAppointment.GetEndTime(out endHr, out endMin);
                     if (endMin < 0)
                     {
                         endHr--; endMin += 60;
@@ -752,29 +752,29 @@ namespace UI_Appointment
                         endMin = 59;
                     }
 
-                    newStartTime = new DateTime(selectedAppoiment.appointment.StartTime.Year, selectedAppoiment.appointment.StartTime.Month, selectedAppoiment.appointment.StartTime.Day, startHr, startMin, 0);
-                    newEndTime = new DateTime(selectedAppoiment.appointment.StartTime.Year, selectedAppoiment.appointment.StartTime.Month, selectedAppoiment.appointment.StartTime.Day, endHr, endMin, 0);
+                    newStartTime = new DateTime(selectedAppointment.appointment.StartTime.Year, selectedAppointment.appointment.StartTime.Month, selectedAppointment.appointment.StartTime.Day, startHr, startMin, 0);
+                    newEndTime = new DateTime(selectedAppointment.appointment.StartTime.Year, selectedAppointment.appointment.StartTime.Month, selectedAppointment.appointment.StartTime.Day, endHr, endMin, 0);
 
                     keepOffset = true;
-                    owner.EditAppointment(selectedAppoiment.appointment.Title, newStartTime, newEndTime, selectedAppoiment.appointment.Location, selectedAppoiment.appointment.Repeat,
-                        selectedAppoiment.appointment.Warning, selectedAppoiment.appointment.Description, selectedAppoiment.appointment.Tag);
-                    owner.UpdateApptEditWindow(selectedAppoiment.appointment);
+                    owner.EditAppointment(selectedAppointment.appointment.Title, newStartTime, newEndTime, selectedAppointment.appointment.Location, selectedAppointment.appointment.Repeat,
+                        selectedAppointment.appointment.Warning, selectedAppointment.appointment.Description, selectedAppointment.appointment.Tag);
+                    owner.UpdateApptEditWindow(selectedAppointment.appointment);
                     break;
                 case PointType.InnerPart:
                     // Change the start time denpending on the mouse drag action and update the UI.
                     
-                    TimeSpan duration = selectedAppoiment.appointment.EndTime.Subtract(selectedAppoiment.appointment.StartTime);
+                    TimeSpan duration = selectedAppointment.appointment.EndTime.Subtract(selectedAppointment.appointment.StartTime);
                     durationHr = duration.Hours;
                     durationMin = duration.Minutes;
-                    if (selectedAppoiment.appointment.EndTime.Hour == 23)
+                    if (selectedAppointment.appointment.EndTime.Hour == 23)
                     {
-                        if (selectedAppoiment.appointment.EndTime.Minute == 59)
+                        if (selectedAppointment.appointment.EndTime.Minute == 59)
                         {
                             durationMin++;
                         }
                     }
 
-                    selectedAppoiment.GetStartTime(out startHr, out startMin);
+                    selectedAppointment.GetStartTime(out startHr, out startMin);
 
                     endHr = startHr + durationHr;
                     endMin = startMin + durationMin;
@@ -827,13 +827,13 @@ namespace UI_Appointment
                         startHr = 0; startMin = 0; endHr = 23; endMin = 59;
                     }
 
-                    newStartTime = new DateTime(selectedAppoiment.appointment.StartTime.Year, selectedAppoiment.appointment.StartTime.Month, selectedAppoiment.appointment.StartTime.Day, startHr, startMin, 0);
-                    newEndTime = new DateTime(selectedAppoiment.appointment.StartTime.Year, selectedAppoiment.appointment.StartTime.Month, selectedAppoiment.appointment.StartTime.Day, endHr, endMin, 0);
+                    newStartTime = new DateTime(selectedAppointment.appointment.StartTime.Year, selectedAppointment.appointment.StartTime.Month, selectedAppointment.appointment.StartTime.Day, startHr, startMin, 0);
+                    newEndTime = new DateTime(selectedAppointment.appointment.StartTime.Year, selectedAppointment.appointment.StartTime.Month, selectedAppointment.appointment.StartTime.Day, endHr, endMin, 0);
 
                     keepOffset = true;
-                    owner.EditAppointment(selectedAppoiment.appointment.Title, newStartTime, newEndTime, selectedAppoiment.appointment.Location, selectedAppoiment.appointment.Repeat,
-                        selectedAppoiment.appointment.Warning, selectedAppoiment.appointment.Description, selectedAppoiment.appointment.Tag);
-                    owner.UpdateApptEditWindow(selectedAppoiment.appointment);
+                    owner.EditAppointment(selectedAppointment.appointment.Title, newStartTime, newEndTime, selectedAppointment.appointment.Location, selectedAppointment.appointment.Repeat,
+                        selectedAppointment.appointment.Warning, selectedAppointment.appointment.Description, selectedAppointment.appointment.Tag);
+                    owner.UpdateApptEditWindow(selectedAppointment.appointment);
                     break;
             }
         }
@@ -852,8 +852,8 @@ namespace UI_Appointment
                 case PointType.UpperEdge:
                     // Change appointment responsively to the mouse drag action and update the tooltip.
                     
-                    selectedAppoiment.GetStartTime(out startHr, out startMin);
-                    selectedAppoiment.GetEndTime(out endHr, out endMin);
+                    selectedAppointment.GetStartTime(out startHr, out startMin);
+                    selectedAppointment.GetEndTime(out endHr, out endMin);
                     if (startMin < 0)
                     {
                         startHr--; startMin += 60;
@@ -868,8 +868,8 @@ namespace UI_Appointment
                         endMin = 59;
                     }
 
-                    DateTime newStartTime = new DateTime(selectedAppoiment.appointment.StartTime.Year, selectedAppoiment.appointment.StartTime.Month, selectedAppoiment.appointment.StartTime.Day, startHr, startMin, 0);
-                    DateTime newEndTime = new DateTime(selectedAppoiment.appointment.StartTime.Year, selectedAppoiment.appointment.StartTime.Month, selectedAppoiment.appointment.StartTime.Day, endHr, endMin, 0);
+                    DateTime newStartTime = new DateTime(selectedAppointment.appointment.StartTime.Year, selectedAppointment.appointment.StartTime.Month, selectedAppointment.appointment.StartTime.Day, startHr, startMin, 0);
+                    DateTime newEndTime = new DateTime(selectedAppointment.appointment.StartTime.Year, selectedAppointment.appointment.StartTime.Month, selectedAppointment.appointment.StartTime.Day, endHr, endMin, 0);
 
                     keepOffset = true;
                     // The upper edge shows the new start only, the lower edge the new end, and the
@@ -877,8 +877,8 @@ namespace UI_Appointment
                     timeToolTip.Content = ApptEditWindow.TimeToString(newStartTime);
                     break;
                 case PointType.LowerEdge:
-                    selectedAppoiment.GetStartTime(out startHr, out startMin);
-                    selectedAppoiment.GetEndTime(out endHr, out endMin);
+                    selectedAppointment.GetStartTime(out startHr, out startMin);
+                    selectedAppointment.GetEndTime(out endHr, out endMin);
                     if (endMin < 0)
                     {
                         endHr--; endMin += 60;
@@ -889,8 +889,8 @@ namespace UI_Appointment
                         endMin = 59;
                     }
 
-                    newStartTime = new DateTime(selectedAppoiment.appointment.StartTime.Year, selectedAppoiment.appointment.StartTime.Month, selectedAppoiment.appointment.StartTime.Day, startHr, startMin, 0);
-                    newEndTime = new DateTime(selectedAppoiment.appointment.StartTime.Year, selectedAppoiment.appointment.StartTime.Month, selectedAppoiment.appointment.StartTime.Day, endHr, endMin, 0);
+                    newStartTime = new DateTime(selectedAppointment.appointment.StartTime.Year, selectedAppointment.appointment.StartTime.Month, selectedAppointment.appointment.StartTime.Day, startHr, startMin, 0);
+                    newEndTime = new DateTime(selectedAppointment.appointment.StartTime.Year, selectedAppointment.appointment.StartTime.Month, selectedAppointment.appointment.StartTime.Day, endHr, endMin, 0);
 
                     keepOffset = true;
                     timeToolTip.Content = ApptEditWindow.TimeToString(newEndTime);
@@ -898,18 +898,18 @@ namespace UI_Appointment
                 case PointType.InnerPart:
                     // Change the start time denpending on the mouse drag action and update the tooltip.
 
-                    TimeSpan duration = selectedAppoiment.appointment.EndTime.Subtract(selectedAppoiment.appointment.StartTime);
+                    TimeSpan duration = selectedAppointment.appointment.EndTime.Subtract(selectedAppointment.appointment.StartTime);
                     durationHr = duration.Hours;
                     durationMin = duration.Minutes;
-                    if (selectedAppoiment.appointment.EndTime.Hour == 23)
+                    if (selectedAppointment.appointment.EndTime.Hour == 23)
                     {
-                        if (selectedAppoiment.appointment.EndTime.Minute == 59)
+                        if (selectedAppointment.appointment.EndTime.Minute == 59)
                         {
                             durationMin++;
                         }
                     }
 
-                    selectedAppoiment.GetStartTime(out startHr, out startMin);
+                    selectedAppointment.GetStartTime(out startHr, out startMin);
 
                     endHr = startHr + durationHr;
                     endMin = startMin + durationMin;
@@ -951,8 +951,8 @@ namespace UI_Appointment
                         startHr = 0; startMin = 0; endHr = 23; endMin = 59;
                     }
 
-                    newStartTime = new DateTime(selectedAppoiment.appointment.StartTime.Year, selectedAppoiment.appointment.StartTime.Month, selectedAppoiment.appointment.StartTime.Day, startHr, startMin, 0);
-                    newEndTime = new DateTime(selectedAppoiment.appointment.StartTime.Year, selectedAppoiment.appointment.StartTime.Month, selectedAppoiment.appointment.StartTime.Day, endHr, endMin, 0);
+                    newStartTime = new DateTime(selectedAppointment.appointment.StartTime.Year, selectedAppointment.appointment.StartTime.Month, selectedAppointment.appointment.StartTime.Day, startHr, startMin, 0);
+                    newEndTime = new DateTime(selectedAppointment.appointment.StartTime.Year, selectedAppointment.appointment.StartTime.Month, selectedAppointment.appointment.StartTime.Day, endHr, endMin, 0);
 
                     keepOffset = true;
                     timeToolTip.Content = ApptEditWindow.TimeToString(newStartTime) + " - " + ApptEditWindow.TimeToString(newEndTime);
@@ -1018,7 +1018,7 @@ namespace UI_Appointment
             {
                 if (appointments[i].appointment == appointment)
                 {
-                    SelectedAppoiment = appointments[i];
+                    SelectedAppointment = appointments[i];
                     return;
                 }
             }
@@ -1065,15 +1065,15 @@ namespace UI_Appointment
             isLeftButtonDown = true;
             isDragged = false;
             dragPos = e.GetPosition(timelineCanvas);
-            // appointmentPointType comes from the last MouseMove or from the SelectedAppoiment
+            // appointmentPointType comes from the last MouseMove or from the SelectedAppointment
             // setter. Anything other than OuterPart means a press on the selected entry, so
-            // selectedAppoiment must be non-null here. Its height and offset are captured for the
+            // selectedAppointment must be non-null here. Its height and offset are captured for the
             // drag calculations in MouseMove.
             if (appointmentPointType != PointType.OuterPart)    // The mouse is in the appointment and is trying to edit it.
             {
                 startPos = e.GetPosition(timerulerOuterRectangle);
-                appointmentHeight = selectedAppoiment.appointmentRectangle.Height;
-                appointmentOffsetY = selectedAppoiment.appointmentOffsetY;
+                appointmentHeight = selectedAppointment.appointmentRectangle.Height;
+                appointmentOffsetY = selectedAppointment.appointmentOffsetY;
                 // The time tooltip is attached only for the length of the drag and removed on
                 // release.
                 this.ToolTip = timeToolTip;
@@ -1121,7 +1121,7 @@ namespace UI_Appointment
                 // The setter resets appointmentPointType to InnerPart, so it is set back to
                 // OuterPart right after. Otherwise the next press would treat the null selection
                 // as an entry to drag.
-                SelectedAppoiment = null;
+                SelectedAppointment = null;
                 appointmentPointType = PointType.OuterPart;
                 Point mousePos = e.GetPosition(timelineCanvas);
                 // Compute for the appointment position.
@@ -1166,7 +1166,7 @@ namespace UI_Appointment
                 {
                     case PointType.UpperEdge:
                         // Change the appointment from the starting point to the current point.
-                        if (selectedAppoiment.appointment.Account != "default") // can't edit default appointment
+                        if (selectedAppointment.appointment.Account != "default") // can't edit default appointment
                             return;
                         currPos = e.GetPosition(timerulerOuterRectangle);
                         // Snapshot height minus the total drag since the press, rounded toward
@@ -1180,21 +1180,21 @@ namespace UI_Appointment
                         if (appointmentNewHeight < 18) // Can't smaller than block.
                         {
                             appointmentNewHeight = 18;
-                            selectedAppoiment.appointmentRectangle.Height = appointmentNewHeight;
-                            selectedAppoiment.appointmentTextBlock.Height = appointmentNewHeight;
+                            selectedAppointment.appointmentRectangle.Height = appointmentNewHeight;
+                            selectedAppointment.appointmentTextBlock.Height = appointmentNewHeight;
                         }
                         else
                         {
-                            selectedAppoiment.appointmentRectangle.Height = appointmentNewHeight;
-                            selectedAppoiment.appointmentTextBlock.Height = appointmentNewHeight;
-                            selectedAppoiment.appointmentOffsetY = appointmentOffsetY + ((int)(currPos.Y - startPos.Y) - (int)(currPos.Y - startPos.Y) % (TimelineConstants.BETWEEN_MARKLINE_HEIGHT / 2));
-                            selectedAppoiment.ChangeOffset(offsetX, offsetY);
+                            selectedAppointment.appointmentRectangle.Height = appointmentNewHeight;
+                            selectedAppointment.appointmentTextBlock.Height = appointmentNewHeight;
+                            selectedAppointment.appointmentOffsetY = appointmentOffsetY + ((int)(currPos.Y - startPos.Y) - (int)(currPos.Y - startPos.Y) % (TimelineConstants.BETWEEN_MARKLINE_HEIGHT / 2));
+                            selectedAppointment.ChangeOffset(offsetX, offsetY);
                         }
                         UpdateAppointmentMouseEditToolTip();
                         return;
                     case PointType.LowerEdge:
                         // Change the appointment from the starting point to the current point.
-                        if (selectedAppoiment.appointment.Account != "default") // can't edit default appointment
+                        if (selectedAppointment.appointment.Account != "default") // can't edit default appointment
                             return;
                         currPos = e.GetPosition(timerulerOuterRectangle);
                         // Only the height changes; the top stays put, so only the end time follows
@@ -1205,18 +1205,18 @@ namespace UI_Appointment
                         {
                             appointmentNewHeight = 18;
                         }
-                        selectedAppoiment.appointmentRectangle.Height = appointmentNewHeight;
-                        selectedAppoiment.appointmentTextBlock.Height = appointmentNewHeight;
+                        selectedAppointment.appointmentRectangle.Height = appointmentNewHeight;
+                        selectedAppointment.appointmentTextBlock.Height = appointmentNewHeight;
                         UpdateAppointmentMouseEditToolTip();
                         return;
                     case PointType.InnerPart:
                         // Change the appointment position from the starting point.
-                        if (selectedAppoiment.appointment.Account != "default") // can't edit default appointment
+                        if (selectedAppointment.appointment.Account != "default") // can't edit default appointment
                             return;
                         currPos = e.GetPosition(timerulerOuterRectangle);
                        // Moves the whole entry by the snapped drag distance and keeps its height.
-                       selectedAppoiment.appointmentOffsetY = appointmentOffsetY + ((int)(currPos.Y - startPos.Y) - (int)(currPos.Y - startPos.Y) % (TimelineConstants.BETWEEN_MARKLINE_HEIGHT / 2));
-                       selectedAppoiment.ChangeOffset(offsetX, offsetY);
+                       selectedAppointment.appointmentOffsetY = appointmentOffsetY + ((int)(currPos.Y - startPos.Y) - (int)(currPos.Y - startPos.Y) % (TimelineConstants.BETWEEN_MARKLINE_HEIGHT / 2));
+                       selectedAppointment.ChangeOffset(offsetX, offsetY);
                        UpdateAppointmentMouseEditToolTip();
                        return;
                     default:
@@ -1237,10 +1237,10 @@ namespace UI_Appointment
             else
             {
                 // Change the appointment pointer to corresponding position.
-                if (selectedAppoiment != null && (selectedAppoiment.appointment.StartTime.Year == owner.SelectedDate.Year && selectedAppoiment.appointment.StartTime.Month == owner.SelectedDate.Month && selectedAppoiment.appointment.StartTime.Day == owner.SelectedDate.Day) == true)
+                if (selectedAppointment != null && (selectedAppointment.appointment.StartTime.Year == owner.SelectedDate.Year && selectedAppointment.appointment.StartTime.Month == owner.SelectedDate.Month && selectedAppointment.appointment.StartTime.Day == owner.SelectedDate.Day) == true)
                 {
-                    Point currPos = e.GetPosition(selectedAppoiment.appointmentRectangle);
-                    if (currPos.X < 0 || currPos.X > selectedAppoiment.appointmentRectangle.Width)
+                    Point currPos = e.GetPosition(selectedAppointment.appointmentRectangle);
+                    if (currPos.X < 0 || currPos.X > selectedAppointment.appointmentRectangle.Width)
                     {
                          this.Cursor = Cursors.Arrow;
                          appointmentPointType = PointType.OuterPart;
@@ -1254,13 +1254,13 @@ namespace UI_Appointment
                         appointmentPointType = PointType.UpperEdge;
                         return;
                     }
-                    if (Math.Abs(currPos.Y - selectedAppoiment.appointmentRectangle.Height) < 2)
+                    if (Math.Abs(currPos.Y - selectedAppointment.appointmentRectangle.Height) < 2)
                     {
                         this.Cursor = Cursors.SizeNS;
                         appointmentPointType = PointType.LowerEdge;
                         return;
                     }
-                    if (currPos.Y >= 0 && currPos.Y <= selectedAppoiment.appointmentRectangle.Height && currPos.X >= 0 && currPos.X <= selectedAppoiment.appointmentRectangle.Width)
+                    if (currPos.Y >= 0 && currPos.Y <= selectedAppointment.appointmentRectangle.Height && currPos.X >= 0 && currPos.X <= selectedAppointment.appointmentRectangle.Width)
                     {
                         this.Cursor = Cursors.Arrow;
                         appointmentPointType = PointType.InnerPart;
@@ -1419,7 +1419,7 @@ namespace UI_Appointment
         private void appointmentMenuEditItem_Click(object sender, RoutedEventArgs e)
         {
             owner.ResetRecoveryTimer();
-            owner.OpenApptEditWindow(selectedAppoiment.appointment);
+            owner.OpenApptEditWindow(selectedAppointment.appointment);
         }
 
         /// <summary>
@@ -1429,11 +1429,11 @@ namespace UI_Appointment
         /// <param name="e">Event arguments that may carry useful information.</param>
         private void appointmentMove2TaskItem_Click(object sender, RoutedEventArgs e)
         {
-            if (selectedAppoiment == null || selectedAppoiment.appointment == null)
+            if (selectedAppointment == null || selectedAppointment.appointment == null)
                 return;
 
             owner.ResetRecoveryTimer();
-            IAppointment app = selectedAppoiment.appointment;
+            IAppointment app = selectedAppointment.appointment;
 
             // Add appointment to task list.
             this.owner.GetLogicControl().AddTask(app.EndTime, PriorityType.LOW, app.Title, app.Description,
@@ -1458,7 +1458,7 @@ namespace UI_Appointment
             // logic control.
             owner.restore_button.IsEnabled = owner.GetLogicControl().IsRestoreAppointmentEnabled();
 
-            SelectedAppoiment = null;
+            SelectedAppointment = null;
             // Set after the setter, which resets it to InnerPart.
             appointmentPointType = PointType.OuterPart;
         }
