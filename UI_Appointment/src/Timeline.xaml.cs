@@ -251,9 +251,9 @@ namespace UI_Appointment
             }
 
             // The day view time image background has total 49 rectangle.
-            SolidColorBrush pinkTone = new SolidColorBrush();
-            pinkTone.Color = Brushes.Gray.Color;
-            pinkTone.Opacity = 0.4;
+            SolidColorBrush grayTone = new SolidColorBrush();
+            grayTone.Color = Brushes.Gray.Color;
+            grayTone.Opacity = 0.4;
             timeScaleLines = new Rectangle[49];
             // 49 = 24 * 2 + 1 lines, one per half hour. Even indices (hours) are solid and odd
             // ones (half hours) dashed.
@@ -264,8 +264,8 @@ namespace UI_Appointment
                     timeScaleLines[i] = new Rectangle();
                     timeScaleLines[i].Width = TimelineConstants.ScaleLineWidth;
                     timeScaleLines[i].Height = 1;
-                    timeScaleLines[i].Stroke = pinkTone;
-                    timeScaleLines[i].Fill = pinkTone;
+                    timeScaleLines[i].Stroke = grayTone;
+                    timeScaleLines[i].Fill = grayTone;
                 }
                 else            // Create dashed rectangle every other two rectangle.
                 {
@@ -274,8 +274,8 @@ namespace UI_Appointment
                     timeScaleLines[i].Height = 1;
                     timeScaleLines[i].StrokeDashArray.Add(1);
                     timeScaleLines[i].StrokeDashArray.Add(3);
-                    timeScaleLines[i].Stroke = pinkTone;
-                    timeScaleLines[i].Fill = pinkTone;
+                    timeScaleLines[i].Stroke = grayTone;
+                    timeScaleLines[i].Fill = grayTone;
                 }
                 timelineCanvas.Children.Add(timeScaleLines[i]);
             }
@@ -1125,14 +1125,14 @@ namespace UI_Appointment
                 appointmentPointType = PointType.OuterPart;
                 Point mousePos = e.GetPosition(timelineCanvas);
                 // Compute for the appointment position.
-                int streamlineHrHand = (offsetY + (int)mousePos.Y - 13) / (TimelineConstants.BETWEEN_MARKLINE_HEIGHT * 3);
+                int halfHourIndex = (offsetY + (int)mousePos.Y - 13) / (TimelineConstants.BETWEEN_MARKLINE_HEIGHT * 3);
                 // Compute for the clicked time.
                 int clickMin, clickHr;
-                if (streamlineHrHand % 2 == 1)
+                if (halfHourIndex % 2 == 1)
                     clickMin = 30;
                 else
                     clickMin = 0;
-                clickHr = streamlineHrHand / 2;
+                clickHr = halfHourIndex / 2;
                 // A click below the 24:00 mark takes the last half hour, since DateTime rejects hour 24.
                 if (clickHr >= TimelineConstants.HoursAday)
                 {
@@ -1140,10 +1140,10 @@ namespace UI_Appointment
                     clickMin = 30;
                 }
 
-                DateTime clTime = new DateTime(owner.SelectedDate.Year, owner.SelectedDate.Month, owner.SelectedDate.Day, clickHr, clickMin, 0);
+                DateTime clickTime = new DateTime(owner.SelectedDate.Year, owner.SelectedDate.Month, owner.SelectedDate.Day, clickHr, clickMin, 0);
 
                 // Create a new appointment.
-                owner.OpenApptAddWindow(clTime);
+                owner.OpenApptAddWindow(clickTime);
             }
         }
 
