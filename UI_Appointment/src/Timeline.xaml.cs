@@ -185,8 +185,8 @@ namespace UI_Appointment
 
             // Create the outer rectangle for the time ruler.
             timerulerOuterRectangle = new Rectangle();
-            timerulerOuterRectangle.Width = 52;
-            timerulerOuterRectangle.Height = 885;
+            timerulerOuterRectangle.Width = TimelineConstants.OUTER_RECT_WIDTH;
+            timerulerOuterRectangle.Height = TimelineConstants.OUTER_RECT_HEIGHT;
             timerulerOuterRectangle.RadiusX = 8;
             timerulerOuterRectangle.RadiusY = 8;
             timerulerOuterRectangle.Stroke = Brushes.Gainsboro;
@@ -197,8 +197,8 @@ namespace UI_Appointment
 
             // Create the inner rectangle for the time ruler.
             timerulerInnerRectangle = new Rectangle();
-            timerulerInnerRectangle.Width = 12;
-            timerulerInnerRectangle.Height = 875;
+            timerulerInnerRectangle.Width = TimelineConstants.INNER_RECT_WIDTH;
+            timerulerInnerRectangle.Height = TimelineConstants.INNER_RECT_HEIGHT;
             timerulerInnerRectangle.RadiusX = 5;
             timerulerInnerRectangle.RadiusY = 5;
             timerulerInnerRectangle.Stroke = Brushes.LightBlue;
@@ -221,10 +221,10 @@ namespace UI_Appointment
 
             // Create the 145 time mask for every TimelineConstants.BETWEEN_MARKLINE_HEIGHT.
             // Example: 0:00, 0:10, ..., 0:50, 1:00, ..., 23:50
-            timerulerMarkLines = new Line[145];
+            timerulerMarkLines = new Line[TimelineConstants.MARKLINES_ONE_DAY];
             // 145 = 24 * 6 + 1 marks, one per 10 minutes including 24:00. Every sixth (the hour)
             // is longest and thicker, and the half-hour mark is medium.
-            for (int i = 0; i < 145; i++)
+            for (int i = 0; i < TimelineConstants.MARKLINES_ONE_DAY; i++)
             {
                 Line line = new Line();
                 line.Stroke = Brushes.Black;
@@ -234,13 +234,13 @@ namespace UI_Appointment
                 {
                     case 0:
                         line.StrokeThickness = 1.5;
-                        line.X2 = 13;
+                        line.X2 = TimelineConstants.MARKLINE_HOUR_WIDTH;
                         break;
                     case 3:
-                        line.X2 = 8;
+                        line.X2 = TimelineConstants.MARKLINE_HALFHOUR_WIDTH;
                         break;
                     default:
-                        line.X2 = 5;
+                        line.X2 = TimelineConstants.MARKLINE_TENMINUTES_WIDTH;
                         break;
                 }
                 line.Y2 = 0;
@@ -281,8 +281,8 @@ namespace UI_Appointment
             }
             
             // Create the 25 time index to the left of the time ruler. 0-24 index.
-            timerulerMarkTextBlocks = new TextBlock[25];
-            for (int i = 0; i < 25; i++)
+            timerulerMarkTextBlocks = new TextBlock[TimelineConstants.MARKTEXTS_ONE_DAY];
+            for (int i = 0; i < TimelineConstants.MARKTEXTS_ONE_DAY; i++)
             {
                 TextBlock textBlock = new TextBlock();
                 textBlock.FontSize = 10;
@@ -350,7 +350,7 @@ namespace UI_Appointment
             // Create a rectangle for the time ruler.
             timerulerRectangle = new Rectangle();
             timerulerRectangle.Width = 62;
-            timerulerRectangle.Height = 885;
+            timerulerRectangle.Height = TimelineConstants.OUTER_RECT_HEIGHT;
             timerulerRectangle.RadiusX = 8;
             timerulerRectangle.RadiusY = 8;
             timerulerRectangle.Stroke = Brushes.Transparent;
@@ -443,7 +443,7 @@ namespace UI_Appointment
             timelineCanvas.Children.Add(timerulerOuterRectangle);
             timelineCanvas.Children.Add(timerulerInnerRectangle);
             timelineCanvas.Children.Add(timerulerTimeFlowRectangle);
-            for (int i = 0; i < 145; i++)
+            for (int i = 0; i < TimelineConstants.MARKLINES_ONE_DAY; i++)
             {
                 timelineCanvas.Children.Add(timerulerMarkLines[i]);
             }
@@ -451,7 +451,7 @@ namespace UI_Appointment
             {
                 timelineCanvas.Children.Add(timeScaleLines[i]);
             }
-            for (int i = 0; i < 25; i++)
+            for (int i = 0; i < TimelineConstants.MARKTEXTS_ONE_DAY; i++)
             {
                 timelineCanvas.Children.Add(timerulerMarkTextBlocks[i]);
             }
