@@ -21,7 +21,7 @@ namespace UI_Appointment
         public const int TITLE_TEXT_TOP_Y = 3;
         public const int TITLE_TEXT_BUTTOM_Y = 23;
         public const int TITLE_TEXT_HEIGHT = 20;
-        public const int TITLE__TEXT_FONT_SIZE = 13;
+        public const int TITLE_TEXT_FONT_SIZE = 13;
 
         public const int LOCATION_TEXT_LEFT_X = 70;
         public const int LOCATION_TEXT_TOP_Y = 18;

@@ -49,7 +49,7 @@ namespace UI_Appointment
             // width, so ListViewConstants.ChangeWidth must run first; until then the static width
             // is zero.
             backgroundRectangle = new Rectangle();
-            backgroundRectangle.Width = 65 + ListViewConstants.TitleTextWidth;
+            backgroundRectangle.Width = ListViewConstants.TIME_TEXT_WIDTH + ListViewConstants.TitleTextWidth;
             backgroundRectangle.Height = 30;
             backgroundRectangle.RadiusX = 3;
             backgroundRectangle.RadiusY = 3;
@@ -61,9 +61,9 @@ namespace UI_Appointment
             canvas.Children.Add(backgroundRectangle);
 
             timeTextBlock = new TextBlock();
-            timeTextBlock.Width = 65;
-            timeTextBlock.Height = 15;
-            timeTextBlock.FontSize = 10;
+            timeTextBlock.Width = ListViewConstants.TIME_TEXT_WIDTH;
+            timeTextBlock.Height = ListViewConstants.TIME_TEXT_HEIGHT;
+            timeTextBlock.FontSize = ListViewConstants.TIME_TEXT_FONT_SIZE;
             timeTextBlock.Text = this.TimeToString(appointment.StartTime, appointment.EndTime);
             timeTextBlock.MouseLeftButtonDown += new System.Windows.Input.MouseButtonEventHandler(entry_MouseLeftButtonDown);
             timeTextBlock.MouseLeftButtonUp += new System.Windows.Input.MouseButtonEventHandler(entry_MouseLeftButtonUp);
@@ -72,8 +72,8 @@ namespace UI_Appointment
 
             titleTextBlock = new TextBlock();
             titleTextBlock.Width = ListViewConstants.TitleTextWidth;
-            titleTextBlock.Height = 20;
-            titleTextBlock.FontSize = 13;
+            titleTextBlock.Height = ListViewConstants.TITLE_TEXT_HEIGHT;
+            titleTextBlock.FontSize = ListViewConstants.TITLE_TEXT_FONT_SIZE;
             titleTextBlock.TextWrapping = System.Windows.TextWrapping.Wrap;
             titleTextBlock.TextTrimming = System.Windows.TextTrimming.WordEllipsis;
             // Only an empty string gets the placeholder.
@@ -93,8 +93,8 @@ namespace UI_Appointment
 
             locationTextBlock = new TextBlock();
             locationTextBlock.Width = ListViewConstants.LocationTextWidth; ;
-            locationTextBlock.Height = 15;
-            locationTextBlock.FontSize = 10;
+            locationTextBlock.Height = ListViewConstants.LOCATION_TEXT_HEIGHT;
+            locationTextBlock.FontSize = ListViewConstants.LOCATION_TEXT_FONT_SIZE;
             locationTextBlock.TextWrapping = System.Windows.TextWrapping.Wrap;
             locationTextBlock.TextTrimming = System.Windows.TextTrimming.WordEllipsis;
             locationTextBlock.Foreground = Brushes.Gray;
@@ -135,7 +135,7 @@ namespace UI_Appointment
         /// <param name="width">new width</param>
         public void ChangeWidth(int width)
         {
-            this.backgroundRectangle.Width = 65 + ListViewConstants.TitleTextWidth;
+            this.backgroundRectangle.Width = ListViewConstants.TIME_TEXT_WIDTH + ListViewConstants.TitleTextWidth;
             this.titleTextBlock.Width = ListViewConstants.TitleTextWidth;
             this.locationTextBlock.Width = ListViewConstants.LocationTextWidth;
 
