@@ -6,6 +6,7 @@ using System.Windows.Input;
 using System.Windows.Media;
 using System.Windows.Shapes;
 
+using seltaRenInterface;
 using seltaRenInterface.Data;
 using Logic;
 
@@ -97,7 +98,7 @@ namespace UI_Appointment
             appointmentTextBlock.TextTrimming = TextTrimming.WordEllipsis;
             appointmentTextBlock.FontSize = 11;
             appointmentTextBlock.Text = string.Empty;
-            if (appointment.Tag != 0)
+            if (appointment.Tag != seltaRenConstant.DefaultTagID)
             {
                 appointmentTextBlock.Text = "[" + LogicControlFactory.GetLogicControl().TagMapping[appointment.Tag] + "]";
             }
