@@ -78,9 +78,9 @@ namespace UI_Appointment
                     // Now is cut to the whole minute, so the due time stays in whole minutes when
                     // the start time is, matching the one-minute countdown. E.g. start 14:30 and
                     // now 14:22:40 give 8 minutes.
-                    DateTime selectedTime = DateTime.Now;
-                    selectedTime = new DateTime(selectedTime.Year, DateTime.Now.Month, DateTime.Now.Day, DateTime.Now.Hour, DateTime.Now.Minute, 0);
-                    this.alertCollection[i].DueTime = appointment.StartTime.Subtract(selectedTime);
+                    DateTime now = DateTime.Now;
+                    now = new DateTime(now.Year, DateTime.Now.Month, DateTime.Now.Day, DateTime.Now.Hour, DateTime.Now.Minute, 0);
+                    this.alertCollection[i].DueTime = appointment.StartTime.Subtract(now);
 
                     // Warning None removes the row. A warning type not listed keeps the zero
                     // threshold, so the row stays only once it is due or overdue.
