@@ -6,6 +6,7 @@ using System.Windows.Input;
 using System.Windows.Media;
 using System.Windows.Shapes;
 
+using seltaRenInterface;
 using seltaRenInterface.Data;
 using Logic;
 
@@ -97,7 +98,7 @@ namespace UI_Appointment
             appointmentTextBlock.TextTrimming = TextTrimming.WordEllipsis;
             appointmentTextBlock.FontSize = 11;
             appointmentTextBlock.Text = string.Empty;
-            if (appointment.Tag != 0)
+            if (appointment.Tag != seltaRenConstant.DefaultTagID)
             {
                 appointmentTextBlock.Text = "[" + LogicControlFactory.GetLogicControl().TagMapping[appointment.Tag] + "]";
             }
@@ -203,7 +204,7 @@ namespace UI_Appointment
             owner.Owner.ResetRecoveryTimer();
             e.Handled = true;
 
-            owner.SelectedAppoiment = this;
+            owner.SelectedAppointment = this;
         }
 
         private void appointment_MouseMove(object sender, MouseEventArgs e)
@@ -217,7 +218,7 @@ namespace UI_Appointment
         private void appointment_ContextMenuOpening(object sender, ContextMenuEventArgs e)
         {
             owner.Owner.ResetRecoveryTimer();
-            owner.SelectedAppoiment = this;
+            owner.SelectedAppointment = this;
         }
     }
 }
