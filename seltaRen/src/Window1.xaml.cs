@@ -49,10 +49,10 @@ namespace seltaRen
 			
 			// Child order is thumb, task panel, thumb, appointment panel, thumb. Each drag handler
 			// assumes its thumb sits at that position.
-			Thumb BottomThumb = new Thumb();
-			BottomThumb.Style = this.Resources["HorizontalThumbStyle"] as Style;
-			BottomThumb.DragDelta += new DragDeltaEventHandler(this.onTopThumbDragDelta);
-			this.mainWindowStackPanel.Children.Add(BottomThumb);
+			Thumb topThumb = new Thumb();
+			topThumb.Style = this.Resources["HorizontalThumbStyle"] as Style;
+			topThumb.DragDelta += new DragDeltaEventHandler(this.onTopThumbDragDelta);
+			this.mainWindowStackPanel.Children.Add(topThumb);
 			this.taskPanel = new TaskPanel();
 			this.taskPanel.Name = "TaskPanel";
 			this.mainWindowStackPanel.Children.Add(this.taskPanel);
@@ -67,10 +67,10 @@ namespace seltaRen
 			this.appPanel = new AppointmentPanel();
 			this.mainWindowStackPanel.Children.Add(this.appPanel);
 			
-			Thumb middleThumb = new Thumb();
-			middleThumb.Style = this.Resources["HorizontalThumbStyle"] as Style;
-			middleThumb.DragDelta += new DragDeltaEventHandler(this.onBottomThumbDragDelta);
-			this.mainWindowStackPanel.Children.Add(middleThumb);
+			Thumb bottomThumb = new Thumb();
+			bottomThumb.Style = this.Resources["HorizontalThumbStyle"] as Style;
+			bottomThumb.DragDelta += new DragDeltaEventHandler(this.onBottomThumbDragDelta);
+			this.mainWindowStackPanel.Children.Add(bottomThumb);
 			
 			this.tagPool = UI_EditTagFactory.GetTagPool();
 			
