@@ -74,15 +74,15 @@ namespace seltaRen
 			
 			this.tagPool = UI_EditTagFactory.GetTagPool();
 			
-			String storageLocationString = LogicControlFactory.GetLogicControl().GetMetaData(
+			String savedWidth = LogicControlFactory.GetLogicControl().GetMetaData(
 					"Window Width");
 			// An empty value means no width was saved. The appointment panel gets the window width
 			// minus the stack panel margins.
-			if (!storageLocationString.Equals(string.Empty))
+			if (!savedWidth.Equals(string.Empty))
 			{
 				// Written by Width.ToString() in Window_Closing, so both the save and the parse
 				// use the current culture.
-				Width = double.Parse(storageLocationString);
+				Width = double.Parse(savedWidth);
 				appPanel.ChangeWidth((int)(Width - 
 				                           mainWindowStackPanel.Margin.Left - mainWindowStackPanel.Margin.Right));
 			}
@@ -462,9 +462,9 @@ namespace seltaRen
 			IntPtr hwnd = new WindowInteropHelper(this).Handle;
 
 			// Remove the maximize box from the window style.
-			int extendedStyle = GetWindowLong(hwnd, GWL_STYLE);
-			extendedStyle &= ~WS_MAXIMIZEBOX;
-			SetWindowLong(hwnd, GWL_STYLE, extendedStyle);
+			int windowStyle = GetWindowLong(hwnd, GWL_STYLE);
+			windowStyle &= ~WS_MAXIMIZEBOX;
+			SetWindowLong(hwnd, GWL_STYLE, windowStyle);
 		}
 		
 		private void Window_Closing(object sender, System.ComponentModel.CancelEventArgs e)
