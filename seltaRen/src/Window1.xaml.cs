@@ -410,7 +410,7 @@ namespace seltaRen
 			}
 			// The appointment panel never goes below 210 wide. The window width is then derived
 			// from it plus the stack panel margins.
-			appPanel.ChangeWidth(Math.Max(210, (int)(appPanel.Width - temp)));
+			appPanel.ChangeWidth(Math.Max(AppointmentPanel.MIN_WIDTH, (int)(appPanel.Width - temp)));
 			double widthDiff = appPanel.Width + mainWindowStackPanel.Margin.Left + mainWindowStackPanel.Margin.Right - Width;
 			Width += widthDiff;
 			this.Left -= widthDiff;
@@ -431,7 +431,7 @@ namespace seltaRen
 				//we cannot make the window too wide than the MaxWidth
 				temp = Math.Min(temp, MaxWidth - Width);
 			}
-			appPanel.ChangeWidth(Math.Max(210, (int)(appPanel.Width + temp)));
+			appPanel.ChangeWidth(Math.Max(AppointmentPanel.MIN_WIDTH, (int)(appPanel.Width + temp)));
 			Width = appPanel.Width + mainWindowStackPanel.Margin.Left + mainWindowStackPanel.Margin.Right;
 			e.Handled = true;
 		}
