@@ -391,8 +391,8 @@ namespace seltaRen
 
 		/// <summary>
 		/// Dragging left (negative) widens the window. Left shifts by the width change so the right
-		/// edge stays fixed. With Width 300, MaxWidth 400 and a drag of -150, temp is clamped to
-		/// -100, the window becomes 400 wide and Left moves 100 left.
+		/// edge stays fixed. With Width 300, MaxWidth 400 and a drag of -150, horizontalChange is
+		/// clamped to -100, the window becomes 400 wide and Left moves 100 left.
 		/// </summary>
 		private void OnLeftThumbDragDelta(object sender, DragDeltaEventArgs e)
 		{
@@ -403,14 +403,14 @@ namespace seltaRen
 				return;
 			}
 				
-			double temp = e.HorizontalChange;
-			if (temp < 0) {
+			double horizontalChange = e.HorizontalChange;
+			if (horizontalChange < 0) {
 				//we cannot make the window too wide than the MaxWidth
-				temp = Math.Max(Width - MaxWidth, temp);
+				horizontalChange = Math.Max(Width - MaxWidth, horizontalChange);
 			}
 			// The appointment panel never goes below 210 wide. The window width is then derived
 			// from it plus the stack panel margins.
-			appPanel.ChangeWidth(Math.Max(AppointmentPanel.MIN_WIDTH, (int)(appPanel.Width - temp)));
+			appPanel.ChangeWidth(Math.Max(AppointmentPanel.MIN_WIDTH, (int)(appPanel.Width - horizontalChange)));
 			double widthDiff = appPanel.Width + mainWindowStackPanel.Margin.Left + mainWindowStackPanel.Margin.Right - Width;
 			Width += widthDiff;
 			this.Left -= widthDiff;
@@ -426,12 +426,12 @@ namespace seltaRen
 				return;
 			}
 				
-			double temp = e.HorizontalChange;
-			if (temp > 0) {
+			double horizontalChange = e.HorizontalChange;
+			if (horizontalChange > 0) {
 				//we cannot make the window too wide than the MaxWidth
-				temp = Math.Min(temp, MaxWidth - Width);
+				horizontalChange = Math.Min(horizontalChange, MaxWidth - Width);
 			}
-			appPanel.ChangeWidth(Math.Max(AppointmentPanel.MIN_WIDTH, (int)(appPanel.Width + temp)));
+			appPanel.ChangeWidth(Math.Max(AppointmentPanel.MIN_WIDTH, (int)(appPanel.Width + horizontalChange)));
 			Width = appPanel.Width + mainWindowStackPanel.Margin.Left + mainWindowStackPanel.Margin.Right;
 			e.Handled = true;
 		}
