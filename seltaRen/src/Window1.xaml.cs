@@ -524,8 +524,7 @@ namespace seltaRen
 		{
 			MenuItem mi = (MenuItem)sender;
 			Topmost = mi.IsChecked;
-			String topMost = mi.IsChecked.ToString();
-			LogicControlFactory.GetLogicControl().SetMetaData("If TopMost", topMost);
+			LogicControlFactory.GetLogicControl().SetMetaData("If TopMost", mi.IsChecked.ToString());
 			LogicControlFactory.GetLogicControl().GetMetaData("If TopMost");
 		}
 		private void TitleButton_Click(object sender, RoutedEventArgs e)
