@@ -119,14 +119,14 @@ namespace IxbeBex
             // The icon file is looked up beside the program, whatever the working directory.
             mNotifyIcon.Icon = new System.Drawing.Icon(System.IO.Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "blue.ico"));
             mNotifyIcon.MouseClick += new System.Windows.Forms.MouseEventHandler(this.mNotifyIcon_MouseClick);
-            System.Windows.Forms.MenuItem[] childen = new System.Windows.Forms.MenuItem[2];
-            childen[0] = new System.Windows.Forms.MenuItem();
-            childen[0].Text = "Open";
-            childen[0].Click += new EventHandler(mNotifyIcon_OpenClick);
-            childen[1] = new System.Windows.Forms.MenuItem();
-            childen[1].Text = "Exit";
-            childen[1].Click += new EventHandler(mNotifyIcon_ExitClick);
-            mNotifyIcon.ContextMenu = new System.Windows.Forms.ContextMenu(childen);
+            System.Windows.Forms.MenuItem[] children = new System.Windows.Forms.MenuItem[2];
+            children[0] = new System.Windows.Forms.MenuItem();
+            children[0].Text = "Open";
+            children[0].Click += new EventHandler(mNotifyIcon_OpenClick);
+            children[1] = new System.Windows.Forms.MenuItem();
+            children[1].Text = "Exit";
+            children[1].Click += new EventHandler(mNotifyIcon_ExitClick);
+            mNotifyIcon.ContextMenu = new System.Windows.Forms.ContextMenu(children);
         }
 
         private void MouseLeftDownEventHandler(object sender, MouseButtonEventArgs e)
