@@ -479,7 +479,7 @@ namespace IxbeBex
             }
 
             // Appointment width is floored at 210 and drives the window width.
-            appPanel.ChangeWidth(Math.Max(210, (int)(appPanel.Width - horizontalChange)));
+            appPanel.ChangeWidth(Math.Max(AppointmentPanel.MIN_WIDTH, (int)(appPanel.Width - horizontalChange)));
             // Left moves by the width change so the right edge stays put, e.g. width 300,
             // appointments 284, change -20 gives 304, window 320, Left 20 further left.
             double deltaWidth = appPanel.Width + mainWindowStackPanel.Margin.Left + mainWindowStackPanel.Margin.Right - this.Width;
@@ -505,7 +505,7 @@ namespace IxbeBex
                 horizontalChange = Math.Min(horizontalChange, MaxWidth - Width);
             }
 
-            appPanel.ChangeWidth(Math.Max(210, (int)(appPanel.Width + horizontalChange)));
+            appPanel.ChangeWidth(Math.Max(AppointmentPanel.MIN_WIDTH, (int)(appPanel.Width + horizontalChange)));
             this.Width = appPanel.Width + mainWindowStackPanel.Margin.Left + mainWindowStackPanel.Margin.Right;
 
             e.Handled = true;
@@ -544,11 +544,11 @@ namespace IxbeBex
             IntPtr hwnd = new WindowInteropHelper(this).Handle;
 
             // Remove the maximize box from the window style
-            int extendedStyle = GetWindowLong(hwnd, GWL_STYLE);
+            int windowStyle = GetWindowLong(hwnd, GWL_STYLE);
             // Clearing WS_MAXIMIZEBOX removes maximize from the window style; the handle exists by
             // the time Loaded fires.
-            extendedStyle = extendedStyle & ~WS_MAXIMIZEBOX;
-            SetWindowLong(hwnd, GWL_STYLE, extendedStyle);
+            windowStyle = windowStyle & ~WS_MAXIMIZEBOX;
+            SetWindowLong(hwnd, GWL_STYLE, windowStyle);
         }
 
         private void Window_Closing(object sender, System.ComponentModel.CancelEventArgs e)
