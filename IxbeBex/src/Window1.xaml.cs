@@ -119,14 +119,14 @@ namespace IxbeBex
             // The icon file is looked up beside the program, whatever the working directory.
             mNotifyIcon.Icon = new System.Drawing.Icon(System.IO.Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "blue.ico"));
             mNotifyIcon.MouseClick += new System.Windows.Forms.MouseEventHandler(this.mNotifyIcon_MouseClick);
-            System.Windows.Forms.MenuItem[] childen = new System.Windows.Forms.MenuItem[2];
-            childen[0] = new System.Windows.Forms.MenuItem();
-            childen[0].Text = "Open";
-            childen[0].Click += new EventHandler(mNotifyIcon_OpenClick);
-            childen[1] = new System.Windows.Forms.MenuItem();
-            childen[1].Text = "Exit";
-            childen[1].Click += new EventHandler(mNotifyIcon_ExitClick);
-            mNotifyIcon.ContextMenu = new System.Windows.Forms.ContextMenu(childen);
+            System.Windows.Forms.MenuItem[] children = new System.Windows.Forms.MenuItem[2];
+            children[0] = new System.Windows.Forms.MenuItem();
+            children[0].Text = "Open";
+            children[0].Click += new EventHandler(mNotifyIcon_OpenClick);
+            children[1] = new System.Windows.Forms.MenuItem();
+            children[1].Text = "Exit";
+            children[1].Click += new EventHandler(mNotifyIcon_ExitClick);
+            mNotifyIcon.ContextMenu = new System.Windows.Forms.ContextMenu(children);
         }
 
         private void MouseLeftDownEventHandler(object sender, MouseButtonEventArgs e)
@@ -479,7 +479,7 @@ namespace IxbeBex
             }
 
             // Appointment width is floored at 210 and drives the window width.
-            appPanel.ChangeWidth(Math.Max(210, (int)(appPanel.Width - horizontalChange)));
+            appPanel.ChangeWidth(Math.Max(AppointmentPanel.MIN_WIDTH, (int)(appPanel.Width - horizontalChange)));
             // Left moves by the width change so the right edge stays put, e.g. width 300,
             // appointments 284, change -20 gives 304, window 320, Left 20 further left.
             double deltaWidth = appPanel.Width + mainWindowStackPanel.Margin.Left + mainWindowStackPanel.Margin.Right - this.Width;
@@ -505,7 +505,7 @@ namespace IxbeBex
                 horizontalChange = Math.Min(horizontalChange, MaxWidth - Width);
             }
 
-            appPanel.ChangeWidth(Math.Max(210, (int)(appPanel.Width + horizontalChange)));
+            appPanel.ChangeWidth(Math.Max(AppointmentPanel.MIN_WIDTH, (int)(appPanel.Width + horizontalChange)));
             this.Width = appPanel.Width + mainWindowStackPanel.Margin.Left + mainWindowStackPanel.Margin.Right;
 
             e.Handled = true;
@@ -544,11 +544,11 @@ namespace IxbeBex
             IntPtr hwnd = new WindowInteropHelper(this).Handle;
 
             // Remove the maximize box from the window style
-            int extendedStyle = GetWindowLong(hwnd, GWL_STYLE);
+            int windowStyle = GetWindowLong(hwnd, GWL_STYLE);
             // Clearing WS_MAXIMIZEBOX removes maximize from the window style; the handle exists by
             // the time Loaded fires.
-            extendedStyle = extendedStyle & ~WS_MAXIMIZEBOX;
-            SetWindowLong(hwnd, GWL_STYLE, extendedStyle);
+            windowStyle = windowStyle & ~WS_MAXIMIZEBOX;
+            SetWindowLong(hwnd, GWL_STYLE, windowStyle);
         }
 
         private void Window_Closing(object sender, System.ComponentModel.CancelEventArgs e)

@@ -49,10 +49,10 @@ namespace seltaRen
 			
 			// Child order is thumb, task panel, thumb, appointment panel, thumb. Each drag handler
 			// assumes its thumb sits at that position.
-			Thumb BottomThumb = new Thumb();
-			BottomThumb.Style = this.Resources["HorizontalThumbStyle"] as Style;
-			BottomThumb.DragDelta += new DragDeltaEventHandler(this.onTopThumbDragDelta);
-			this.mainWindowStackPanel.Children.Add(BottomThumb);
+			Thumb topThumb = new Thumb();
+			topThumb.Style = this.Resources["HorizontalThumbStyle"] as Style;
+			topThumb.DragDelta += new DragDeltaEventHandler(this.onTopThumbDragDelta);
+			this.mainWindowStackPanel.Children.Add(topThumb);
 			this.taskPanel = new TaskPanel();
 			this.taskPanel.Name = "TaskPanel";
 			this.mainWindowStackPanel.Children.Add(this.taskPanel);
@@ -67,22 +67,22 @@ namespace seltaRen
 			this.appPanel = new AppointmentPanel();
 			this.mainWindowStackPanel.Children.Add(this.appPanel);
 			
-			Thumb middleThumb = new Thumb();
-			middleThumb.Style = this.Resources["HorizontalThumbStyle"] as Style;
-			middleThumb.DragDelta += new DragDeltaEventHandler(this.onBottomThumbDragDelta);
-			this.mainWindowStackPanel.Children.Add(middleThumb);
+			Thumb bottomThumb = new Thumb();
+			bottomThumb.Style = this.Resources["HorizontalThumbStyle"] as Style;
+			bottomThumb.DragDelta += new DragDeltaEventHandler(this.onBottomThumbDragDelta);
+			this.mainWindowStackPanel.Children.Add(bottomThumb);
 			
 			this.tagPool = UI_EditTagFactory.GetTagPool();
 			
-			String storageLocationString = LogicControlFactory.GetLogicControl().GetMetaData(
+			String savedWidth = LogicControlFactory.GetLogicControl().GetMetaData(
 					"Window Width");
 			// An empty value means no width was saved. The appointment panel gets the window width
 			// minus the stack panel margins.
-			if (!storageLocationString.Equals(string.Empty))
+			if (!savedWidth.Equals(string.Empty))
 			{
 				// Written by Width.ToString() in Window_Closing, so both the save and the parse
 				// use the current culture.
-				Width = double.Parse(storageLocationString);
+				Width = double.Parse(savedWidth);
 				appPanel.ChangeWidth((int)(Width - 
 				                           mainWindowStackPanel.Margin.Left - mainWindowStackPanel.Margin.Right));
 			}
@@ -391,8 +391,8 @@ namespace seltaRen
 
 		/// <summary>
 		/// Dragging left (negative) widens the window. Left shifts by the width change so the right
-		/// edge stays fixed. With Width 300, MaxWidth 400 and a drag of -150, temp is clamped to
-		/// -100, the window becomes 400 wide and Left moves 100 left.
+		/// edge stays fixed. With Width 300, MaxWidth 400 and a drag of -150, horizontalChange is
+		/// clamped to -100, the window becomes 400 wide and Left moves 100 left.
 		/// </summary>
 		private void OnLeftThumbDragDelta(object sender, DragDeltaEventArgs e)
 		{
@@ -403,14 +403,14 @@ namespace seltaRen
 				return;
 			}
 				
-			double temp = e.HorizontalChange;
-			if (temp < 0) {
+			double horizontalChange = e.HorizontalChange;
+			if (horizontalChange < 0) {
 				//we cannot make the window too wide than the MaxWidth
-				temp = Math.Max(Width - MaxWidth, temp);
+				horizontalChange = Math.Max(Width - MaxWidth, horizontalChange);
 			}
 			// The appointment panel never goes below 210 wide. The window width is then derived
 			// from it plus the stack panel margins.
-			appPanel.ChangeWidth(Math.Max(210, (int)(appPanel.Width - temp)));
+			appPanel.ChangeWidth(Math.Max(AppointmentPanel.MIN_WIDTH, (int)(appPanel.Width - horizontalChange)));
 			double widthDiff = appPanel.Width + mainWindowStackPanel.Margin.Left + mainWindowStackPanel.Margin.Right - Width;
 			Width += widthDiff;
 			this.Left -= widthDiff;
@@ -426,12 +426,12 @@ namespace seltaRen
 				return;
 			}
 				
-			double temp = e.HorizontalChange;
-			if (temp > 0) {
+			double horizontalChange = e.HorizontalChange;
+			if (horizontalChange > 0) {
 				//we cannot make the window too wide than the MaxWidth
-				temp = Math.Min(temp, MaxWidth - Width);
+				horizontalChange = Math.Min(horizontalChange, MaxWidth - Width);
 			}
-			appPanel.ChangeWidth(Math.Max(210, (int)(appPanel.Width + temp)));
+			appPanel.ChangeWidth(Math.Max(AppointmentPanel.MIN_WIDTH, (int)(appPanel.Width + horizontalChange)));
 			Width = appPanel.Width + mainWindowStackPanel.Margin.Left + mainWindowStackPanel.Margin.Right;
 			e.Handled = true;
 		}
@@ -462,9 +462,9 @@ namespace seltaRen
 			IntPtr hwnd = new WindowInteropHelper(this).Handle;
 
 			// Remove the maximize box from the window style.
-			int extendedStyle = GetWindowLong(hwnd, GWL_STYLE);
-			extendedStyle &= ~WS_MAXIMIZEBOX;
-			SetWindowLong(hwnd, GWL_STYLE, extendedStyle);
+			int windowStyle = GetWindowLong(hwnd, GWL_STYLE);
+			windowStyle &= ~WS_MAXIMIZEBOX;
+			SetWindowLong(hwnd, GWL_STYLE, windowStyle);
 		}
 		
 		private void Window_Closing(object sender, System.ComponentModel.CancelEventArgs e)
@@ -524,8 +524,7 @@ namespace seltaRen
 		{
 			MenuItem mi = (MenuItem)sender;
 			Topmost = mi.IsChecked;
-			String topMost = mi.IsChecked.ToString();
-			LogicControlFactory.GetLogicControl().SetMetaData("If TopMost", topMost);
+			LogicControlFactory.GetLogicControl().SetMetaData("If TopMost", mi.IsChecked.ToString());
 			LogicControlFactory.GetLogicControl().GetMetaData("If TopMost");
 		}
 		private void TitleButton_Click(object sender, RoutedEventArgs e)
