@@ -184,8 +184,7 @@ namespace UI_Task
             {
                 newTask = MyLogicControl.AddTask(parentTask.DueDate, parentTask.Priority, "No title", "No description", parentTask.ID, pos, 0, ID);
             }
-            TaskViewModel newTaskViewModel = todoList.AddTaskViewModel(parentTask, pos, newTask);
-            return newTaskViewModel;
+            return todoList.AddTaskViewModel(parentTask, pos, newTask);
         }
 
         private void AddNewDefaultTask(TaskViewModel parentTask, int pos)
@@ -302,9 +301,8 @@ namespace UI_Task
                     return child as T;
                 foreach (T t in GetChildrenInVisualTreeOfType<T>(child, exactType))
                 {
-                    DependencyObject dp = t;
-                    if (dp != null)
-                        return dp as T;
+                    if (t != null)
+                        return t;
                 }
             }
             return null;
@@ -1241,8 +1239,7 @@ namespace UI_Task
             // Runs on the UI thread regardless of which thread raised the event.
             this.Dispatcher.BeginInvoke(new ThreadStart(delegate()
             {
-                Dictionary<int, TaskViewModel> m = todoList.TaskMap;
-                foreach (var kvp in m)
+                foreach (var kvp in todoList.TaskMap)
                 {
                     // Each Tag is reassigned to itself so its setter runs again for every task.
                     kvp.Value.Tag = kvp.Value.Tag;
