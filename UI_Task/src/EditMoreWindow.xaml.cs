@@ -99,7 +99,7 @@ namespace UI_Task
                 tib.DueDate = DateTime.Now;
                 tib.Priority = PriorityType.NORMAL;
                 tib.Description = string.Empty;
-                tib.Tag = 0;
+                tib.Tag = seltaRenConstant.DefaultTagID;
             }
             TagsComboBoxInit();
         }

@@ -85,7 +85,7 @@ namespace UI_Task
             }
         }
 
-        private int tag = 0;
+        private int tag = seltaRenConstant.DefaultTagID;
         public int Tag
         {
             get

@@ -178,11 +178,11 @@ namespace UI_Task
             // date and priority.
             if (parentTask == todoList.RootTask)
             {
-                newTask = MyLogicControl.AddTask(DateTime.Today, PriorityType.LOW, "No title", "No description", parentTask.ID, pos, 0, ID);
+                newTask = MyLogicControl.AddTask(DateTime.Today, PriorityType.LOW, "No title", "No description", parentTask.ID, pos, seltaRenConstant.DefaultTagID, ID);
             }
             else
             {
-                newTask = MyLogicControl.AddTask(parentTask.DueDate, parentTask.Priority, "No title", "No description", parentTask.ID, pos, 0, ID);
+                newTask = MyLogicControl.AddTask(parentTask.DueDate, parentTask.Priority, "No title", "No description", parentTask.ID, pos, seltaRenConstant.DefaultTagID, ID);
             }
             return todoList.AddTaskViewModel(parentTask, pos, newTask);
         }
@@ -192,11 +192,11 @@ namespace UI_Task
             ITask newTask;
             if (parentTask == todoList.RootTask)
             {
-                newTask = MyLogicControl.AddTask(DateTime.Today, PriorityType.LOW, "No title", "No description", parentTask.ID, pos, 0);
+                newTask = MyLogicControl.AddTask(DateTime.Today, PriorityType.LOW, "No title", "No description", parentTask.ID, pos, seltaRenConstant.DefaultTagID);
             }
             else
             {
-                newTask = MyLogicControl.AddTask(parentTask.DueDate, parentTask.Priority, "No title", "No description", parentTask.ID, pos, 0);
+                newTask = MyLogicControl.AddTask(parentTask.DueDate, parentTask.Priority, "No title", "No description", parentTask.ID, pos, seltaRenConstant.DefaultTagID);
             }
             // The new task is selected. Its row, and with it the Selected event, may come only
             // with the next layout, so the field is set here for the add window at once.
