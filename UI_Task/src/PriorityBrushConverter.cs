@@ -24,11 +24,11 @@ namespace UI_Task
             CultureInfo culture)
         {
             PriorityType priority = (PriorityType)values[0];
-            bool addDoneTag = (bool)values[1];
+            bool isDone = (bool)values[1];
 
             // The done state is checked first, so a finished task is light grey whatever its
             // priority.
-            if (addDoneTag)
+            if (isDone)
             {
                 return IsDoneBrush;
             }

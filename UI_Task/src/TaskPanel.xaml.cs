@@ -535,7 +535,7 @@ namespace UI_Task
             }
             e.Handled = true;
             if (e.ClickCount == 2)
-                More_PreviewOpenWindow(sender, e);
+                OpenAddWindow(sender, e);
         }
 
         private void TodoList_SelectedItemChanged(object sender, RoutedPropertyChangedEventArgs<object> e)
@@ -1013,10 +1013,10 @@ namespace UI_Task
 
         private void OnAddButtonClicked(object sender, RoutedEventArgs e)
         {
-            More_PreviewOpenWindow(sender, e);
+            OpenAddWindow(sender, e);
         }
 
-        private void More_PreviewOpenWindow(object sender, RoutedEventArgs e)
+        private void OpenAddWindow(object sender, RoutedEventArgs e)
         {
             if (editMoreWindow != null)
             {
@@ -1133,11 +1133,11 @@ namespace UI_Task
         private void DragStarted()
         {
             isDragging = true;
-            DockPanel contentPresenter = GetFirstFrameworkElementChildInVisualTreeByName(originalElement, "DockPanel") as DockPanel;
+            DockPanel rowPanel = GetFirstFrameworkElementChildInVisualTreeByName(originalElement, "DockPanel") as DockPanel;
 
             // The adorner shows the row's DockPanel under the cursor. Mouse capture on the list
             // keeps moves and the release arriving outside it.
-            overlayElement = new TreeViewItemAdorner(contentPresenter);
+            overlayElement = new TreeViewItemAdorner(rowPanel);
             // Add the adorner to the adorner layer.
             AdornerLayer adornerLayer = AdornerLayer.GetAdornerLayer(originalElement);
             adornerLayer.Add(overlayElement);
