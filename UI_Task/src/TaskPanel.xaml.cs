@@ -178,14 +178,13 @@ namespace UI_Task
             // date and priority.
             if (parentTask == todoList.RootTask)
             {
-                newTask = MyLogicControl.AddTask(DateTime.Today, PriorityType.LOW, "No title", "No description", parentTask.ID, pos, 0, ID);
+                newTask = MyLogicControl.AddTask(DateTime.Today, PriorityType.LOW, "No title", "No description", parentTask.ID, pos, seltaRenConstant.DefaultTagID, ID);
             }
             else
             {
-                newTask = MyLogicControl.AddTask(parentTask.DueDate, parentTask.Priority, "No title", "No description", parentTask.ID, pos, 0, ID);
+                newTask = MyLogicControl.AddTask(parentTask.DueDate, parentTask.Priority, "No title", "No description", parentTask.ID, pos, seltaRenConstant.DefaultTagID, ID);
             }
-            TaskViewModel newTaskViewModel = todoList.AddTaskViewModel(parentTask, pos, newTask);
-            return newTaskViewModel;
+            return todoList.AddTaskViewModel(parentTask, pos, newTask);
         }
 
         private void AddNewDefaultTask(TaskViewModel parentTask, int pos)
@@ -193,11 +192,11 @@ namespace UI_Task
             ITask newTask;
             if (parentTask == todoList.RootTask)
             {
-                newTask = MyLogicControl.AddTask(DateTime.Today, PriorityType.LOW, "No title", "No description", parentTask.ID, pos, 0);
+                newTask = MyLogicControl.AddTask(DateTime.Today, PriorityType.LOW, "No title", "No description", parentTask.ID, pos, seltaRenConstant.DefaultTagID);
             }
             else
             {
-                newTask = MyLogicControl.AddTask(parentTask.DueDate, parentTask.Priority, "No title", "No description", parentTask.ID, pos, 0);
+                newTask = MyLogicControl.AddTask(parentTask.DueDate, parentTask.Priority, "No title", "No description", parentTask.ID, pos, seltaRenConstant.DefaultTagID);
             }
             // The new task is selected. Its row, and with it the Selected event, may come only
             // with the next layout, so the field is set here for the add window at once.
@@ -302,9 +301,8 @@ namespace UI_Task
                     return child as T;
                 foreach (T t in GetChildrenInVisualTreeOfType<T>(child, exactType))
                 {
-                    DependencyObject dp = t;
-                    if (dp != null)
-                        return dp as T;
+                    if (t != null)
+                        return t;
                 }
             }
             return null;
@@ -537,7 +535,7 @@ namespace UI_Task
             }
             e.Handled = true;
             if (e.ClickCount == 2)
-                More_PreviewOpenWindow(sender, e);
+                OpenAddWindow(sender, e);
         }
 
         private void TodoList_SelectedItemChanged(object sender, RoutedPropertyChangedEventArgs<object> e)
@@ -1015,10 +1013,10 @@ namespace UI_Task
 
         private void OnAddButtonClicked(object sender, RoutedEventArgs e)
         {
-            More_PreviewOpenWindow(sender, e);
+            OpenAddWindow(sender, e);
         }
 
-        private void More_PreviewOpenWindow(object sender, RoutedEventArgs e)
+        private void OpenAddWindow(object sender, RoutedEventArgs e)
         {
             if (editMoreWindow != null)
             {
@@ -1135,11 +1133,11 @@ namespace UI_Task
         private void DragStarted()
         {
             isDragging = true;
-            DockPanel contentPresenter = GetFirstFrameworkElementChildInVisualTreeByName(originalElement, "DockPanel") as DockPanel;
+            DockPanel rowPanel = GetFirstFrameworkElementChildInVisualTreeByName(originalElement, "DockPanel") as DockPanel;
 
             // The adorner shows the row's DockPanel under the cursor. Mouse capture on the list
             // keeps moves and the release arriving outside it.
-            overlayElement = new TreeViewItemAdorner(contentPresenter);
+            overlayElement = new TreeViewItemAdorner(rowPanel);
             // Add the adorner to the adorner layer.
             AdornerLayer adornerLayer = AdornerLayer.GetAdornerLayer(originalElement);
             adornerLayer.Add(overlayElement);
@@ -1241,8 +1239,7 @@ namespace UI_Task
             // Runs on the UI thread regardless of which thread raised the event.
             this.Dispatcher.BeginInvoke(new ThreadStart(delegate()
             {
-                Dictionary<int, TaskViewModel> m = todoList.TaskMap;
-                foreach (var kvp in m)
+                foreach (var kvp in todoList.TaskMap)
                 {
                     // Each Tag is reassigned to itself so its setter runs again for every task.
                     kvp.Value.Tag = kvp.Value.Tag;
