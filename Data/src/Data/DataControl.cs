@@ -760,17 +760,17 @@ namespace Data
           cmd.Parameters.Add(cmd.CreateParameter());
         }
 
-        cmd.Parameters[0].Value = (int)task.ID;
-        cmd.Parameters[1].Value = (DateTime)task.DueDate;
+        cmd.Parameters[0].Value = task.ID;
+        cmd.Parameters[1].Value = task.DueDate;
         cmd.Parameters[2].Value = (int)task.Priority;
-        cmd.Parameters[3].Value = (bool)task.IsDone;
-        cmd.Parameters[4].Value = (DateTime)task.FinishTime;
-        cmd.Parameters[5].Value = (string)task.Title;
-        cmd.Parameters[6].Value = (string)task.Description;
-        cmd.Parameters[7].Value = (int)task.ParentID;
-        cmd.Parameters[8].Value = (int)task.Position;
-        cmd.Parameters[9].Value = (int)task.Tag;
-        cmd.Parameters[10].Value = (string)task.HashCode;
+        cmd.Parameters[3].Value = task.IsDone;
+        cmd.Parameters[4].Value = task.FinishTime;
+        cmd.Parameters[5].Value = task.Title;
+        cmd.Parameters[6].Value = task.Description;
+        cmd.Parameters[7].Value = task.ParentID;
+        cmd.Parameters[8].Value = task.Position;
+        cmd.Parameters[9].Value = task.Tag;
+        cmd.Parameters[10].Value = task.HashCode;
         cmd.ExecuteNonQuery();
       }
       catch (Exception)
@@ -881,17 +881,17 @@ namespace Data
           cmd.Parameters.Add(cmd.CreateParameter());
         }
 
-        cmd.Parameters[0].Value = (int)app.ID;
-        cmd.Parameters[1].Value = (DateTime)app.StartTime;
-        cmd.Parameters[2].Value = (DateTime)app.EndTime;
-        cmd.Parameters[3].Value = (string)app.Description;
-        cmd.Parameters[4].Value = (string)app.Location;
-        cmd.Parameters[5].Value = (string)app.Title;
+        cmd.Parameters[0].Value = app.ID;
+        cmd.Parameters[1].Value = app.StartTime;
+        cmd.Parameters[2].Value = app.EndTime;
+        cmd.Parameters[3].Value = app.Description;
+        cmd.Parameters[4].Value = app.Location;
+        cmd.Parameters[5].Value = app.Title;
         cmd.Parameters[6].Value = (int)app.Warning;
         cmd.Parameters[7].Value = (int)app.Repeat;
-        cmd.Parameters[8].Value = (int)app.Tag;
-        cmd.Parameters[9].Value = (string)app.HashCode;
-        cmd.Parameters[10].Value = (string)app.Account;
+        cmd.Parameters[8].Value = app.Tag;
+        cmd.Parameters[9].Value = app.HashCode;
+        cmd.Parameters[10].Value = app.Account;
         cmd.ExecuteNonQuery();
       }
       catch (Exception)
@@ -1735,19 +1735,19 @@ namespace Data
                 cmd.Parameters.Add(cmd.CreateParameter());
             }
 
-            cmd.Parameters[0].Value = (int)task.ID;
-            cmd.Parameters[1].Value = (int)index;
-            cmd.Parameters[2].Value = (DateTime)task.DueDate;
+            cmd.Parameters[0].Value = task.ID;
+            cmd.Parameters[1].Value = index;
+            cmd.Parameters[2].Value = task.DueDate;
             cmd.Parameters[3].Value = (int)task.Priority;
-            cmd.Parameters[4].Value = (bool)task.IsDone;
-            cmd.Parameters[5].Value = (DateTime)task.FinishTime;
-            cmd.Parameters[6].Value = (string)task.Title;
-            cmd.Parameters[7].Value = (string)task.Description;
-            cmd.Parameters[8].Value = (int)task.ParentID;
-            cmd.Parameters[9].Value = (int)task.Position;
-            cmd.Parameters[10].Value = (int)task.Tag;
-            cmd.Parameters[11].Value = (string)task.HashCode;
-            cmd.Parameters[12].Value = (string)task.TagLabel;
+            cmd.Parameters[4].Value = task.IsDone;
+            cmd.Parameters[5].Value = task.FinishTime;
+            cmd.Parameters[6].Value = task.Title;
+            cmd.Parameters[7].Value = task.Description;
+            cmd.Parameters[8].Value = task.ParentID;
+            cmd.Parameters[9].Value = task.Position;
+            cmd.Parameters[10].Value = task.Tag;
+            cmd.Parameters[11].Value = task.HashCode;
+            cmd.Parameters[12].Value = task.TagLabel;
             cmd.ExecuteNonQuery();
         }
         catch (Exception e)
@@ -1798,18 +1798,18 @@ namespace Data
                 cmd.Parameters.Add(cmd.CreateParameter());
             }
 
-            cmd.Parameters[0].Value = (int)app.ID;
-            cmd.Parameters[1].Value = (int)index;
-            cmd.Parameters[2].Value = (DateTime)app.StartTime;
-            cmd.Parameters[3].Value = (DateTime)app.EndTime;
-            cmd.Parameters[4].Value = (string)app.Description;
-            cmd.Parameters[5].Value = (string)app.Location;
-            cmd.Parameters[6].Value = (string)app.Title;
+            cmd.Parameters[0].Value = app.ID;
+            cmd.Parameters[1].Value = index;
+            cmd.Parameters[2].Value = app.StartTime;
+            cmd.Parameters[3].Value = app.EndTime;
+            cmd.Parameters[4].Value = app.Description;
+            cmd.Parameters[5].Value = app.Location;
+            cmd.Parameters[6].Value = app.Title;
             cmd.Parameters[7].Value = (int)app.Warning;
             cmd.Parameters[8].Value = (int)app.Repeat;
-            cmd.Parameters[9].Value = (int)app.Tag;
-            cmd.Parameters[10].Value = (string)app.HashCode;
-            cmd.Parameters[11].Value = (string)app.TagLabel;
+            cmd.Parameters[9].Value = app.Tag;
+            cmd.Parameters[10].Value = app.HashCode;
+            cmd.Parameters[11].Value = app.TagLabel;
             cmd.ExecuteNonQuery();
         }
         catch (Exception e)
