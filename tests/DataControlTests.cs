@@ -64,8 +64,8 @@ namespace Tests
         {
             Appointment first = NewAppointment(BaseID + 1, new DateTime(2031, 5, 10, 9, 0, 0));
             Appointment second = NewAppointment(BaseID + 2, new DateTime(2031, 5, 20, 9, 0, 0));
-            data.AddApointment(first);
-            data.AddApointment(second);
+            data.AddAppointment(first);
+            data.AddAppointment(second);
             try
             {
                 IAppointment read = data.GetAllAppointments().Single(a => a.ID == first.ID);
@@ -132,8 +132,8 @@ namespace Tests
             data.AddRestoredTask(son, 70);
             Appointment later = NewAppointment(BaseID + 6, new DateTime(2031, 1, 1, 9, 0, 0));
             Appointment earlier = NewAppointment(BaseID + 7, new DateTime(2031, 1, 2, 9, 0, 0));
-            data.AddRestoredApointment(later, 81);
-            data.AddRestoredApointment(earlier, 80);
+            data.AddRestoredAppointment(later, 81);
+            data.AddRestoredAppointment(earlier, 80);
             try
             {
                 int maxID;

@@ -651,7 +651,7 @@ namespace Logic
        
             AppointmentList.Add(newApp);
             AppointmentMapping.Add(newApp.ID, newApp);
-            dataControl.AddApointment(newApp);
+            dataControl.AddAppointment(newApp);
 
             if (OnUIUpdate != null)
             {
@@ -671,7 +671,7 @@ namespace Logic
 
             AppointmentList.Add(newApp);
             AppointmentMapping.Add(newApp.ID, newApp);
-            dataControl.AddApointment(newApp);
+            dataControl.AddAppointment(newApp);
 
             if (OnUIUpdate != null)
             {
@@ -704,7 +704,7 @@ namespace Logic
             newApp.HashCode = UtilitySpace.Utility.GenerateHashCode();
             AppointmentList.Add(newApp);
             AppointmentMapping.Add(newApp.ID, newApp);
-            dataControl.AddApointment(newApp);
+            dataControl.AddAppointment(newApp);
 
             if (OnUIUpdate != null)
             {
@@ -1474,7 +1474,7 @@ namespace Logic
 		private void AddRestoreAppointment(IAppointment app){
 			app.TagLabel = TagMapping[app.Tag];
 			this.DeletedAppointment.Add(app);
-			dataControl.AddRestoredApointment(app, DeletedAppointment.Count - 1);
+			dataControl.AddRestoredAppointment(app, DeletedAppointment.Count - 1);
 		}
 		
 		private void RestoreAppointment(IAppointment restoreApp){

@@ -864,7 +864,7 @@ namespace Data
     /// Inserts one appointment under its own ID, including the account; a duplicate ID fails
     /// silently.
     /// </summary>
-    public void AddApointment(seltaRenInterface.Data.IAppointment app)
+    public void AddAppointment(seltaRenInterface.Data.IAppointment app)
     {
       try
       {
@@ -1134,7 +1134,7 @@ namespace Data
       {
         foreach (seltaRenInterface.Data.IAppointment app in appointmentlist)
         {
-          this.AddApointment(app);
+          this.AddAppointment(app);
         }
       }
       catch
@@ -1781,7 +1781,7 @@ namespace Data
     /// Stores one deleted appointment with its group index. Unlike the live appointment table, no
     /// account column is written here.
     /// </summary>
-    public void AddRestoredApointment(seltaRenInterface.Data.IAppointment app, int index)
+    public void AddRestoredAppointment(seltaRenInterface.Data.IAppointment app, int index)
     {
         try
         {

@@ -48,7 +48,7 @@ namespace LiferInterface.Data
         /// <summary>
         /// 添加日程任务
         /// </summary>
-        void AddApointment(IAppointment app);
+        void AddAppointment(IAppointment app);
 
         /// <summary>
         /// 删除日程任务

@@ -20,7 +20,7 @@ namespace seltaRenInterface.Data
         void UpdateTask(ITask task);
 
         /* Appointment Relative Operations */
-        void AddApointment(IAppointment app);
+        void AddAppointment(IAppointment app);
         void RemoveAppointment(IAppointment app);
         void CleanAllAppointment();
         List<string> GetAllRecycleAppointmentHashCode();
@@ -72,7 +72,7 @@ namespace seltaRenInterface.Data
 
         void RemoveRestoredTask(ITask task);
 
-        void AddRestoredApointment(IAppointment app, int index);
+        void AddRestoredAppointment(IAppointment app, int index);
 
         void RemoveRestoredAppointment(IAppointment app);
 
