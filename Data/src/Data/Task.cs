@@ -30,7 +30,7 @@ namespace Data
                     int parent,
                     int position,
                     int tag = 0,
-                    string tag_lable = "default",
+                    string tag_label = "default",
                     string hash_code=null) 
         {
             this.ID = id;
@@ -43,7 +43,7 @@ namespace Data
             this.ParentID = parent;
             this.Position = position;  
             this.Tag = tag;
-            this.TagLabel = tag_lable;
+            this.TagLabel = tag_label;
             // A null or empty code from the caller gets a generated one, so every task built here
             // carries a non-empty HashCode.
             if (!String.IsNullOrEmpty(hash_code))
@@ -184,10 +184,10 @@ namespace Data
             // Bubble pass that repeats until no done son sits before an undone one, keeping
             // relative order inside each group; afterwards Position is renumbered 0..Count-1 to
             // match list order.
-            bool finished = true;
-            while (finished)
+            bool swapped = true;
+            while (swapped)
             {
-                finished = false;
+                swapped = false;
                 for (int i = 0; i + 1 < SonList.Count; i++)
                 {
                     if (SonList[i].IsDone && !SonList[i + 1].IsDone)
@@ -195,7 +195,7 @@ namespace Data
                         ITask temp = SonList[i];
                         SonList[i] = SonList[i + 1];
                         SonList[i + 1] = temp;
-                        finished = true;
+                        swapped = true;
                     }
                 }
             }
