@@ -30,7 +30,7 @@ namespace Data
                            string location,
                            WarningType warn,
                            RepeatType repeat,
-                           int tag=0,
+                           int tag=seltaRenConstant.DefaultTagID,
                            string tag_label = "default",
                            string hash_code = null) 
         {

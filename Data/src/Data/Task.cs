@@ -29,7 +29,7 @@ namespace Data
                     string description,
                     int parent,
                     int position,
-                    int tag = 0,
+                    int tag = seltaRenConstant.DefaultTagID,
                     string tag_label = "default",
                     string hash_code=null) 
         {
