@@ -39,56 +39,56 @@ namespace UtilitySpace
         /// </summary>
         static public string CreateMonthLastDay(int Year, int Month)
         {
-            int a = 31;
-            int b = 30;
-            int c = 28;
-            int d = 29;
-            int tmp = int.MaxValue;
+            int longMonthDays = 31;
+            int shortMonthDays = 30;
+            int februaryDays = 28;
+            int leapFebruaryDays = 29;
+            int lastDay = int.MaxValue;
             switch (Month)
             {
                 case 1:
-                    tmp = a;
+                    lastDay = longMonthDays;
                     break;
                 case 3:
-                    tmp = a;
+                    lastDay = longMonthDays;
                     break;
                 case 5:
-                    tmp = a;
+                    lastDay = longMonthDays;
                     break;
                 case 7:
-                    tmp = a;
+                    lastDay = longMonthDays;
                     break;
                 case 8:
-                    tmp = a;
+                    lastDay = longMonthDays;
                     break;
                 case 10:
-                    tmp = a;
+                    lastDay = longMonthDays;
                     break;
                 case 12:
-                    tmp = a;
+                    lastDay = longMonthDays;
                     break;
                 case 4:
-                    tmp = b;
+                    lastDay = shortMonthDays;
                     break;
                 case 6:
-                    tmp = b;
+                    lastDay = shortMonthDays;
                     break;
                 case 9:
-                    tmp = b;
+                    lastDay = shortMonthDays;
                     break;
                 case 11:
-                    tmp = b;
+                    lastDay = shortMonthDays;
                     break;
                 case 2:
                     // February depends on the year, e.g. (2024, 2) gives "2024-02-29 23:59:59" and
                     // (2023, 2) gives "2023-02-28 23:59:59".
                     if (IsIntercalaryYear(Year))
                     {
-                        tmp = d;
+                        lastDay = leapFebruaryDays;
                     }
                     else
                     {
-                        tmp = c;
+                        lastDay = februaryDays;
                     }
                     break;
                 default:
@@ -98,7 +98,7 @@ namespace UtilitySpace
             }
             string year = string.Format("{0:D4}", Year);
             string month = string.Format("{0:D2}", Month);
-            string day = string.Format("{0:D2}", tmp);
+            string day = string.Format("{0:D2}", lastDay);
             string outcome = year + "-" + month + "-" + day + " 23:59:59";
             return outcome;
         }
