@@ -110,8 +110,7 @@ namespace Data
         DbProviderFactory factory = SQLiteFactory.Instance;
         dbcon = factory.CreateConnection();
 
-        string path = String.Format("DATA SOURCE={0}", DatabasePath);
-        dbcon.ConnectionString = path;
+        dbcon.ConnectionString = String.Format("DATA SOURCE={0}", DatabasePath);
         dbcon.Open();
         // Tables are created on every start; CREATE TABLE IF NOT EXISTS makes this a no-op for
         // tables already present.

@@ -29,8 +29,7 @@ namespace UtilitySpace
             string year = string.Format("{0:D4}", Year);
             string month = string.Format("{0:D2}", Month);
             string day = string.Format("{0:D2}", 1);
-            string outcome = year + "-" + month + "-" + day + " 00:00:00";
-            return outcome;
+            return year + "-" + month + "-" + day + " 00:00:00";
         }
 
         /// <summary>
@@ -99,8 +98,7 @@ namespace UtilitySpace
             string year = string.Format("{0:D4}", Year);
             string month = string.Format("{0:D2}", Month);
             string day = string.Format("{0:D2}", lastDay);
-            string outcome = year + "-" + month + "-" + day + " 23:59:59";
-            return outcome;
+            return year + "-" + month + "-" + day + " 23:59:59";
         }
 
         static public bool IsIntercalaryYear(int Year)
