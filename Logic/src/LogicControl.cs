@@ -589,24 +589,24 @@ namespace Logic
                     {
                         // break the subtree
                         List<ITask> subtree = new List<ITask>();
-                        List<ITask> subtreechan = new List<ITask>();
+                        List<ITask> changedTasks = new List<ITask>();
                         GetTaskTree(task, ref subtree);
 
                         task.FinishTime = DateTime.Now;
-                        subtreechan.Add(task);
+                        changedTasks.Add(task);
                         foreach (ITask subtask in subtree)
                         {
                             if (subtask.IsDone == false)
                             {
                                 subtask.IsDone = true;
-                                subtreechan.Add(subtask);
+                                changedTasks.Add(subtask);
                                 if (OnTaskUpdate != null)
                                 {
                                     OnTaskUpdate(null, new TaskSetDoneUpdateEvent(subtask.ID, true, subtask.Position, subtask.Position));
                                 }
                             }
                         }
-                        dataControl.UpdateTaskSet(subtreechan);
+                        dataControl.UpdateTaskSet(changedTasks);
                     }
                     else
                     {
