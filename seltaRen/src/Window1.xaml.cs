@@ -178,10 +178,10 @@ namespace seltaRen
 		
 		private void SyncToServer(object sender, RoutedEventArgs e)
 		{
-			Window syncWindow = new SyncDialog(-1);
+			SyncDialog syncWindow = new SyncDialog(-1);
 			syncWindow.Owner = this;
 			syncWindow.ShowDialog();
-			if (((SyncDialog)syncWindow).IsCorrect)
+			if (syncWindow.IsCorrect)
 			{
 				appPanel.isRestoreCleared = false;
 				taskPanel.isRestoreCleared = false;
@@ -190,10 +190,10 @@ namespace seltaRen
 		
 		private void SyncFromServer(object sender, RoutedEventArgs e)
 		{
-			Window syncWindow = new SyncDialog(1);
+			SyncDialog syncWindow = new SyncDialog(1);
 			syncWindow.Owner = this;
 			syncWindow.ShowDialog();
-			if (((SyncDialog)syncWindow).IsCorrect)
+			if (syncWindow.IsCorrect)
 			{
 				appPanel.isRestoreCleared = false;
 				taskPanel.isRestoreCleared = false;
@@ -202,10 +202,10 @@ namespace seltaRen
 		
 		private void Share(object sender, RoutedEventArgs e)
 		{
-			Window syncWindow = new ShareDialog();
-			syncWindow.Owner = this;
-			syncWindow.ShowDialog();
-			if (((ShareDialog)syncWindow).IsCorrect)
+			ShareDialog shareWindow = new ShareDialog();
+			shareWindow.Owner = this;
+			shareWindow.ShowDialog();
+			if (shareWindow.IsCorrect)
 			{
 				appPanel.isRestoreCleared = false;
 				taskPanel.isRestoreCleared = false;
@@ -214,9 +214,9 @@ namespace seltaRen
 		
 		private void GetEventsFrom(object sender, RoutedEventArgs e)
 		{
-			Window syncWindow = new GetEventsDialog();
-			syncWindow.Owner = this;
-			syncWindow.ShowDialog();
+			Window eventsWindow = new GetEventsDialog();
+			eventsWindow.Owner = this;
+			eventsWindow.ShowDialog();
 		}
 		
 		private void ConfigProxy(object sender, RoutedEventArgs e)
