@@ -162,7 +162,7 @@ namespace IxbeBex
         /// <summary>
         /// The tray icon is hidden first so it does not linger after shutdown.
         /// </summary>
-        private void ShutDown(object sender, RoutedEventArgs e) // Tray menu exit.
+        private void ShutDown(object sender, RoutedEventArgs e) // Exit item of the "i" button menu.
         {
             mNotifyIcon.Visible = false;
             System.Windows.Application.Current.Shutdown();
