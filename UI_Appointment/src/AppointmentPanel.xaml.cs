@@ -171,7 +171,7 @@ namespace UI_Appointment
             if (this.calendar.IsExpanded == false)
             {
                 this.calendar.IsExpanded = true;
-                this.Height += 125;
+                this.Height += AppointmentConstants.FULL_CALENDAR_HEIGHT;
                 this.calendar.Collapse();
             }
             this.appointmentStackPanel.Height = this.Height - this.calendarStackPanel.Height;
@@ -665,7 +665,7 @@ namespace UI_Appointment
                 // 125 is the height the expanded calendar takes beyond the collapsed one, 25 the
                 // rest of the calendar, and 24 the button strip. Example: 375 gives a view height
                 // of 201 with the calendar expanded and 326 with it collapsed.
-                timeLineHeight = height - 125 - 25 - 24;
+                timeLineHeight = height - AppointmentConstants.FULL_CALENDAR_HEIGHT - 25 - 24;
             }
             else
             {

@@ -90,7 +90,7 @@ namespace UI_Appointment
 			// the SelectedMonth setter.
 			this.InitializeComponent();
 			// Keeps the shared layout constants in step with the 210 width in the XAML.
-			CalendarConstants.ChangeWidth(210);
+			CalendarConstants.ChangeWidth(CalendarConstants.CALENDAR_WIDTH);
 
 			owner = apptControl;
 			selectedMonth = new DateTime(DateTime.Now.Year, DateTime.Now.Month, 1);

@@ -95,7 +95,7 @@ namespace UI_Appointment
 
             // Matches the width declared in the XAML. It must be set before any entry is painted,
             // since entries read these shared widths.
-            ListViewConstants.ChangeWidth(210);
+            ListViewConstants.ChangeWidth(ListViewConstants.CANVAS_WIDTH);
 
             appointmentContextMenu = new ContextMenu();
             appointmentMenuEditItem = new MenuItem();
@@ -163,7 +163,7 @@ namespace UI_Appointment
             minOffsetY = 0;
             // The extra row leaves room for the add prompt. With 5 entries and height 200 this
             // gives 216 - 200 = 16; a short list clamps to 0.
-            maxOffsetY = (appointments.Count + 1) * 36 - (int)this.Height;
+            maxOffsetY = (appointments.Count + 1) * ListViewConstants.ENTRY_HEIGHT - (int)this.Height;
             if (maxOffsetY < 0) { maxOffsetY = 0; }
 
             // Setting through the properties positions every element. This needs seperateLines and
@@ -186,7 +186,7 @@ namespace UI_Appointment
 
             for (int i = 0; i < appointments.Count; i++)
             {
-                this.appointments[i].appointmentOffsetY = i * 36;
+                this.appointments[i].appointmentOffsetY = i * ListViewConstants.ENTRY_HEIGHT;
             }
 
             Paint();
@@ -268,13 +268,13 @@ namespace UI_Appointment
             {
                 // Lines sit on row boundaries. The first three start above the top edge, so
                 // overscrolling past the top still shows ruled rows.
-                Canvas.SetTop(seperateLines[i], -offsetY + (i - 3) * 36);
+                Canvas.SetTop(seperateLines[i], -offsetY + (i - 3) * ListViewConstants.ENTRY_HEIGHT);
                 Canvas.SetLeft(seperateLines[i], -offsetX);
             }
 
             // The prompt sits 10 px below the last row and shifts right by half of any width
             // beyond 210.
-            Canvas.SetTop(addApptTextBlock, -offsetY + appointments.Count * 36 + 10);
+            Canvas.SetTop(addApptTextBlock, -offsetY + appointments.Count * ListViewConstants.ENTRY_HEIGHT + 10);
             Canvas.SetLeft(addApptTextBlock, -offsetX + (this.Width - 210) / 2 + 40);
 
             for (int i = 0; i < appointments.Count; i++)
@@ -291,7 +291,7 @@ namespace UI_Appointment
             this.Height = height;
 
             minOffsetY = 0;
-            maxOffsetY = (appointments.Count + 1) * 36 - (int)this.Height;
+            maxOffsetY = (appointments.Count + 1) * ListViewConstants.ENTRY_HEIGHT - (int)this.Height;
             if (maxOffsetY < 0) { maxOffsetY = 0; }
 
             backgroundRectangle.Height = this.Height;
@@ -354,8 +354,8 @@ namespace UI_Appointment
                 Point point = e.GetPosition(listViewCanvas);
                 // Only a double click in the prompt row just below the last entry adds an
                 // appointment.
-                if (point.Y >= -offsetY + appointments.Count * 36 &&
-                    point.Y <= -offsetY + (appointments.Count + 1) * 36)
+                if (point.Y >= -offsetY + appointments.Count * ListViewConstants.ENTRY_HEIGHT &&
+                    point.Y <= -offsetY + (appointments.Count + 1) * ListViewConstants.ENTRY_HEIGHT)
                 {
                     // The new appointment starts at the next whole hour after the selected time,
                     // so 14:40 gives 15:00. Hour 23 stays at 23:00 so the start remains on the

@@ -54,8 +54,8 @@ namespace UI_Appointment
             appointmentRectangle.Width = TimelineConstants.AppointmentRectWidth / overlapCount;
             appointmentTextBlock.Width = TimelineConstants.AppointmentRectWidth / overlapCount - 10;
 
-            // 60 equals APPOINTMENT_RECT_LEFT_X, and the text sits 5 px further right.
-            Canvas.SetLeft(appointmentRectangle, 60 + TimelineConstants.AppointmentRectWidth / overlapCount * overlapNumber);
+            // The text sits 5 px right of APPOINTMENT_RECT_LEFT_X, at 65.
+            Canvas.SetLeft(appointmentRectangle, TimelineConstants.APPOINTMENT_RECT_LEFT_X + TimelineConstants.AppointmentRectWidth / overlapCount * overlapNumber);
             Canvas.SetLeft(appointmentTextBlock, 65 + TimelineConstants.AppointmentRectWidth / overlapCount * overlapNumber);
         }
 
@@ -142,9 +142,9 @@ namespace UI_Appointment
 
         public void ChangeOffset(int offsetX, int offsetY)
         {
-            Canvas.SetLeft(appointmentRectangle, -offsetX + 60 + TimelineConstants.AppointmentRectWidth / overlapCount * overlapNumber);
+            Canvas.SetLeft(appointmentRectangle, -offsetX + TimelineConstants.APPOINTMENT_RECT_LEFT_X + TimelineConstants.AppointmentRectWidth / overlapCount * overlapNumber);
             Canvas.SetTop(appointmentRectangle, -offsetY + appointmentOffsetY);
-            Canvas.SetLeft(appointmentTextBlock, -offsetX + 60 + 5 + TimelineConstants.AppointmentRectWidth / overlapCount * overlapNumber);
+            Canvas.SetLeft(appointmentTextBlock, -offsetX + TimelineConstants.APPOINTMENT_RECT_LEFT_X + 5 + TimelineConstants.AppointmentRectWidth / overlapCount * overlapNumber);
             Canvas.SetTop(appointmentTextBlock, -offsetY + appointmentOffsetY);
         }
 

@@ -142,8 +142,8 @@ namespace UI_Appointment
             maxOffsetY = 888 - 200 + 3;
             // 210 matches the rectangle width in the XAML. Width is set as well, since switching to
             // the list view hands it on before any ChangeWidth.
-            Width = 210;
-            TimelineConstants.ChangeWidth(210);
+            Width = TimelineConstants.DEFAULT_CANVAS_WIDTH;
+            TimelineConstants.ChangeWidth(TimelineConstants.DEFAULT_CANVAS_WIDTH);
 
             // Appointment UI sub-entry initial.
             appointmentContextMenu = new ContextMenu();
@@ -518,33 +518,33 @@ namespace UI_Appointment
         {
             // Change the position of the time ruler, time-flow rectangle, time mask rectangles, time description and appointments.
             Canvas.SetLeft(timerulerOuterRectangle, -offsetX);
-            Canvas.SetTop(timerulerOuterRectangle, -offsetY + 3);
+            Canvas.SetTop(timerulerOuterRectangle, -offsetY + TimelineConstants.OUTER_RECT_TOP_Y);
             Canvas.SetLeft(timerulerRectangle, -offsetX);
-            Canvas.SetTop(timerulerRectangle, -offsetY + 3);
+            Canvas.SetTop(timerulerRectangle, -offsetY + TimelineConstants.OUTER_RECT_TOP_Y);
 
-            Canvas.SetLeft(timerulerInnerRectangle, -offsetX + 5);
-            Canvas.SetTop(timerulerInnerRectangle, -offsetY + 8);
+            Canvas.SetLeft(timerulerInnerRectangle, -offsetX + TimelineConstants.INNER_RECT_LEFT_X);
+            Canvas.SetTop(timerulerInnerRectangle, -offsetY + TimelineConstants.INNER_RECT_TOP_Y);
 
-            Canvas.SetLeft(timerulerTimeFlowRectangle, -offsetX + 5);
-            Canvas.SetTop(timerulerTimeFlowRectangle, -offsetY + 8);
+            Canvas.SetLeft(timerulerTimeFlowRectangle, -offsetX + TimelineConstants.INNER_RECT_LEFT_X);
+            Canvas.SetTop(timerulerTimeFlowRectangle, -offsetY + TimelineConstants.INNER_RECT_TOP_Y);
 
             for (int i = 0; i < timerulerMarkLines.Length; i++)
             {
-                Canvas.SetLeft(timerulerMarkLines[i], -offsetX + 19);
-                Canvas.SetTop(timerulerMarkLines[i], -offsetY + 13 + i * TimelineConstants.BETWEEN_MARKLINE_HEIGHT);
+                Canvas.SetLeft(timerulerMarkLines[i], -offsetX + TimelineConstants.MARKLINE_LEFT_X);
+                Canvas.SetTop(timerulerMarkLines[i], -offsetY + TimelineConstants.MARKLINE_TOP_Y + i * TimelineConstants.BETWEEN_MARKLINE_HEIGHT);
             }
 
             for (int i = 0; i < timeScaleLines.Length; i++)
             {
-                Canvas.SetLeft(timeScaleLines[i], -offsetX + 57);
-                Canvas.SetTop(timeScaleLines[i], -offsetY + 13 + i * TimelineConstants.BETWEEN_MARKLINE_HEIGHT * 3);
+                Canvas.SetLeft(timeScaleLines[i], -offsetX + TimelineConstants.SCALELINE_LEFT_X);
+                Canvas.SetTop(timeScaleLines[i], -offsetY + TimelineConstants.MARKLINE_TOP_Y + i * TimelineConstants.BETWEEN_MARKLINE_HEIGHT * 3);
             }
             
             for (int i = 0; i < timerulerMarkTextBlocks.Length; i++)
             {
-                Canvas.SetLeft(timerulerMarkTextBlocks[i], -offsetX + 36);
+                Canvas.SetLeft(timerulerMarkTextBlocks[i], -offsetX + TimelineConstants.MARKTEXT_LEFT_X);
                 // Labels sit 7 px above their hour mark (6 against 13) so the text centres on it.
-                Canvas.SetTop(timerulerMarkTextBlocks[i], -offsetY + 6 + i * TimelineConstants.BETWEEN_MARKLINE_HEIGHT * 6);
+                Canvas.SetTop(timerulerMarkTextBlocks[i], -offsetY + TimelineConstants.MARKTEXT_TOP_Y + i * TimelineConstants.BETWEEN_MARKLINE_HEIGHT * 6);
             }
 
             for (int i = 0; i < appointments.Count; i++)
