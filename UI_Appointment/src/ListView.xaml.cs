@@ -73,7 +73,7 @@ namespace UI_Appointment
             }
         }
 
-        private Rectangle[] seperateLines;
+        private Rectangle[] separateLines;
         private TextBlock addApptTextBlock;
 
         private int minOffsetY;
@@ -124,20 +124,20 @@ namespace UI_Appointment
             listViewCanvas.Children.Add(backgroundRectangle);
 
             // Twenty spare separator lines keep the empty area below the list ruled.
-            seperateLines = new Rectangle[appointments.Count + 20];
-            for (int i = 0; i < seperateLines.Length; i++)
+            separateLines = new Rectangle[appointments.Count + 20];
+            for (int i = 0; i < separateLines.Length; i++)
             {
-                seperateLines[i] = new Rectangle();
-                seperateLines[i].Width = ListViewConstants.SeperateLineWidth;
-                seperateLines[i].Height = 1;
+                separateLines[i] = new Rectangle();
+                separateLines[i].Width = ListViewConstants.SeparateLineWidth;
+                separateLines[i].Height = 1;
                 SolidColorBrush brush = new SolidColorBrush();
                 brush.Color = Brushes.Gray.Color;
                 brush.Opacity = 0.7;
-                seperateLines[i].Stroke = brush;
-                seperateLines[i].Fill = brush;
-                seperateLines[i].StrokeDashArray.Add(1);
-                seperateLines[i].StrokeDashArray.Add(2);
-                listViewCanvas.Children.Add(seperateLines[i]);
+                separateLines[i].Stroke = brush;
+                separateLines[i].Fill = brush;
+                separateLines[i].StrokeDashArray.Add(1);
+                separateLines[i].StrokeDashArray.Add(2);
+                listViewCanvas.Children.Add(separateLines[i]);
             }
 
             for (int i = 0; i < appointments.Count; i++)
@@ -166,7 +166,7 @@ namespace UI_Appointment
             maxOffsetY = (appointments.Count + 1) * ListViewConstants.ENTRY_HEIGHT - (int)this.Height;
             if (maxOffsetY < 0) { maxOffsetY = 0; }
 
-            // Setting through the properties positions every element. This needs seperateLines and
+            // Setting through the properties positions every element. This needs separateLines and
             // addApptTextBlock, which exist only after the steps above.
             OffsetX = 0;
             OffsetY = 0;
@@ -264,12 +264,12 @@ namespace UI_Appointment
         /// </summary>
         private void OffsetChanged()
         {
-            for (int i = 0; i < seperateLines.Length; i++)
+            for (int i = 0; i < separateLines.Length; i++)
             {
                 // Lines sit on row boundaries. The first three start above the top edge, so
                 // overscrolling past the top still shows ruled rows.
-                Canvas.SetTop(seperateLines[i], -offsetY + (i - 3) * ListViewConstants.ENTRY_HEIGHT);
-                Canvas.SetLeft(seperateLines[i], -offsetX);
+                Canvas.SetTop(separateLines[i], -offsetY + (i - 3) * ListViewConstants.ENTRY_HEIGHT);
+                Canvas.SetLeft(separateLines[i], -offsetX);
             }
 
             // The prompt sits 10 px below the last row and shifts right by half of any width
@@ -319,9 +319,9 @@ namespace UI_Appointment
 
             ListViewConstants.ChangeWidth(width);
 
-            for (int i = 0; i < seperateLines.Length; i++)
+            for (int i = 0; i < separateLines.Length; i++)
             {
-                seperateLines[i].Width = ListViewConstants.SeperateLineWidth;
+                separateLines[i].Width = ListViewConstants.SeparateLineWidth;
             }
 
             for (int i = 0; i < appointments.Count; i++)

@@ -13,25 +13,25 @@ namespace UI_Appointment
         public const int TIME_TEXT_RIGHT_X = 73;
         public const int TIME_TEXT_WIDTH = 65;
         public const int TIME_TEXT_TOP_Y = 10;
-        public const int TIME_TEXT_BUTTOM_Y = 25;
+        public const int TIME_TEXT_BOTTOM_Y = 25;
         public const int TIME_TEXT_HEIGHT = 15;
         public const int TIME_TEXT_FONT_SIZE = 10;
 
         public const int TITLE_TEXT_LEFT_X = 70;
         public const int TITLE_TEXT_TOP_Y = 3;
-        public const int TITLE_TEXT_BUTTOM_Y = 23;
+        public const int TITLE_TEXT_BOTTOM_Y = 23;
         public const int TITLE_TEXT_HEIGHT = 20;
         public const int TITLE_TEXT_FONT_SIZE = 13;
 
         public const int LOCATION_TEXT_LEFT_X = 70;
         public const int LOCATION_TEXT_TOP_Y = 18;
-        public const int LOCATION_TEXT_BUTTOM_Y = 33;
+        public const int LOCATION_TEXT_BOTTOM_Y = 33;
         public const int LOCATION_TEXT_HEIGHT = 15;
         public const int LOCATION_TEXT_FONT_SIZE = 10;
 
-        public const int SEPERATE_LINE_TOP_Y = 36;
-        public const int SEPERATE_LINE_LEFT_X = 0;
-        public const int SEPERATE_LINE_HEIGHT = 1;
+        public const int SEPARATE_LINE_TOP_Y = 36;
+        public const int SEPARATE_LINE_LEFT_X = 0;
+        public const int SEPARATE_LINE_HEIGHT = 1;
 
         public const int ENTRY_HEIGHT = 36;
 
@@ -41,7 +41,7 @@ namespace UI_Appointment
         public static int LocationTextRightX;
         public static int LocationTextWidth;
 
-        public static int SeperateLineWidth;
+        public static int SeparateLineWidth;
 
         /// <summary>
         /// when the window is adjusted, set new width for the title and location
@@ -54,7 +54,7 @@ namespace UI_Appointment
 
             ListViewConstants.LocationTextRightX = ListViewConstants.TitleTextRightX;
             ListViewConstants.LocationTextWidth = ListViewConstants.TitleTextWidth;
-            ListViewConstants.SeperateLineWidth = width;
+            ListViewConstants.SeparateLineWidth = width;
         }
     }
 }
