@@ -73,7 +73,7 @@ namespace UI_Appointment
             }
         }
 
-        private Rectangle[] seperateLines;
+        private Rectangle[] separateLines;
         private TextBlock addApptTextBlock;
 
         private int minOffsetY;
@@ -95,7 +95,7 @@ namespace UI_Appointment
 
             // Matches the width declared in the XAML. It must be set before any entry is painted,
             // since entries read these shared widths.
-            ListViewConstants.ChangeWidth(210);
+            ListViewConstants.ChangeWidth(ListViewConstants.CANVAS_WIDTH);
 
             appointmentContextMenu = new ContextMenu();
             appointmentMenuEditItem = new MenuItem();
@@ -124,20 +124,20 @@ namespace UI_Appointment
             listViewCanvas.Children.Add(backgroundRectangle);
 
             // Twenty spare separator lines keep the empty area below the list ruled.
-            seperateLines = new Rectangle[appointments.Count + 20];
-            for (int i = 0; i < seperateLines.Length; i++)
+            separateLines = new Rectangle[appointments.Count + 20];
+            for (int i = 0; i < separateLines.Length; i++)
             {
-                seperateLines[i] = new Rectangle();
-                seperateLines[i].Width = ListViewConstants.SeperateLineWidth;
-                seperateLines[i].Height = 1;
+                separateLines[i] = new Rectangle();
+                separateLines[i].Width = ListViewConstants.SeparateLineWidth;
+                separateLines[i].Height = 1;
                 SolidColorBrush brush = new SolidColorBrush();
                 brush.Color = Brushes.Gray.Color;
                 brush.Opacity = 0.7;
-                seperateLines[i].Stroke = brush;
-                seperateLines[i].Fill = brush;
-                seperateLines[i].StrokeDashArray.Add(1);
-                seperateLines[i].StrokeDashArray.Add(2);
-                listViewCanvas.Children.Add(seperateLines[i]);
+                separateLines[i].Stroke = brush;
+                separateLines[i].Fill = brush;
+                separateLines[i].StrokeDashArray.Add(1);
+                separateLines[i].StrokeDashArray.Add(2);
+                listViewCanvas.Children.Add(separateLines[i]);
             }
 
             for (int i = 0; i < appointments.Count; i++)
@@ -163,10 +163,10 @@ namespace UI_Appointment
             minOffsetY = 0;
             // The extra row leaves room for the add prompt. With 5 entries and height 200 this
             // gives 216 - 200 = 16; a short list clamps to 0.
-            maxOffsetY = (appointments.Count + 1) * 36 - (int)this.Height;
+            maxOffsetY = (appointments.Count + 1) * ListViewConstants.ENTRY_HEIGHT - (int)this.Height;
             if (maxOffsetY < 0) { maxOffsetY = 0; }
 
-            // Setting through the properties positions every element. This needs seperateLines and
+            // Setting through the properties positions every element. This needs separateLines and
             // addApptTextBlock, which exist only after the steps above.
             OffsetX = 0;
             OffsetY = 0;
@@ -186,7 +186,7 @@ namespace UI_Appointment
 
             for (int i = 0; i < appointments.Count; i++)
             {
-                this.appointments[i].appointmentOffsetY = i * 36;
+                this.appointments[i].appointmentOffsetY = i * ListViewConstants.ENTRY_HEIGHT;
             }
 
             Paint();
@@ -264,17 +264,17 @@ namespace UI_Appointment
         /// </summary>
         private void OffsetChanged()
         {
-            for (int i = 0; i < seperateLines.Length; i++)
+            for (int i = 0; i < separateLines.Length; i++)
             {
                 // Lines sit on row boundaries. The first three start above the top edge, so
                 // overscrolling past the top still shows ruled rows.
-                Canvas.SetTop(seperateLines[i], -offsetY + (i - 3) * 36);
-                Canvas.SetLeft(seperateLines[i], -offsetX);
+                Canvas.SetTop(separateLines[i], -offsetY + (i - 3) * ListViewConstants.ENTRY_HEIGHT);
+                Canvas.SetLeft(separateLines[i], -offsetX);
             }
 
             // The prompt sits 10 px below the last row and shifts right by half of any width
             // beyond 210.
-            Canvas.SetTop(addApptTextBlock, -offsetY + appointments.Count * 36 + 10);
+            Canvas.SetTop(addApptTextBlock, -offsetY + appointments.Count * ListViewConstants.ENTRY_HEIGHT + 10);
             Canvas.SetLeft(addApptTextBlock, -offsetX + (this.Width - 210) / 2 + 40);
 
             for (int i = 0; i < appointments.Count; i++)
@@ -291,7 +291,7 @@ namespace UI_Appointment
             this.Height = height;
 
             minOffsetY = 0;
-            maxOffsetY = (appointments.Count + 1) * 36 - (int)this.Height;
+            maxOffsetY = (appointments.Count + 1) * ListViewConstants.ENTRY_HEIGHT - (int)this.Height;
             if (maxOffsetY < 0) { maxOffsetY = 0; }
 
             backgroundRectangle.Height = this.Height;
@@ -319,9 +319,9 @@ namespace UI_Appointment
 
             ListViewConstants.ChangeWidth(width);
 
-            for (int i = 0; i < seperateLines.Length; i++)
+            for (int i = 0; i < separateLines.Length; i++)
             {
-                seperateLines[i].Width = ListViewConstants.SeperateLineWidth;
+                separateLines[i].Width = ListViewConstants.SeparateLineWidth;
             }
 
             for (int i = 0; i < appointments.Count; i++)
@@ -354,8 +354,8 @@ namespace UI_Appointment
                 Point point = e.GetPosition(listViewCanvas);
                 // Only a double click in the prompt row just below the last entry adds an
                 // appointment.
-                if (point.Y >= -offsetY + appointments.Count * 36 &&
-                    point.Y <= -offsetY + (appointments.Count + 1) * 36)
+                if (point.Y >= -offsetY + appointments.Count * ListViewConstants.ENTRY_HEIGHT &&
+                    point.Y <= -offsetY + (appointments.Count + 1) * ListViewConstants.ENTRY_HEIGHT)
                 {
                     // The new appointment starts at the next whole hour after the selected time,
                     // so 14:40 gives 15:00. Hour 23 stays at 23:00 so the start remains on the
