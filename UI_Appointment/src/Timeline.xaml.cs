@@ -134,12 +134,12 @@ namespace UI_Appointment
             offsetX = 0;
             offsetY = 0;
             // 200 matches the rectangle heights in the XAML.
-            Height = 200;
+            Height = TimelineConstants.DEFAULT_CANVAS_HEIGHT;
             minOffsetY = 0;
             // The ruler is 885 px tall and drawn 3 px from the top, so it ends at 888. The largest
             // offset leaves that end plus a 3 px margin at the bottom of the 200 px view: 888 -
             // 200 + 3 = 691.
-            maxOffsetY = 888 - 200 + 3;
+            maxOffsetY = TimelineConstants.OUTER_RECT_BOTTOM_Y - TimelineConstants.DEFAULT_CANVAS_HEIGHT + 3;
             // 210 matches the rectangle width in the XAML. Width is set as well, since switching to
             // the list view hands it on before any ChangeWidth.
             Width = TimelineConstants.DEFAULT_CANVAS_WIDTH;
@@ -587,7 +587,7 @@ namespace UI_Appointment
                     return;
                 }
             }
-            else if ((int)timerulerTimeFlowRectangle.Height == 875)
+            else if ((int)timerulerTimeFlowRectangle.Height == TimelineConstants.INNER_RECT_HEIGHT)
             {
                 IAppointment appointment = null;
                 for (int i = 0; i < appointments.Count; i++)
@@ -647,7 +647,7 @@ namespace UI_Appointment
                 // now fills the inner rectangle (875), and a later one leaves it empty;
                 // AutoAdjustOffset tests for exactly these two heights.
                 if (owner.SelectedDate.CompareTo(System.DateTime.Now) < 0)          // the past.
-                    timerulerTimeFlowRectangle.Height = 875;
+                    timerulerTimeFlowRectangle.Height = TimelineConstants.INNER_RECT_HEIGHT;
                 else                                                                // the future.
                     timerulerTimeFlowRectangle.Height = 00;
             }
@@ -968,7 +968,7 @@ namespace UI_Appointment
         {
             Height = height;
             minOffsetY = 0;
-            maxOffsetY = 888 - height + 3;
+            maxOffsetY = TimelineConstants.OUTER_RECT_BOTTOM_Y - height + 3;
             timelineBackgroundRectangle.Height = Height;
             timelineOutlineRectangle.Height = Height;
             // A height change moves the limits, so the current offset is brought back into range.
@@ -1412,7 +1412,7 @@ namespace UI_Appointment
 
         #region appointmentContextMenu Event Handler
         /// <summary>
-        /// Call when appoiment context menu item is been click
+        /// Call when appointment context menu item is been click
         /// </summary>
         /// <param name="sender">One of the item of the appointment context menu.</param>
         /// <param name="e">Event arguments that may carry useful information.</param>
